@@ -83,15 +83,15 @@ public static class MpArayuz
             Tr.ParaBicim(r["maliyet"]), Tr.ParaBicim(r["recete_maliyet"]),
             RenkliMetin("%" + Tr.SayiKisa(r["maliyet_orani"], 1), r.Ondalik("maliyet_orani") > r.Ondalik("hedef_maliyet_orani") ? "kirmizi" : null),
         }).ToList();
-        var tablo = Ui.Tablo(new[] { new TabloSutunu("Ürün", false, "2*", 0, false), "Satır:sag", "Porsiyon:sag", "Oran:sag" }, liste, gezginIdler: null,
-            bosMetin: "Bu hammadde hiçbir reçetede yok.", tikla: i => Gezgin.Ac("urun", receteler[i].Id));
+        var tablo = Ui.Tablo(new[] { new TabloSutunu("Ürün", false, "2*", 0, false), "Satır:sag", "Porsiyon:sag", "Oran:sag" }, liste,
+            bosMesaj: "Bu hammadde hiçbir reçetede yok.", secim: i => Gezgin.Ac("urun", receteler[i].Id));
 
         var alislar = app.Db.Satirlar(
             "SELECT a.id, a.belge_no, a.fatura_tarihi, ak.miktar, ak.birim_fiyat FROM alis_kalem ak"
             + " JOIN alis a ON a.id = ak.alis_id WHERE ak.hammadde_id = ? ORDER BY a.fatura_tarihi DESC, a.id DESC LIMIT 6", h.Id);
         var tablo2 = Ui.Tablo(new[] { new TabloSutunu("Fatura", false, "2*", 0, false), "Miktar:sag", "Birim fiyat:sag" },
             alislar.Select(r => new object[] { IkiSatir(r.Metin("belge_no"), Tr.TarihBicim(r["fatura_tarihi"])), Tr.SayiKisa(r["miktar"], 3) + " " + h.Metin("birim"), Tr.ParaBicim(r["birim_fiyat"]) }).ToList(),
-            gezginIdler: null, bosMetin: "Alış kaydı yok.", tikla: i => Gezgin.Ac("alis", alislar[i].Id));
+            bosMesaj: "Alış kaydı yok.", secim: i => Gezgin.Ac("alis", alislar[i].Id));
 
         return Ui.Dikey(16, Ui.Bolum("Kullanıldığı reçeteler", tablo), Ui.Bolum("Son alışlar", tablo2));
     }
@@ -225,7 +225,7 @@ public static class MpArayuz
             {
                 s.Ad, Tr.SayiBicim(s.Adet), Tr.ParaBicim(s.Brut), s.Komisyon > 0 ? Tr.ParaBicim(s.Komisyon) : "—", Kalin(Tr.ParaBicim(s.Kar)),
             }).ToList(),
-            gezginIdler: null, bosMetin: "Bu ay kapanmış adisyon yok.", tikla: null);
+            bosMesaj: "Bu ay kapanmış adisyon yok.", secim: null);
 
         return Ui.Dikey(12, metin, tablo, Ui.Buton("Kanal kârlılığı ayrıntısı", "hayalet", "grafik", () => Gezgin.Sayfa("kanal-karlilik")));
     }
@@ -273,7 +273,7 @@ public static class MpArayuz
                 RenkliMetin("%" + Tr.SayiKisa(u["maliyet_orani"], 1) + " / %" + Tr.SayiKisa(u["hedef_maliyet_orani"], 0), "kirmizi"),
                 Tr.ParaBicim(u["satis_fiyati"]), Kalin(Tr.ParaBicim(u["onerilen_fiyat"])),
             }).ToList(),
-            gezginIdler: null, bosMetin: "Tüm ürünler hedef maliyet oranının altında.", tikla: i => Gezgin.Ac("urun", asan[i].Id)));
+            bosMesaj: "Tüm ürünler hedef maliyet oranının altında.", secim: i => Gezgin.Ac("urun", asan[i].Id)));
 
         var kritik = app.Db.Satirlar(
             "SELECT id, ad, mevcut_stok, kritik_stok, birim FROM hammadde WHERE aktif = 1 AND kritik_stok > 0 AND mevcut_stok <= kritik_stok ORDER BY ad LIMIT 8");

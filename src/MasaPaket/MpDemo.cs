@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using ALMERO.Veri;
+using CY.Veri;
 
 /// <summary>Demo veri yükleyici. Dükkânın ürünü lahmacun ve pidedir: personel, satış kanalları,
 /// tedarikçiler, 28 hammadde, 20 ürünlük menü, masalar, 6 mahalle, 22 müşteri ve 40 günlük sipariş,

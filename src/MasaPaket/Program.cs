@@ -1,6 +1,6 @@
 using System;
-using ALMERO.Arayuz;
-using ALMERO.Veri;
+using CY.Arayuz;
+using CY.Veri;
 
 namespace MasaPaket;
 

@@ -2,8 +2,8 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
-using ALMERO.Arayuz;
-using ALMERO.Veri;
+using CY.Arayuz;
+using CY.Veri;
 
 using static MasaPaket.MpArayuz;
 
@@ -97,7 +97,7 @@ public static class PaketSayfasi
 
         Grid.SetColumn(kanalRozeti, 1);
         ust.Children.Add(kanalRozeti);
-        TextBlock saat = RenkliMetin(Mp.DkBicim(g), k ? "kirmizi" : null, bold: k);
+        TextBlock saat = RenkliMetin(Mp.DkBicim(g), k ? "kirmizi" : null, kalin: k);
         saat.VerticalAlignment = VerticalAlignment.Center;
         Grid.SetColumn(saat, 2);
         ust.Children.Add(saat);

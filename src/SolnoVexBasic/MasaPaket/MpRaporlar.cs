@@ -50,7 +50,7 @@ public static class MpRaporlar
         var liste = string.Join(", ", adlar);
         kart.Child = Dikey(6, baslik,
             MpArayuz.Not(not),
-            Yazi(liste.Length > 0 ? liste : "—", false, 12.5, wrap: true));
+            Yazi(liste.Length > 0 ? liste : "—", false, 12.5, kaydir: true));
         return kart;
     }
 

@@ -106,7 +106,7 @@ namespace MasaPaket
             var sekmeler = new List<(string, string)> { (string.Empty, "Tüm istasyonlar") };
             sekmeler.AddRange(Mp.Istasyonlar.Where(kv => kv.Key != "yok").Select(kv => (kv.Key, kv.Value)));
 
-            var icerik = Ui.Dikey(16, MpArayuz.Sekmeler(sekmeler, istasyon, s => MpArayuz.Git(b, new("istasyon", s))));
+            var icerik = Ui.Dikey(16, MpArayuz.Sekmeler(sekmeler, istasyon, s => MpArayuz.Git(b, ("istasyon", s))));
             icerik.Children.Add(kartlar.Count > 0
                 ? Ui.Izgara(kartlar, 3, 14, 320)
                 : Ui.Kart(Ui.Bos("Bekleyen sipariş yok.", "alev")));

@@ -124,9 +124,9 @@ public sealed class MasaPaketSektoru : ArayuzSektoru
         d.SatirRengi("hakedis", (k, app) => k.Metin("durum") == "bekliyor" && !k.Bos("beklenen_yatis") && string.CompareOrdinal(k.Metin("beklenen_yatis"), Tr.Bugun()) < 0 ? "kirmizi" : k.Metin("durum") == "eksik" ? "sari" : null);
 
         // ---------- Pano kartları ----------
-        d.PanoOzel(6, MpArayuz.PanoPaket);
-        d.PanoOzel(7, MpArayuz.PanoKanal);
-        d.PanoOzel(8, MpArayuz.PanoMaliyet);
+        d.PanoOzel(6, app => MpArayuz.PanoPaket(app));
+        d.PanoOzel(7, app => MpArayuz.PanoKanal(app));
+        d.PanoOzel(8, app => MpArayuz.PanoMaliyet(app));
 
         // ---------- Raporlar ----------
         d.Rapor("urun-satis", MpRaporlar.UrunSatis);

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Windows.Controls;
-using ALMERO.Arayuz;
-using ALMERO.Veri;
-using static ALMERO.Arayuz.Ui;
+using CY.Arayuz;
+using CY.Veri;
+using static CY.Arayuz.Ui;
 
 namespace MasaPaket;
 
@@ -72,7 +72,7 @@ public static class PlatformMutabakatSayfasi
 				odemeAlani = MpArayuz.Dugmeler(tutar, tarih, MpArayuz.Kucuk(Buton("Yattı", "basari", "tik",
 					() => Sonuc(Yatti(app, hid, tutar.Deger, tarih.Deger?.ToString("yyyy-MM-dd", Inv))))));
 			}
-			var ilerleme = Yatay(6); ilerleme.Children.Add(SecimRozeti(app, "hakedis", "durum", h["durum"]));
+			var ilerleme = Yatay(6); ilerleme.Children.Add(MpArayuz.SecimRozeti(app, "hakedis", "durum", h["durum"]));
 			if (h.Ondalik("fark") != 0m) ilerleme.Children.Add(MpArayuz.RenkliMetin(Tr.ParaBicim(h["fark"], "₺"), "kirmizi", false));
 			odemeyeRenk.Add(new object[]
 			{
