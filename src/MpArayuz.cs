@@ -118,7 +118,7 @@ public static class MpArayuz
             Ekle(butonlar, Ui.Buton("Paket siparişi al", "ana", "kamyon", () => Gezgin.Sayfa("paket", new { tel })));
         }
         if (bakiye > 0 && app.Kimlik.Izin("odeme", "yaz"))
-            Ekle(butonlar, Ui.Buton("Veresiye tahsilatı", "basari", "para", () => Gezgin.YeniKayit("odeme", new { cari_id = mid, cari_tur = "veresiye_tahsilat", tutar = bakiye })));
+            Ekle(butonlar, Ui.Buton("Veresiye tahsilatı", "basari", "para", () => Gezgin.YeniKayit("odeme", new { musteri_id = mid, yontem = "veresiye_tahsilat", tutar = bakiye })));
         if (bakiye != 0)
             Ekle(butonlar, Ui.Buton("Veresiye ekstresi", "hayalet", "yazdir", () => Gezgin.Yazdir("musteri", mid, "veresiye-ekstresi")));
         if (!m.Bos("ticari_ileti_izni") && m.Bos("kara_liste"))
@@ -154,9 +154,9 @@ public static class MpArayuz
         var butonlar = Dugmeler();
         long id = a.Id;
         if (Mp.AcikMi(a.Metin("durum")) && app.Kimlik.RolIzinli("kasiyer", "garson"))
-            Ekle(butonlar, Ui.Buton("Adisyon ekranında aç", "ana", "yemek", () => Gezgin.Sayfa("pos", new { aid = id })));
+            Ekle(butonlar, Ui.Buton("Adisyon ekranında aç", "ana", "yemek", () => Gezgin.Sayfa("pos", new { adisyon = id })));
         if (app.Kimlik.RolIzinli("kasiyer", "garson", "mutfak", "kurye"))
-            Ekle(butonlar, Ui.Buton("80 mm hesap fişi", "hayalet", "yazdir", () => Gezgin.Sayfa("fis", new { aid = id, tur = "hesap" })));
+            Ekle(butonlar, Ui.Buton("80 mm hesap fişi", "hayalet", "yazdir", () => Gezgin.Sayfa("fis", new { adisyon = id, tur = "hesap" })));
 
         var govde = Ui.Dikey(10, ozet);
         if (butonlar.Children.Count > 0) govde.Children.Add(butonlar);
@@ -197,7 +197,7 @@ public static class MpArayuz
                 if (!ilk) satir.Inlines.Add(D(" · "));
                 ilk = false;
                 long aid = a.Id;
-                satir.Inlines.Add(Bag(Mp.Etiket(app, a), () => Gezgin.Sayfa("pos", new { aid })));
+                satir.Inlines.Add(Bag(Mp.Etiket(app, a), () => Gezgin.Sayfa("pos", new { adisyon = aid })));
                 satir.Inlines.Add(D(" " + app.GorunumAdi("kanal", a.Tam("kanal_id")) + " · "));
                 satir.Inlines.Add(R(Mp.DkBicim(dk), "kirmizi", kalin: true));
             }

@@ -85,7 +85,7 @@ public static class PaketSayfasi
         ust.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         ust.ColumnDefinitions.Add(new ColumnDefinition());
         ust.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-        Button baslik = Ui.Baglanti(Mp.Etiket(app, a), () => Gezgin.Sayfa("pos", new { id = aid }));
+        Button baslik = Ui.Baglanti(Mp.Etiket(app, a), () => Gezgin.Sayfa("pos", new { adisyon = aid }));
         baslik.FontWeight = FontWeights.Bold;
         baslik.FontSize = 14;
         ust.Children.Add(baslik);
@@ -330,7 +330,7 @@ public static class PaketSayfasi
             {
                 case 0:
                     Ekle(eylemler, Kucuk(Ui.Buton("Mutfağa gönder", "ana", "gonder", () => islem(new Kayit { ["komut"] = "gonder:" + aid }))));
-                    Ekle(eylemler, Kucuk(Ui.Buton("Düzenle", "hayalet", "duzenle", () => Gezgin.Sayfa("pos", new { id = aid }))));
+                    Ekle(eylemler, Kucuk(Ui.Buton("Düzenle", "hayalet", "duzenle", () => Gezgin.Sayfa("pos", new { adisyon = aid }))));
                     break;
                 case 1:
                     Ekle(eylemler, Kucuk(Ui.Buton("Hazır", "ikincil", "tik", () => islem(new Kayit { ["komut"] = "hazir:" + aid }))));

@@ -88,7 +88,7 @@ namespace MasaPaket
                 karta.Children.Add(MpArayuz.Dugmeler(
                     MpArayuz.Kucuk(Ui.Buton("Hepsine başla", "hayalet", "alev", () => tl(new Kayit { ["komut"] = "kart_basla:" + aid + ":" + ist }))),
                     MpArayuz.Kucuk(Ui.Buton("Hepsi hazır", "basari", "onay", () => tl(new Kayit { ["komut"] = "kart_hazir:" + aid + ":" + ist }))),
-                    MpArayuz.Kucuk(Ui.Buton("Fiş", "hayalet", "yazdir", () => Gezgin.Sayfa("fis", new { aid, hedef = "mutfak", istasyon = ist })))));
+                    MpArayuz.Kucuk(Ui.Buton("Fiş", "hayalet", "yazdir", () => Gezgin.Sayfa("fis", new { adisyon = aid, tur = "mutfak", istasyon = ist })))));
 
                 var kart = new Border
                 {

@@ -182,19 +182,19 @@ public sealed class MasaPaketSektoru : ArayuzSektoru
         long paket = app.Db.DegerTam("SELECT a.id FROM adisyon a JOIN kanal k ON k.id = a.kanal_id WHERE a.masa_id IS NULL AND k.tur = 'paket_kendi' AND a.durum IN ('acik','onay_bekliyor','mutfakta','hazir','yolda','teslim_edildi') ORDER BY a.id LIMIT 1");
         if (paket != 0) yield return new EkranSenaryosu("sayfa-pos-paket", "s:pos", new { adisyon = paket });
         string mevcutTelefon = app.Db.DegerMetin("SELECT telefon FROM musteri WHERE siparis_sayisi > 0 AND kara_liste = 0 AND telefon IS NOT NULL ORDER BY siparis_sayisi DESC LIMIT 1");
-        if (mevcutTelefon != null) yield return new EkranSenaryosu("sayfa-paket-musteri", "s:paket", new { telefon = mevcutTelefon });
-        yield return new EkranSenaryosu("sayfa-paket-yeni-musteri", "s:paket", new { telefon = "05551234567" });
+        if (mevcutTelefon != null) yield return new EkranSenaryosu("sayfa-paket-musteri", "s:paket", new { tel = mevcutTelefon });
+        yield return new EkranSenaryosu("sayfa-paket-yeni-musteri", "s:paket", new { tel = "05551234567" });
         yield return new EkranSenaryosu("sayfa-mutfak-izgara", "s:mutfak", new { istasyon = "izgara" });
         // En çok hakedişi bekleyen kuryenin son iki haftası
         long kurye = app.Db.DegerTam("SELECT kurye_id FROM adisyon WHERE kurye_id IS NOT NULL AND kurye_ucreti > 0 AND hakedis_gider_id IS NULL GROUP BY kurye_id ORDER BY COUNT(*) DESC LIMIT 1");
         if (kurye != 0) yield return new EkranSenaryosu("sayfa-kurye-hakedis-kurye", "s:kurye-hakedis", new { kurye, bas = Mp.GunEkle(-13), bit = Tr.Bugun() });
         long kapandiVardiya = app.Db.DegerTam("SELECT id FROM vardiya WHERE durum = 'kapandi' ORDER BY kapanis DESC LIMIT 1");
-        if (kapandiVardiya != 0) yield return new EkranSenaryosu("sayfa-gun-sonu-kapandi", "s:gun-sonu", new { vardiya = kapandiVardiya });
+        if (kapandiVardiya != 0) yield return new EkranSenaryosu("sayfa-gun-sonu-kapandi", "s:gun-sonu", new { kapandi = kapandiVardiya });
         // Fiş görünümleri
         if (buyukMasa != 0) { yield return new EkranSenaryosu("sayfa-fis-hesap", "s:fis", new { adisyon = buyukMasa, tur = "hesap" }); yield return new EkranSenaryosu("sayfa-fis-mutfak", "s:fis", new { adisyon = buyukMasa, tur = "mutfak" }); }
         if (paket != 0) yield return new EkranSenaryosu("sayfa-fis-paket", "s:fis", new { adisyon = paket, tur = "paket" });
-        yield return new EkranSenaryosu("sayfa-fiyat-listesi-paket", "s:fiyat-listesi", new { liste = 1 });
+        yield return new EkranSenaryosu("sayfa-fiyat-listesi-paket", "s:fiyat-listesi", new { paket = 1 });
         yield return new EkranSenaryosu("sayfa-sayim-et-tavuk", "s:sayim", new { grup = "et_tavuk" });
-        yield return new EkranSenaryosu("sayfa-kanal-karlilik-kayma", "s:kanal-karlilik", new { esik = 40, bas = Tr.AyBasi(Saat.Bugun.AddMonths(-1)), bit = Tr.Bugun() });
+        yield return new EkranSenaryosu("sayfa-kanal-karlilik-kayma", "s:kanal-karlilik", new { kayma = 40, bas = Tr.AyBasi(Saat.Bugun.AddMonths(-1)), bit = Tr.Bugun() });
     }
 }

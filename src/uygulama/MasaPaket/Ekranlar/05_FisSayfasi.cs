@@ -19,7 +19,7 @@ public static class FisSayfasi
 
     public static object Ciz(Uygulama app, SayfaBaglami b)
     {
-        var id = MpArayuz.Tam(b, "id");
+        var id = MpArayuz.Tam(b, "adisyon");
         var tur = b.Al<string?>("tur", null);
         tur = tur is "hesap" or "mutfak" or "paket" ? b.Al<string?>("tur", null) : "hesap";
         var istasyon = b.Al<string?>("istasyon", null) ?? string.Empty;
