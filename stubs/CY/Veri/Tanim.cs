@@ -1,0 +1,172 @@
+// Üreticinin CY çatısının yerine geçen kod: sektörün veri modeli (tablolar, alanlar, ayarlar, roller) ve JSON'dan okunması.
+namespace CY.Veri;
+
+using System.Globalization;
+using System.Text.Json;
+
+/// <summary>Sektörün veri modeli: model dosyasından (JSON) okunur.</summary>
+public class Tanim
+{
+    private Tanim() { }
+
+    public string Ad { get; private init; } = "";
+    public IReadOnlyDictionary<string, AlanTanim> Ayarlar { get; private init; } = new Dictionary<string, AlanTanim>();
+    /// <summary>Tablolar, model sırasıyla.</summary>
+    public IReadOnlyDictionary<string, VarlikTanim> Varliklar { get; private init; } = new Dictionary<string, VarlikTanim>();
+    /// <summary>rol → (tablo ya da "*") → "oku" | "yaz".</summary>
+    internal IReadOnlyDictionary<string, IReadOnlyDictionary<string, string>> Roller { get; private init; } = new Dictionary<string, IReadOnlyDictionary<string, string>>();
+
+    /// <summary>Model dosyasının JSON metnini okur.</summary>
+    public static Tanim Coz(string json)
+    {
+        using var belge = JsonDocument.Parse(json, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true });
+        var kok = belge.RootElement;
+        var ayarlar = new OrderedDictionary<string, AlanTanim>(StringComparer.Ordinal);
+        if (kok.TryGetProperty("ayarlar", out var a) && a.ValueKind == JsonValueKind.Object)
+            foreach (var p in a.EnumerateObject()) ayarlar[p.Name] = AlanOku(p.Name, p.Value);
+        var roller = new Dictionary<string, IReadOnlyDictionary<string, string>>(StringComparer.Ordinal);
+        if (kok.TryGetProperty("roller", out var r) && r.ValueKind == JsonValueKind.Object)
+            foreach (var p in r.EnumerateObject())
+            {
+                var izin = new Dictionary<string, string>(StringComparer.Ordinal);
+                if (p.Value.TryGetProperty("izinler", out var iz) && iz.ValueKind == JsonValueKind.Object)
+                    foreach (var i in iz.EnumerateObject()) izin[i.Name] = i.Value.GetString() ?? "";
+                roller[p.Name] = izin;
+            }
+        var tablolar = new OrderedDictionary<string, VarlikTanim>(StringComparer.Ordinal);
+        if (kok.TryGetProperty("tablolar", out var t) && t.ValueKind == JsonValueKind.Object)
+            foreach (var p in t.EnumerateObject()) tablolar[p.Name] = VarlikOku(p.Name, p.Value);
+        return new Tanim { Ad = Metin(kok, "ad") ?? "", Ayarlar = ayarlar, Varliklar = tablolar, Roller = roller };
+    }
+
+    private static VarlikTanim VarlikOku(string ad, JsonElement e)
+    {
+        var alanlar = new OrderedDictionary<string, AlanTanim>(StringComparer.Ordinal);
+        if (e.TryGetProperty("alanlar", out var a) && a.ValueKind == JsonValueKind.Object)
+            foreach (var p in a.EnumerateObject()) alanlar[p.Name] = AlanOku(p.Name, p.Value);
+        string? kalemTablo = null, kalemBag = null, numaraAlan = null, numaraOnek = null;
+        if (e.TryGetProperty("kalem", out var k) && k.ValueKind == JsonValueKind.Object) { kalemTablo = Metin(k, "tablo"); kalemBag = Metin(k, "bag"); }
+        if (e.TryGetProperty("numara", out var n) && n.ValueKind == JsonValueKind.Object) { numaraAlan = Metin(n, "alan"); numaraOnek = Metin(n, "onek"); }
+        var belgeler = new List<string>();
+        if (e.TryGetProperty("belgeler", out var b) && b.ValueKind == JsonValueKind.Array)
+            foreach (var x in b.EnumerateArray()) if (x.GetString() is { } s) belgeler.Add(s);
+        var islemler = new List<VarlikIslemi>();
+        if (e.TryGetProperty("islemler", out var i) && i.ValueKind == JsonValueKind.Array)
+            foreach (var x in i.EnumerateArray())
+                islemler.Add(new VarlikIslemi { Etiket = Metin(x, "etiket") ?? "", Ikon = Metin(x, "ikon"), Sayfa = Metin(x, "sayfa") ?? "", Parametre = Metin(x, "parametre") ?? "id" });
+        return new VarlikTanim(alanlar)
+        {
+            Ad = ad,
+            Etiket = Metin(e, "etiket") ?? ad,
+            Cogul = Metin(e, "cogul") ?? Metin(e, "etiket") ?? ad,
+            Ikon = Metin(e, "ikon"),
+            GorunumAlani = Metin(e, "gorunum"),
+            KalemTablosu = kalemTablo,
+            KalemBag = kalemBag,
+            NumaraAlani = numaraAlan,
+            NumaraOneki = numaraOnek,
+            Belgeler = belgeler,
+            Islemler = islemler
+        };
+    }
+
+    private static AlanTanim AlanOku(string ad, JsonElement e)
+    {
+        OrderedDictionary<string, string>? secenekler = null;
+        if (e.TryGetProperty("secenekler", out var s) && s.ValueKind == JsonValueKind.Object)
+        {
+            secenekler = new(StringComparer.Ordinal);
+            foreach (var p in s.EnumerateObject()) secenekler[p.Name] = p.Value.ValueKind == JsonValueKind.String ? p.Value.GetString()! : p.Value.ToString();
+        }
+        Dictionary<string, string>? renkler = null;
+        if (e.TryGetProperty("renkler", out var r) && r.ValueKind == JsonValueKind.Object)
+        {
+            renkler = new(StringComparer.Ordinal);
+            foreach (var p in r.EnumerateObject()) renkler[p.Name] = p.Value.GetString() ?? "";
+        }
+        var tur = Metin(e, "tur") ?? "metin";
+        var varsayilan = e.TryGetProperty("varsayilan", out var v) ? Deger(v) : null;
+        if (tur == "evet_hayir") varsayilan = varsayilan is null ? 0L : Cevir.Bool(varsayilan) ? 1L : 0L;
+        return new AlanTanim
+        {
+            Ad = ad,
+            Etiket = Metin(e, "etiket") ?? ad,
+            Tur = tur,
+            Tablo = Metin(e, "tablo"),
+            Zorunlu = e.TryGetProperty("zorunlu", out var z) && z.ValueKind == JsonValueKind.True,
+            Varsayilan = varsayilan,
+            Secenekler = secenekler,
+            Renkler = renkler,
+            Formul = Metin(e, "formul"),
+            Toplam = Metin(e, "toplam")
+        };
+    }
+
+    private static string? Metin(JsonElement e, string ad)
+        => e.ValueKind == JsonValueKind.Object && e.TryGetProperty(ad, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : null;
+
+    private static object? Deger(JsonElement v) => v.ValueKind switch
+    {
+        JsonValueKind.String => v.GetString(),
+        JsonValueKind.True => 1L,
+        JsonValueKind.False => 0L,
+        JsonValueKind.Number => v.TryGetInt64(out var l) ? l : decimal.Parse(v.GetRawText(), NumberStyles.Float, CultureInfo.InvariantCulture),
+        _ => null
+    };
+}
+
+/// <summary>Bir tablo (varlık) tanımı.</summary>
+public class VarlikTanim
+{
+    private readonly OrderedDictionary<string, AlanTanim> alanlar;
+    internal VarlikTanim(OrderedDictionary<string, AlanTanim> alanlar) => this.alanlar = alanlar;
+
+    public string Ad { get; init; } = "";
+    public string Etiket { get; init; } = "";
+    public string Cogul { get; init; } = "";
+    internal string? Ikon { get; init; }
+    /// <summary>Alanlar, model sırasıyla (çatının id / olusturma / guncelleme / olusturan_id sütunları hariç).</summary>
+    public IReadOnlyDictionary<string, AlanTanim> Alanlar => alanlar;
+    public AlanTanim? Alan(string ad) => alanlar.TryGetValue(ad, out var a) ? a : null;
+    public string? GorunumAlani { get; init; }
+    public string? KalemTablosu { get; init; }
+    public string? KalemBag { get; init; }
+    internal string? NumaraAlani { get; init; }
+    internal string? NumaraOneki { get; init; }
+    public IReadOnlyList<string> Belgeler { get; init; } = [];
+    public IReadOnlyList<VarlikIslemi> Islemler { get; init; } = [];
+}
+
+/// <summary>Kayıt işlemi: sayfa <see cref="Sayfa"/>, <see cref="Parametre"/> = kayıt id ile açılır.</summary>
+public class VarlikIslemi
+{
+    public string Etiket { get; init; } = "";
+    public string? Ikon { get; init; }
+    public string Sayfa { get; init; } = "";
+    public string Parametre { get; init; } = "id";
+}
+
+/// <summary>Alan tanımı.</summary>
+public class AlanTanim
+{
+    public string Ad { get; init; } = "";
+    public string Etiket { get; init; } = "";
+    public string Tur { get; init; } = "metin";
+    public string? Tablo { get; init; }
+    public bool Zorunlu { get; init; }
+    public object? Varsayilan { get; init; }
+    public OrderedDictionary<string, string>? Secenekler { get; init; }
+    public IReadOnlyDictionary<string, string>? Renkler { get; init; }
+    public string? Formul { get; init; }
+    public string? Toplam { get; init; }
+    public bool Hesaplanan => Formul != null || Toplam != null;
+
+    /// <summary>SQL sütun türü: INTEGER, REAL ya da TEXT.</summary>
+    internal string SqlTur => SqlTuru(Tur);
+    internal static string SqlTuru(string tur) => tur switch
+    {
+        "tam" or "evet_hayir" or "baglanti" => "INTEGER",
+        "ondalik" or "para" or "yuzde" => "REAL",
+        _ => "TEXT"
+    };
+}

@@ -1,0 +1,470 @@
+// Üreticinin CY çatısının yerine geçen kod: uygulama oturumu — kayıt okuma/yazma kuralları, ayarlar, kullanıcılar, iz kaydı.
+namespace CY.Veri;
+
+using System.Collections;
+using System.Globalization;
+using CY.Arayuz;
+
+/// <summary>Uygulama oturumu: veritabanı, model, sektör davranışları ve oturumdaki kullanıcı.</summary>
+public class Uygulama : IDisposable
+{
+    private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+
+    internal Uygulama(string dosya, Tanim tanim, ArayuzSektoru sektor, Davranis davranis)
+    {
+        Db = new Db(dosya);
+        Tanim = tanim;
+        Sektor = sektor;
+        Davranis = davranis;
+        Kimlik = new Kimlik(tanim);
+        Motor = new Motor(Db);
+        Posta = new Posta(Db);
+        Sema.Kur(Db, tanim);
+    }
+
+    public Db Db { get; }
+    public Kimlik Kimlik { get; }
+    public Motor Motor { get; }
+    public Posta Posta { get; }
+    public Tanim Tanim { get; }
+    public bool TestKipi { get; set; }
+    public Davranis Davranis { get; }
+    public ArayuzSektoru Sektor { get; }
+
+    /// <summary>Bildir ile yükselir: (tür, mesaj). Tür: hata, uyari, bilgi, basari.</summary>
+    public event Action<string, string>? Bildirildi;
+    public void Bildir(string tur, string mesaj) => Bildirildi?.Invoke(tur, mesaj);
+
+    public void Dispose() => Db.Dispose();
+
+    // ---------------- oturum ----------------
+
+    /// <summary>E-posta ve parolayla oturum açar; yanlışsa false.</summary>
+    public bool GirisYap(string eposta, string sifre)
+    {
+        var k = Db.Satir("SELECT * FROM sistem_kullanici WHERE lower(eposta) = lower(?) AND aktif = 1 ORDER BY id LIMIT 1", (eposta ?? "").Trim());
+        if (k == null || !Kimlik.SifreDogrula(sifre ?? "", k.MetinVeyaNull("sifre_ozet"))) return false;
+        OturumAc(k);
+        KayitEkle("giris", "sistem_kullanici", k.Id, k.Metin("ad"));
+        return true;
+    }
+
+    internal void OturumAc(Kayit kullanici)
+    {
+        kullanici.Remove("sifre_ozet");
+        Kimlik.Kullanici = kullanici;
+    }
+
+    public void CikisYap() => Kimlik.Kullanici = null;
+
+    public long KullaniciOlustur(string adSoyad, string eposta, string sifre, string rol, string? telefon = null)
+    {
+        eposta = (eposta ?? "").Trim();
+        if (eposta.Length == 0) throw new Hata("Kullanıcının e-posta adresi girilmelidir.");
+        if (Db.DegerTam("SELECT COUNT(*) FROM sistem_kullanici WHERE lower(eposta) = lower(?)", eposta) > 0)
+            throw new Hata("Bu e-posta adresiyle kayıtlı bir kullanıcı var.");
+        return Db.EkleId("sistem_kullanici", new Kayit
+        {
+            ["ad"] = (adSoyad ?? "").Trim(),
+            ["eposta"] = eposta,
+            ["sifre_ozet"] = Kimlik.SifreOzeti(sifre ?? ""),
+            ["rol"] = rol,
+            ["telefon"] = string.IsNullOrWhiteSpace(telefon) ? null : telefon.Trim(),
+            ["aktif"] = 1L,
+            ["olusturma"] = Tr.Simdi()
+        });
+    }
+
+    public string KullaniciAdi(long? id)
+        => id is null or 0 ? "" : Db.DegerMetin("SELECT ad FROM sistem_kullanici WHERE id = ?", id.Value) ?? "";
+
+    // ---------------- ayarlar ----------------
+
+    public string? Ayar(string anahtar, string? varsayilan = null)
+        => Db.Satir("SELECT deger FROM sistem_ayar WHERE anahtar = ?", anahtar) is { } k ? k.MetinVeyaNull("deger") : varsayilan;
+
+    public T? Ayar<T>(string anahtar, T varsayilan)
+    {
+        var k = Db.Satir("SELECT deger FROM sistem_ayar WHERE anahtar = ?", anahtar);
+        return k == null || k["deger"] == null ? varsayilan : Donustur(k["deger"], varsayilan);
+    }
+
+    public void AyarYaz(string anahtar, string deger)
+        => Db.Sorgu("INSERT INTO sistem_ayar (anahtar, deger) VALUES (?, ?) ON CONFLICT(anahtar) DO UPDATE SET deger = excluded.deger", anahtar, deger);
+
+    /// <summary>Sektör ayarı: kayıtlı değer, yoksa verilen varsayılan.</summary>
+    public T SektorAyar<T>(string anahtar, T varsayilan) => Ayar(anahtar, varsayilan)!;
+    public long SektorAyarTam(string anahtar, long varsayilan) => Ayar(anahtar) is { } s && Cevir.SayisalMi(s) ? Cevir.Tam(s) : varsayilan;
+    public decimal SektorAyarOndalik(string anahtar, decimal varsayilan) => Ayar(anahtar) is { } s && Cevir.SayisalMi(s) ? Cevir.Ondalik(s) : varsayilan;
+    public string SektorAyarMetin(string anahtar, string varsayilan) => Ayar(anahtar) ?? varsayilan;
+    public bool SektorAyarBool(string anahtar, bool varsayilan) => Ayar(anahtar) is { } s && s.Trim().Length > 0 ? Cevir.Bool(s) : varsayilan;
+
+    private static T Donustur<T>(object? d, T varsayilan)
+    {
+        var t = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+        var s = Cevir.Metin(d);
+        object? x;
+        if (t == typeof(string)) x = s;
+        else if (t == typeof(long)) x = Cevir.SayisalMi(s) ? Cevir.Tam(s) : null;
+        else if (t == typeof(int)) x = Cevir.SayisalMi(s) ? (int)Cevir.Tam(s) : null;
+        else if (t == typeof(decimal)) x = Cevir.SayisalMi(s) ? Cevir.Ondalik(s) : null;
+        else if (t == typeof(double)) x = Cevir.SayisalMi(s) ? (double)Cevir.Ondalik(s) : null;
+        else if (t == typeof(bool)) x = Cevir.Bool(s);
+        else if (t == typeof(object)) x = s;
+        else x = null;
+        return x is T v ? v : varsayilan;
+    }
+
+    // ---------------- gösterim ----------------
+
+    /// <summary>Seçim alanının etiketi (çoklu seçimde virgüllü); seçenek yoksa değerin kendisi.</summary>
+    public string Goster(string varlik, string alan, object? deger)
+    {
+        var a = Tanim.Varliklar.TryGetValue(varlik, out var v) ? v.Alan(alan) : null;
+        var s = Cevir.Metin(deger);
+        if (a?.Secenekler is { } sec)
+        {
+            if (a.Tur == "coklu_secim")
+                return string.Join(", ", s.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(x => sec.TryGetValue(x, out var e) ? e : x));
+            if (sec.TryGetValue(s, out var etiket)) return etiket;
+        }
+        return s;
+    }
+
+    /// <summary>Kaydın görünen adı (modeldeki "gorunum" alanı); yoksa "#id"; id 0 ya da kayıt yoksa "".</summary>
+    public string GorunumAdi(string varlik, long id)
+    {
+        if (id == 0) return "";
+        if (varlik == "sistem_kullanici") return KullaniciAdi(id);
+        var v = Varlik(varlik);
+        if (v.GorunumAlani is { } g)
+        {
+            var k = Db.Satir("SELECT " + Db.Ad(g) + " FROM " + Db.Ad(varlik) + " WHERE id = ?", id);
+            if (k == null) return "";
+            var s = k.Metin(g);
+            return s.Length > 0 ? s : "#" + id.ToString(Inv);
+        }
+        return Db.DegerTam("SELECT COUNT(*) FROM " + Db.Ad(varlik) + " WHERE id = ?", id) > 0 ? "#" + id.ToString(Inv) : "";
+    }
+
+    /// <summary>İz kaydı (sistem_kayit).</summary>
+    public void KayitEkle(string islem, string varlik, long? id, string aciklama)
+        => Db.Ekle("sistem_kayit", new Kayit
+        {
+            ["zaman"] = Tr.Simdi(),
+            ["kullanici_id"] = Kimlik.KullaniciId,
+            ["islem"] = islem,
+            ["varlik"] = varlik,
+            ["kayit_id"] = id,
+            ["aciklama"] = aciklama
+        });
+
+    // ---------------- kayıtlar ----------------
+
+    public VarlikTanim Varlik(string ad)
+        => Tanim.Varliklar.TryGetValue(ad, out var v) ? v : throw new Hata($"Veri modelinde «{ad}» tablosu yok.");
+
+    public Kayit? Bul(string varlik, long id)
+    {
+        var v = Varlik(varlik);
+        var k = Db.Satir("SELECT * FROM " + Db.Ad(varlik) + " WHERE id = ?", id);
+        if (k != null) Duzelt(v, k);
+        return k;
+    }
+
+    public List<Kayit> Listele(string varlik, Kosul? kosul = null, string? orderBy = null, int? limit = null)
+    {
+        var v = Varlik(varlik);
+        var p = new List<object?>();
+        var sartlar = new List<string>();
+        foreach (var fn in Davranis.ListeKosullari(varlik))
+            if (fn(this) is { } ek) sartlar.AddRange(Kosullar(ek, p));
+        if (kosul != null) sartlar.AddRange(Kosullar(kosul, p));
+        var sql = "SELECT * FROM " + Db.Ad(varlik) + (sartlar.Count > 0 ? " WHERE " + string.Join(" AND ", sartlar) : "")
+            + " ORDER BY " + (string.IsNullOrWhiteSpace(orderBy) ? "id DESC" : orderBy) + (limit is > 0 ? " LIMIT " + limit.Value.ToString(Inv) : "");
+        var l = Db.Satirlar(sql, p.ToArray());
+        foreach (var k in l) Duzelt(v, k);
+        return l;
+    }
+
+    public List<Kayit> Kalemler(string varlik, long ustId)
+    {
+        var v = Varlik(varlik);
+        if (v.KalemTablosu is not { } t || v.KalemBag is not { } bag) throw new Hata($"«{varlik}» tablosunun kalemleri yok.");
+        var kv = Varlik(t);
+        var l = Db.Satirlar("SELECT * FROM " + Db.Ad(t) + " WHERE " + Db.Ad(bag) + " = ? ORDER BY id ASC", ustId);
+        foreach (var k in l) Duzelt(kv, k);
+        return l;
+    }
+
+    /// <summary>Okunan satırın değerlerini alan türlerine getirir ve sanal alanlarını doldurur.</summary>
+    private void Duzelt(VarlikTanim v, Kayit k)
+    {
+        foreach (var a in v.Alanlar.Values)
+            if (k.ContainsKey(a.Ad)) k[a.Ad] = Tipli(a, k[a.Ad]);
+        foreach (var (alan, hesap) in Davranis.SanalAlanlar(v.Ad)) k[alan] = hesap(k, this);
+    }
+
+    /// <summary>Değeri alan türünün C# karşılığına getirir: REAL → decimal, INTEGER → long, TEXT → string.</summary>
+    internal static object? Tipli(AlanTanim a, object? d)
+    {
+        if (d is null || d is DBNull) return null;
+        return a.SqlTur switch
+        {
+            "REAL" => d is string s && Tr.SayiCoz(s) == null ? s : Cevir.Ondalik(d),
+            "INTEGER" => d is decimal m && m != Math.Truncate(m) ? m : d is string s2 && !Cevir.SayisalMi(s2) ? s2 : Cevir.Tam(d),
+            _ => d is string ? d : Cevir.Metin(d)
+        };
+    }
+
+    private static readonly string[] Islecler = [">=", "<=", "!=", "<>", ">", "<", "=", "LIKE", "like"];
+
+    private static IEnumerable<string> Kosullar(Kosul kosul, List<object?> p)
+    {
+        foreach (var (anahtar, deger) in kosul)
+        {
+            var t = anahtar.Trim();
+            var islec = "=";
+            foreach (var i in Islecler)
+                if (t.EndsWith(" " + i, StringComparison.Ordinal)) { islec = i.ToUpperInvariant(); t = t[..^i.Length].Trim(); break; }
+            if (t.Length == 0 || !t.All(c => char.IsAsciiLetterOrDigit(c) || c is '_' or '.')) throw new Hata($"Geçersiz koşul alanı: {anahtar}");
+            var sutun = string.Join(".", t.Split('.').Select(Db.Ad));
+            var degil = islec is "!=" or "<>";
+            if (deger is null) { yield return sutun + (degil ? " IS NOT NULL" : " IS NULL"); continue; }
+            if (deger is IEnumerable e and not string)
+            {
+                var ogeler = e.Cast<object?>().ToList();
+                if (ogeler.Count == 0) { yield return degil ? "1 = 1" : "1 = 0"; continue; }
+                p.AddRange(ogeler);
+                yield return sutun + (degil ? " NOT IN (" : " IN (") + string.Join(", ", ogeler.Select(_ => "?")) + ")";
+                continue;
+            }
+            p.Add(deger);
+            yield return sutun + " " + islec + " ?";
+        }
+    }
+
+    /// <summary>Kaydı kuralları ile saklar ve id'sini döndürür (tek işlem içinde): birleştirme, kalemler, KaydetOnce, formüller,
+    /// denetim, numara, yazma, kalemlerin yenilenmesi, KaydetSonra.</summary>
+    public long Kaydet(string varlik, Kayit kayit, long? id = null, IEnumerable<Kayit>? kalemler = null, KaydetSecenek? kimin = null)
+    {
+        var v = Varlik(varlik);
+        kimin ??= new KaydetSecenek();
+        var sonuc = Db.Islem(() => KaydetIcinde(v, kayit, id, kalemler, kimin));
+        if (!kimin.Sessiz) KayitIslemleri.Duyur(varlik, sonuc);
+        return sonuc;
+    }
+
+    private long KaydetIcinde(VarlikTanim v, Kayit kayit, long? id, IEnumerable<Kayit>? kalemler, KaydetSecenek kimin)
+    {
+        var tablo = v.Ad;
+        Kayit? eski = null;
+        if (id is > 0)
+            eski = Bul(tablo, id.Value) ?? throw new Hata($"{v.Etiket} kaydı bulunamadı (#{id.Value.ToString(Inv)}).");
+
+        // --- birleştir: saklı satır (ya da varsayılanlar) + değişiklik ---
+        var k = eski != null ? eski.Kopya() : Varsayilanlar(v, kayit);
+        foreach (var (a, d) in kayit) if (a != "id") k[a] = d;
+        if (eski != null) k["id"] = eski.Id; else k.Remove("id");
+
+        // --- kalemler: saklı satırla birleştir, formüller, üst toplamlar ---
+        List<Kayit>? liste = null;
+        VarlikTanim? kv = null;
+        Dictionary<long, Kayit>? mevcutKalemler = null;
+        if (kalemler != null && v.KalemTablosu is { } kt && v.KalemBag is { } bag)
+        {
+            kv = Varlik(kt);
+            liste = kalemler as List<Kayit> ?? kalemler.ToList();
+            mevcutKalemler = new();
+            if (eski != null)
+                foreach (var s in Db.Satirlar("SELECT * FROM " + Db.Ad(kt) + " WHERE " + Db.Ad(bag) + " = ?", eski.Id))
+                {
+                    foreach (var a in kv.Alanlar.Values) if (s.ContainsKey(a.Ad)) s[a.Ad] = Tipli(a, s[a.Ad]);
+                    mevcutKalemler[s.Id] = s;
+                }
+            foreach (var s in liste)
+            {
+                if (!s.Bos("id") && mevcutKalemler.TryGetValue(s.Tam("id"), out var m))
+                {
+                    foreach (var (a, d) in m) if (!s.ContainsKey(a)) s[a] = d;
+                }
+                else
+                {
+                    s.Remove("id");
+                    foreach (var (a, d) in Varsayilanlar(kv, s)) if (!s.ContainsKey(a)) s[a] = d;
+                }
+                if (eski != null) s[bag] = eski.Id;
+            }
+            KalemHesapla(v, kv, k, liste);
+        }
+
+        // --- KaydetOnce kuralları ---
+        foreach (var fn in Davranis.OnceKurallari(tablo)) k = fn(k, eski, this, liste) ?? k;
+        if (liste != null && kv != null) KalemHesapla(v, kv, k, liste);
+
+        Motor.FormulHesapla(v, k);
+
+        // --- numara ---
+        if (eski == null && v.NumaraAlani is { } na && Cevir.NullVeyaBos(k[na]))
+            k[na] = YeniNumara(v, na);
+
+        // --- denetim ---
+        if (kimin.Denetim)
+        {
+            var hatalar = new Dictionary<string, string>(StringComparer.Ordinal);
+            Denetle(v, k, hatalar, "");
+            if (liste != null && kv != null)
+                for (var i = 0; i < liste.Count; i++) Denetle(kv, liste[i], hatalar, (i + 1).ToString(Inv) + ". satır: ");
+            if (hatalar.Count > 0) throw new DogrulamaHatasi(hatalar);
+        }
+
+        // --- yaz ---
+        var simdi = Tr.Simdi();
+        long yeniId;
+        if (eski == null)
+        {
+            if (Cevir.NullVeyaBos(k["olusturma"])) k["olusturma"] = simdi;
+            if (Cevir.Bos(k["olusturan_id"])) k["olusturan_id"] = Kimlik.KullaniciId;
+            k["guncelleme"] = simdi;
+            yeniId = Db.EkleId(tablo, SutunlarIle(v, k, null));
+        }
+        else
+        {
+            yeniId = eski.Id;
+            var degisen = SutunlarIle(v, k, eski);
+            if (degisen.Count > 0)
+            {
+                degisen["guncelleme"] = simdi;
+                Db.Guncelle(tablo, degisen, yeniId);
+            }
+        }
+
+        // --- kalemleri yenile ---
+        if (liste != null && kv != null && mevcutKalemler != null)
+        {
+            var bagAdi = v.KalemBag!;
+            var kalanlar = new HashSet<long>();
+            foreach (var s in liste)
+            {
+                s[bagAdi] = yeniId;
+                if (!s.Bos("id") && mevcutKalemler.TryGetValue(s.Tam("id"), out var m))
+                {
+                    kalanlar.Add(m.Id);
+                    var degisen = SutunlarIle(kv, s, m);
+                    if (degisen.Count > 0) { degisen["guncelleme"] = simdi; Db.Guncelle(kv.Ad, degisen, m.Id); }
+                }
+                else
+                {
+                    if (Cevir.NullVeyaBos(s["olusturma"])) s["olusturma"] = simdi;
+                    if (Cevir.Bos(s["olusturan_id"])) s["olusturan_id"] = Kimlik.KullaniciId;
+                    s["guncelleme"] = simdi;
+                    s["id"] = Db.EkleId(kv.Ad, SutunlarIle(kv, s, null));
+                }
+            }
+            foreach (var eskiKalem in mevcutKalemler.Keys.Where(x => !kalanlar.Contains(x)))
+                Db.Sorgu("DELETE FROM " + Db.Ad(kv.Ad) + " WHERE id = ?", eskiKalem);
+        }
+
+        // --- KaydetSonra kuralları ---
+        var sonra = Davranis.SonraKurallari(tablo);
+        if (sonra.Count > 0)
+        {
+            var saklanan = Bul(tablo, yeniId)!;
+            foreach (var fn in sonra) fn(saklanan, eski, this, liste);
+        }
+        if (!kimin.Sessiz) KayitEkle(eski == null ? "ekle" : "guncelle", tablo, yeniId, GorunumAdi(tablo, yeniId));
+        return yeniId;
+    }
+
+    /// <summary>Kalemlerin formülleri ve üst kaydın "toplam" alanları (kalem sütunlarının toplamı).</summary>
+    private void KalemHesapla(VarlikTanim v, VarlikTanim kv, Kayit ust, List<Kayit> liste)
+    {
+        foreach (var s in liste) Motor.FormulHesapla(kv, s);
+        foreach (var a in v.Alanlar.Values)
+            if (a.Toplam is { } sutun)
+            {
+                decimal t = 0;
+                foreach (var s in liste) t += s.Ondalik(sutun);
+                ust[a.Ad] = a.SqlTur == "INTEGER" ? Cevir.Tam(t) : t;
+            }
+    }
+
+    /// <summary>Yeni kayıt için model varsayılanları ve Varsayilan kuralları (çağıranın vermediği alanlar).</summary>
+    private Kayit Varsayilanlar(VarlikTanim v, Kayit verilen)
+    {
+        var k = new Kayit();
+        foreach (var a in v.Alanlar.Values)
+            if (a.Varsayilan != null && !verilen.ContainsKey(a.Ad)) k[a.Ad] = Tipli(a, a.Varsayilan);
+        foreach (var (alan, fn) in Davranis.VarsayilanKurallari(v.Ad))
+            if (!verilen.ContainsKey(alan))
+            {
+                var d = fn(this);
+                k[alan] = v.Alan(alan) is { } a ? Tipli(a, d) : d;
+            }
+        return k;
+    }
+
+    private static void Denetle(VarlikTanim v, Kayit k, Dictionary<string, string> hatalar, string onek)
+    {
+        foreach (var a in v.Alanlar.Values)
+        {
+            var d = k[a.Ad];
+            if (a.Zorunlu && (Cevir.NullVeyaBos(d) || (a.Tur == "baglanti" && Cevir.Tam(d) == 0)))
+                hatalar.TryAdd(onek + a.Ad, onek + $"«{a.Etiket}» girilmelidir.");
+            else if (a.Secenekler is { } sec && !Cevir.NullVeyaBos(d))
+            {
+                var kodlar = a.Tur == "coklu_secim"
+                    ? Cevir.Metin(d).Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+                    : [Cevir.Metin(d)];
+                foreach (var kod in kodlar)
+                    if (!sec.ContainsKey(kod)) { hatalar.TryAdd(onek + a.Ad, onek + $"«{a.Etiket}» için geçersiz seçim: {kod}."); break; }
+            }
+        }
+    }
+
+    /// <summary>Yazılacak sütunlar: modeldeki alanlar + çatının sütunları; eski verilirse yalnız değişenler.</summary>
+    private static Kayit SutunlarIle(VarlikTanim v, Kayit k, Kayit? eski)
+    {
+        var y = new Kayit();
+        foreach (var (ad, d) in k)
+        {
+            var a = v.Alan(ad);
+            if (a == null && ad is not ("olusturma" or "guncelleme" or "olusturan_id")) continue;
+            if (eski != null && !Farkli(eski[ad], d)) continue;
+            y[ad] = d;
+        }
+        return y;
+    }
+
+    private static bool Farkli(object? a, object? b)
+    {
+        if (a is null || b is null) return !(a is null && b is null);
+        if (Cevir.SayisalMi(a) && Cevir.SayisalMi(b) && a is not string && b is not string) return Cevir.Ondalik(a) != Cevir.Ondalik(b);
+        return Cevir.Metin(a) != Cevir.Metin(b);
+    }
+
+    private string YeniNumara(VarlikTanim v, string alan)
+    {
+        var onek = (v.NumaraOneki ?? "") + (string.IsNullOrEmpty(v.NumaraOneki) ? "" : "-");
+        var son = Db.DegerTam("SELECT MAX(CAST(substr(" + Db.Ad(alan) + ", ?) AS INTEGER)) FROM " + Db.Ad(v.Ad) + " WHERE " + Db.Ad(alan) + " LIKE ?",
+            onek.Length + 1, onek + "%");
+        return onek + (son + 1).ToString("000000", Inv);
+    }
+
+    /// <summary>Kaydı siler: SilOnce kuralları, kalemleri ve kendisi, SilSonra kuralları (tek işlem).</summary>
+    public void Sil(string varlik, long id)
+    {
+        var v = Varlik(varlik);
+        Db.Islem(() =>
+        {
+            var k = Bul(varlik, id) ?? throw new Hata($"{v.Etiket} kaydı bulunamadı.");
+            foreach (var fn in Davranis.SilOnceKurallari(varlik)) fn(k, this);
+            if (v.KalemTablosu is { } kt && v.KalemBag is { } bag)
+                Db.Sorgu("DELETE FROM " + Db.Ad(kt) + " WHERE " + Db.Ad(bag) + " = ?", id);
+            Db.Sorgu("DELETE FROM " + Db.Ad(varlik) + " WHERE id = ?", id);
+            foreach (var fn in Davranis.SilSonraKurallari(varlik)) fn(k, this);
+            KayitEkle("sil", varlik, id, k.MetinVeyaNull(v.GorunumAlani ?? "id") ?? "");
+        });
+        KayitIslemleri.Duyur(varlik, id);
+    }
+}
