@@ -1451,7 +1451,7 @@ public static class Mp
         var yeni = p["pin_yeni"];
         if (!Cevir.NullVeyaBos(yeni))
         {
-            var pin = Cevir.Tam(yeni).ToString(Inv);
+            var pin = Cevir.Metin(yeni).Trim();
             if (!pin.All(char.IsAsciiDigit) || pin.Length < 4 || pin.Length > 6) throw new Hata("PIN 4–6 haneli bir sayı olmalı.");
             foreach (var diger in app.Db.Satirlar("SELECT id, ad_soyad, pin_ozet FROM personel WHERE pin_ozet IS NOT NULL AND id <> ?", eski?.Id ?? 0L))
                 if (Kimlik.SifreDogrula(pin, diger.MetinVeyaNull("pin_ozet"))) throw new Hata("Bu PIN başka bir personelde kullanılıyor; farklı bir PIN seçin.");
