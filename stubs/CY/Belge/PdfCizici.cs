@@ -86,15 +86,17 @@ internal sealed class PdfCizici
         }
     }
 
-    /// Dilimin kendisi ve "birlikte" ise ardından gelen dilim için gereken yükseklik.
+    /// Dilimin kendisi ve "birlikte" ise ardından gelen dilimler (başlık → tablo başlığı → ilk satır) için gereken yükseklik.
     static double Gerek(List<Dilim> dilimler, int i)
     {
         var gerek = dilimler[i].Yukseklik;
-        if (dilimler[i].Birlikte)
+        while (dilimler[i].Birlikte)
         {
             var j = i + 1;
-            while (j < dilimler.Count && dilimler[j].Bosluk) j++;
-            if (j < dilimler.Count) gerek += dilimler[j].Sol is null ? dilimler[j].Yukseklik : 0;
+            while (j < dilimler.Count && dilimler[j].Bosluk) gerek += dilimler[j++].Yukseklik;
+            if (j >= dilimler.Count || dilimler[j].Sol is not null) break;
+            gerek += dilimler[j].Yukseklik;
+            i = j;
         }
         return gerek;
     }
@@ -511,7 +513,9 @@ internal sealed class PdfCizici
         var font = yazi.Sec(kalin);
         var ek = (satir.Parcalar.Count > 0 && bosluk ? " " : "") + sozcuk;
         var en = olcu.MeasureString(ek, font).Width;
-        if (satir.Parcalar.Count > 0 && satir.Genislik + en > genislik)
+        // "₺", "%" gibi tek işaretler önceki sözcükten ayrılmaz.
+        var isaret = sozcuk.Length == 1 && !char.IsLetterOrDigit(sozcuk[0]);
+        if (satir.Parcalar.Count > 0 && satir.Genislik + en > genislik && !isaret)
         {
             satir = new Satir();
             satirlar.Add(satir);
