@@ -45,7 +45,9 @@ internal sealed class PdfCizici
         belge.Info.Author = b.Firma;
         belge.Info.Creator = "CY Belge";
         YeniSayfa();
-        Yerlestir(Diz(b.Parcalar, IcGenislik));
+        var dilimler = Diz(b.Parcalar, IcGenislik);
+        olcu.Dispose();
+        Yerlestir(dilimler);
         gfx!.Dispose();
         AltBilgiler(b);
         using var akis = new MemoryStream();
@@ -89,7 +91,7 @@ internal sealed class PdfCizici
     /// Dilimin kendisi ve "birlikte" ise ardından gelen dilimler (başlık → tablo başlığı → ilk satır) için gereken yükseklik.
     static double Gerek(List<Dilim> dilimler, int i)
     {
-        var gerek = dilimler[i].Yukseklik;
+        var gerek = dilimler[i].Grup <= Alt - Ust ? Math.Max(dilimler[i].Yukseklik, dilimler[i].Grup) : dilimler[i].Yukseklik;
         while (dilimler[i].Birlikte)
         {
             var j = i + 1;
@@ -187,13 +189,13 @@ internal sealed class PdfCizici
         TanimParca t => TanimSatirlari(t, g),
         TabloParca t => TabloSatirlari(t, g),
         IkiSutunParca i => [new Dilim { Sol = Diz(i.Sol, (g - SutunAraligi) / 2), Sag = Diz(i.Sag, (g - SutunAraligi) / 2) }],
-        KutuParca k => [Kutu(k, g)],
-        SatirlarParca s => [BlokDilimi(s.Satirlar.Select(m => Sar(m, g, govde)).ToList())],
+        KutuParca k => Kutu(k, g),
+        SatirlarParca s => s.Satirlar.SelectMany(m => Satirlar(Sar(m, g, govde))),
         KutularParca k => [Kutular(k, g)],
         ToplamlarParca t => [Toplamlar(t, g)],
         NotParca n => NotSatirlari(n.Metin, g),
-        ParagrafParca p => Satirlar(Sar(p.Metin, g, govde), govde),
-        UzunMetinParca u => [BolumBasligi(u.Baslik, g), .. Satirlar(Sar(u.Metin, g, govde), govde)],
+        ParagrafParca p => Satirlar(Sar(p.Metin, g, govde)),
+        UzunMetinParca u => [BolumBasligi(u.Baslik, g), .. Satirlar(Sar(u.Metin, g, govde))],
         ImzalarParca i => [Imzalar(i, g)],
         _ => [],
     };
@@ -355,10 +357,54 @@ internal sealed class PdfCizici
         });
     }
 
-    Dilim Kutu(KutuParca k, double g)
+    /// Tek kutu: başlık şeridi, içerik dilimleri ve alt kenar; sayfaya sığıyorsa bölünmez, sığmıyorsa satır arasından bölünür.
+    IEnumerable<Dilim> Kutu(KutuParca k, double g)
     {
-        var (h, ciz) = KutuCizimi(k, g);
-        return new Dilim { Yukseklik = h, Ciz = (gfx, x, y) => ciz(gfx, x, y, h) };
+        const double ic = 6;
+        var baslikBlok = Sar("**" + k.Baslik + "**", g - 2 * ic, govde, Vurgu);
+        var serit = baslikBlok.Yukseklik + 6;
+        var icerik = Diz(k.Icerik, g - 2 * ic);
+        var kenar = new XPen(Cizgi, 0.7);
+        void Yanlar(XGraphics gfx, double x, double y, double h)
+        {
+            gfx.DrawLine(kenar, x, y, x, y + h);
+            gfx.DrawLine(kenar, x + g, y, x + g, y + h);
+        }
+
+        yield return new Dilim
+        {
+            Yukseklik = serit + ic,
+            Grup = serit + ic + icerik.Sum(d => d.Yukseklik) + ic - 2,
+            Ciz = (gfx, x, y) =>
+            {
+                gfx.DrawRectangle(new XSolidBrush(Zemin), x, y, g, serit);
+                gfx.DrawLine(kenar, x, y, x + g, y);
+                Yanlar(gfx, x, y, serit + ic);
+                baslikBlok.Ciz(gfx, x + ic, y + 3);
+            },
+        };
+        foreach (var d in icerik)
+        {
+            yield return new Dilim
+            {
+                Yukseklik = d.Yukseklik,
+                Birlikte = d.Birlikte,
+                Ciz = (gfx, x, y) =>
+                {
+                    Yanlar(gfx, x, y, d.Yukseklik);
+                    d.Ciz?.Invoke(gfx, x + ic, y);
+                },
+            };
+        }
+        yield return new Dilim
+        {
+            Yukseklik = ic - 2,
+            Ciz = (gfx, x, y) =>
+            {
+                Yanlar(gfx, x, y, ic - 2);
+                gfx.DrawLine(kenar, x, y + ic - 2, x + g, y + ic - 2);
+            },
+        };
     }
 
     Dilim Kutular(KutularParca k, double g)
@@ -420,6 +466,7 @@ internal sealed class PdfCizici
             yield return new Dilim
             {
                 Yukseklik = ust + tek.Yukseklik + alt,
+                Grup = i == 0 ? blok.Yukseklik + 2 * (ic - 1) : 0,
                 Ciz = (gfx, x, y) =>
                 {
                     gfx.DrawRectangle(new XSolidBrush(NotZemini), x, y, g, ust + tek.Yukseklik + alt);
@@ -430,7 +477,7 @@ internal sealed class PdfCizici
         }
     }
 
-    static IEnumerable<Dilim> Satirlar(Blok blok, Yazi yazi)
+    static IEnumerable<Dilim> Satirlar(Blok blok)
     {
         for (var i = 0; i < blok.Satirlar.Count; i++)
         {
@@ -462,12 +509,6 @@ internal sealed class PdfCizici
             },
         };
     }
-
-    static Dilim BlokDilimi(List<Blok> bloklar) => new()
-    {
-        Yukseklik = bloklar.Sum(b => b.Yukseklik),
-        Ciz = (gfx, x, y) => BloklariCiz(gfx, bloklar, x, y),
-    };
 
     static void BloklariCiz(XGraphics gfx, List<Blok> bloklar, double x, double y)
     {
@@ -598,6 +639,8 @@ internal sealed class PdfCizici
         public Action<XGraphics, double, double>? Ciz { get; init; }
         /// Parçalar arası boşluk: sayfa (ya da sütun) başında atlanır.
         public bool Bosluk { get; init; }
+        /// Bu dilimle başlayan ve sayfaya sığıyorsa bölünmeyecek grubun (kutu, not) toplam yüksekliği.
+        public double Grup { get; init; }
         /// Sonraki dilimle aynı sayfada kalmalı (başlıklar).
         public bool Birlikte { get; init; }
         /// Yeni sayfanın başına gelirse önce çizilecek dilim (tablo başlığı).
