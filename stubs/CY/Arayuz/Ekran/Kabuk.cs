@@ -80,7 +80,9 @@ internal static class Kabuk
                         mevcut = Baslat.Ac(sektor, dosya, DemoYonetici, DemoEposta, DemoSifre);
                         (onEposta, onSifre) = (DemoEposta, DemoSifre);
                     }
-                    Baslat.DemoYukle(mevcut);
+                    Mouse.OverrideCursor = Cursors.Wait;
+                    try { Baslat.DemoYukle(mevcut); }
+                    finally { Mouse.OverrideCursor = null; }
                     if (string.IsNullOrWhiteSpace(mevcut.Ayar("firma_adi"))) mevcut.AyarYaz("firma_adi", sektor.DemoFirmaAdi);
                 }
                 else
@@ -323,7 +325,7 @@ internal sealed class AnaPencere : Window
         Closed += (_, _) => KayitIslemleri.Duyuruldu -= DuyuruGeldi;
         PreviewKeyDown += (_, e) =>
         {
-            if (e.Key == Key.Left && Keyboard.Modifiers == ModifierKeys.Alt) { Geri(); e.Handled = true; }
+            if ((e.Key == Key.System ? e.SystemKey : e.Key) == Key.Left && Keyboard.Modifiers == ModifierKeys.Alt) { Geri(); e.Handled = true; }
         };
         Loaded += (_, _) => PanoAc();
     }

@@ -188,7 +188,7 @@ public class Simge : FrameworkElement
     public static readonly DependencyProperty ForegroundProperty = TextElement.ForegroundProperty.AddOwner(typeof(Simge),
         new FrameworkPropertyMetadata(SystemColors.ControlTextBrush, FrameworkPropertyMetadataOptions.Inherits | FrameworkPropertyMetadataOptions.AffectsRender));
 
-    static readonly FontFamily Yazitipi = new("Segoe MDL2 Assets, Segoe UI Symbol, Segoe UI");
+    static readonly FontFamily Yazitipi = new("Segoe MDL2 Assets, Segoe UI Symbol, Segoe UI Emoji, Segoe UI");
 
     string ad = "";
     double boyut = 14;

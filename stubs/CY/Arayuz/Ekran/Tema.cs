@@ -102,15 +102,11 @@ internal static class Tema
         r["Buton.tehlike"] = ButonStili(Firca("#DC2626"), beyaz, Firca("#DC2626"), Firca("#B91C1C"), normal);
         r["Buton.baglanti"] = ButonStili(seffaf, vurgu, seffaf, seffaf, new Thickness(0), minYukseklik: 0, baglanti: true);
         r["Buton.simge"] = ButonStili(seffaf, soluk, seffaf, baslik, new Thickness(6), minYukseklik: 0);
-        var nav = ButonStili(seffaf, metin, seffaf, baslik, new Thickness(12, 7, 12, 7));
-        nav.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch));
-        nav.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Left));
-        nav.Setters.Add(new Setter(Control.FontWeightProperty, FontWeights.Normal));
-        r["Buton.nav"] = nav;
+        r["Buton.nav"] = ButonStili(seffaf, metin, seffaf, baslik, new Thickness(12, 7, 12, 7), nav: true);
     }
 
     /// <summary>Köşesi yuvarlatılmış düğme şablonu; üzerine gelince zemin değişir, basılınca ve kapalıyken soluklaşır.</summary>
-    static Style ButonStili(Brush zemin, Brush yazi, Brush kenar, Brush uzerinde, Thickness dolgu, double minYukseklik = 32, bool baglanti = false)
+    static Style ButonStili(Brush zemin, Brush yazi, Brush kenar, Brush uzerinde, Thickness dolgu, double minYukseklik = 32, bool baglanti = false, bool nav = false)
     {
         var kutu = new FrameworkElementFactory(typeof(Border), "kutu");
         kutu.SetValue(Border.CornerRadiusProperty, new CornerRadius(8));
@@ -136,11 +132,11 @@ internal static class Tema
         s.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(baglanti ? 0 : 1)));
         s.Setters.Add(new Setter(Control.PaddingProperty, dolgu));
         s.Setters.Add(new Setter(Control.FontSizeProperty, 13.0));
-        s.Setters.Add(new Setter(Control.FontWeightProperty, baglanti ? FontWeights.Normal : FontWeights.SemiBold));
+        s.Setters.Add(new Setter(Control.FontWeightProperty, baglanti || nav ? FontWeights.Normal : FontWeights.SemiBold));
         s.Setters.Add(new Setter(FrameworkElement.MinHeightProperty, minYukseklik));
         s.Setters.Add(new Setter(FrameworkElement.CursorProperty, Cursors.Hand));
-        s.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Left));
-        s.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Center));
+        s.Setters.Add(new Setter(FrameworkElement.HorizontalAlignmentProperty, nav ? HorizontalAlignment.Stretch : HorizontalAlignment.Left));
+        s.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, nav ? HorizontalAlignment.Left : HorizontalAlignment.Center));
         s.Setters.Add(new Setter(Control.VerticalContentAlignmentProperty, VerticalAlignment.Center));
         s.Setters.Add(new Setter(FrameworkElement.FocusVisualStyleProperty, null));
         s.Triggers.Add(new Trigger { Property = UIElement.IsMouseOverProperty, Value = true, Setters = { new Setter(Control.BackgroundProperty, uzerinde) } });
