@@ -22,7 +22,7 @@ public class Db : IDisposable
         Dosya = dosya;
         baglanti = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = dosya, Mode = SqliteOpenMode.ReadWriteCreate, Pooling = false }.ToString());
         baglanti.Open();
-        Calistir("PRAGMA journal_mode = WAL");
+        // Günlük kipi DELETE (varsayılan): işlem bitince her şey ana dosyadadır; açık uygulamanın dosyası kopyalanabilir.
         Calistir("PRAGMA synchronous = NORMAL");
         Calistir("PRAGMA foreign_keys = OFF");
     }
