@@ -6,9 +6,13 @@ public static class Demo
 {
     private static readonly Random r = new(20240601);
 
-    public static int Sayi(int min, int max) => min >= max ? min : r.Next(min, max + 1);
-    public static T Sec<T>(IReadOnlyList<T> liste) => liste[r.Next(liste.Count)];
-    public static bool Olasilik(int yuzde) => r.Next(100) < yuzde;
+    /// <summary>min ile max arası (ikisi dahil).</summary>
+    public static int Sayi(int min, int max) => min >= max ? min : Rastgele(min, max + 1);
+    public static T Sec<T>(IReadOnlyList<T> liste) => liste[Rastgele(0, liste.Count)];
+    /// <summary>Yüzde yuzde olasılıkla true.</summary>
+    public static bool Olasilik(int yuzde) => Rastgele(0, 100) < yuzde;
+
+    private static int Rastgele(int min, int ustSinir) { lock (r) return r.Next(min, ustSinir); }
 
     public static string Telefon() => "05" + Sec<string>(["30", "32", "33", "35", "36", "42", "43", "44", "05", "06", "52", "53", "54"])
         + Rakamlar(7, ilkSifirOlmaz: true);
@@ -33,8 +37,8 @@ public static class Demo
     public static string Tckn()
     {
         var d = new int[11];
-        d[0] = r.Next(1, 10);
-        for (var i = 1; i < 9; i++) d[i] = r.Next(10);
+        d[0] = Rastgele(1, 10);
+        for (var i = 1; i < 9; i++) d[i] = Rastgele(0, 10);
         var tek = d[0] + d[2] + d[4] + d[6] + d[8];
         var cift = d[1] + d[3] + d[5] + d[7];
         d[9] = ((tek * 7 - cift) % 10 + 10) % 10;
@@ -55,7 +59,7 @@ public static class Demo
     private static string Rakamlar(int n, bool ilkSifirOlmaz)
     {
         var c = new char[n];
-        for (var i = 0; i < n; i++) c[i] = (char)('0' + (i == 0 && ilkSifirOlmaz ? r.Next(1, 10) : r.Next(10)));
+        for (var i = 0; i < n; i++) c[i] = (char)('0' + (i == 0 && ilkSifirOlmaz ? Rastgele(1, 10) : Rastgele(0, 10)));
         return new string(c);
     }
 }

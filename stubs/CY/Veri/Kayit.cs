@@ -16,7 +16,7 @@ public class Kayit : IEnumerable<KeyValuePair<string, object?>>
     public int Count => d.Count;
     public IEnumerable<string> Keys => d.Keys;
     public bool ContainsKey(string alan) => d.ContainsKey(alan);
-    public bool Remove(string alan) => d.Remove(alan);
+    internal bool Remove(string alan) => d.Remove(alan);
     public IEnumerator<KeyValuePair<string, object?>> GetEnumerator() => d.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
@@ -39,7 +39,7 @@ public class Kayit : IEnumerable<KeyValuePair<string, object?>>
         foreach (var (a, v) in diger) k[a] = v;
         return k;
     }
-    public Kayit Kopya()
+    internal Kayit Kopya()
     {
         var k = new Kayit();
         foreach (var (a, v) in d) k[a] = v;

@@ -1,7 +1,6 @@
 // Üreticinin CY çatısının yerine geçen kod: sayfa bağlamı ve zengin sayfa sonucu.
 namespace CY.Arayuz;
 
-using System.Globalization;
 using CY.Veri;
 
 /// <summary>Her sayfaya / rapora verilen bağlam: sayfa adı ve metin parametreleri.</summary>
@@ -38,24 +37,6 @@ public class SayfaBaglami
 
     public long Tam(string ad) => Cevir.Tam(Al(ad));
     public void Yenile() => Yenileyici?.Invoke();
-
-    /// <summary>Anonim nesne ya da sözlükten sayfa parametreleri (değişmez kültürle metne çevrilir).</summary>
-    public static Dictionary<string, string> Parametrele(object? p)
-    {
-        var d = new Dictionary<string, string>(StringComparer.Ordinal);
-        switch (p)
-        {
-            case null: break;
-            case IEnumerable<KeyValuePair<string, string>> s: foreach (var (k, v) in s) d[k] = v; break;
-            case IEnumerable<KeyValuePair<string, object?>> s3: foreach (var (k, v) in s3) if (v != null) d[k] = Cevir.Metin(v); break;
-            default:
-                foreach (var pr in p.GetType().GetProperties())
-                    if (pr.GetIndexParameters().Length == 0 && pr.GetValue(p) is { } v)
-                        d[pr.Name] = v is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : v.ToString() ?? "";
-                break;
-        }
-        return d;
-    }
 }
 
 /// <summary>Sayfanın zengin sonucu: içerik, başlık, alt başlık ve üst çubuk eylemleri.</summary>
