@@ -298,8 +298,10 @@ public class Uygulama : IDisposable
             KalemHesapla(v, kv, k, liste);
         }
 
-        // --- KaydetOnce kuralları ---
-        foreach (var fn in Davranis.OnceKurallari(tablo)) k = fn(k, eski, this, liste) ?? k;
+        // --- KaydetOnce kuralları (formüller önce güncellenir ki kurallar güncel değerleri görsün) ---
+        var onceKurallari = Davranis.OnceKurallari(tablo);
+        if (onceKurallari.Count > 0) Motor.FormulHesapla(v, k);
+        foreach (var fn in onceKurallari) k = fn(k, eski, this, liste) ?? k;
         if (liste != null && kv != null) KalemHesapla(v, kv, k, liste);
 
         Motor.FormulHesapla(v, k);
