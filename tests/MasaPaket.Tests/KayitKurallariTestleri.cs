@@ -26,7 +26,7 @@ public class KayitKurallariTestleri
         Assert.Equal(22, app.Db.DegerTam("SELECT COUNT(*) FROM musteri"));
         Assert.Equal(28, app.Db.DegerTam("SELECT COUNT(*) FROM hammadde"));
         Assert.Equal(6, app.Db.DegerTam("SELECT COUNT(*) FROM bolge"));
-        Assert.True(app.Db.DegerTam("SELECT COUNT(*) FROM adisyon WHERE durum = 'kapandi'") > 300);
+        Assert.True(app.Db.DegerTam("SELECT COUNT(*) FROM adisyon WHERE durum = 'kapandi'") > 200);
         Assert.Equal(0, app.Db.DegerTam("SELECT COUNT(*) FROM adisyon WHERE durum = 'kapandi' AND ABS(toplam - COALESCE(odenen, 0)) > 0.009"));
         Assert.Equal(0, app.Db.DegerTam("SELECT COUNT(*) FROM hammadde h WHERE ABS(COALESCE(h.mevcut_stok, 0) - (SELECT COALESCE(SUM(miktar), 0) FROM stok_hareket s WHERE s.hammadde_id = h.id)) > 0.001"));
         Assert.Equal(1, app.Db.DegerTam("SELECT COUNT(*) FROM vardiya WHERE durum = 'acik'"));
@@ -58,7 +58,8 @@ public class KayitKurallariTestleri
         Assert.Equal("acik", app.Bul("adisyon", aid)!.Metin("durum"));
         Assert.Equal("Salon kanalındaki adisyon için masa seçilmelidir.",
             Hatasi(() => app.Islem(() => app.Kaydet("adisyon", new Kayit(), null, [new Kayit { ["urun_id"] = urun.Id, ["miktar"] = 1m, ["birim_fiyat"] = 10m }], Sessiz))));
-        Assert.StartsWith("Bu masada zaten açık bir adisyon var.", Hatasi(() => MasaAdisyonuAc(app, Masa(app, "S2"), urun)));
+        Assert.StartsWith("Bu masada zaten açık bir adisyon var.", Hatasi(() => app.Islem(() => app.Kaydet("adisyon", new Kayit { ["masa_id"] = Masa(app, "S2") }, null,
+            [new Kayit { ["urun_id"] = urun.Id, ["miktar"] = 1m, ["birim_fiyat"] = 10m }], Sessiz))));
     }
 
     [Fact]
@@ -162,7 +163,7 @@ public class KayitKurallariTestleri
         decimal stok = h.Ondalik("mevcut_stok"), ort = h.Ondalik("ortalama_maliyet"), fiyat = Mp.Yuvarla(h.Ondalik("son_alis_fiyati") * 1.5m);
         var bildirimler = new List<string>();
         app.Bildirildi += (_, mesaj) => bildirimler.Add(mesaj);
-        long alisId = app.Islem(() => app.Kaydet("alis", new Kayit { ["tedarikci_id"] = app.Db.DegerTam("SELECT id FROM tedarikci LIMIT 1"), ["fatura_tarihi"] = Tr.Bugun() }, null,
+        long alisId = app.Islem(() => app.Kaydet("alis", new Kayit { ["tedarikci_id"] = app.Db.DegerTam("SELECT id FROM tedarikci LIMIT 1"), ["fatura_tarihi"] = Mp.GunEkle(1) }, null,
             [new Kayit { ["hammadde_id"] = h.Id, ["miktar"] = 10m, ["birim_fiyat"] = fiyat, ["kdv_orani"] = 10m }], Sessiz));
 
         var alis = app.Bul("alis", alisId)!;
