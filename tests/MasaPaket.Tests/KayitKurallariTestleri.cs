@@ -199,17 +199,16 @@ public class KayitKurallariTestleri
         var app = Ortam.Demo();
         Assert.StartsWith("Fiyat Etiketi Yönetmeliği gereği",
             Hatasi(() => app.Islem(() => app.Kaydet("urun", new Kayit { ["ad"] = "Servis ücreti", ["satis_fiyati"] = 10m }, null, null, Sessiz))));
-        var h = app.Db.Satir("SELECT * FROM hammadde WHERE ortalama_maliyet > 0 ORDER BY id LIMIT 1")!;
+        long hid = app.Islem(() => app.Kaydet("hammadde", new Kayit { ["ad"] = "Deneme kıyma", ["birim"] = "kg", ["ortalama_maliyet"] = 40m }, null, null, Sessiz));
         long uid = app.Islem(() => app.Kaydet("urun", new Kayit { ["ad"] = "Deneme pide", ["kategori_id"] = app.Db.DegerTam("SELECT id FROM kategori LIMIT 1"), ["satis_fiyati"] = 200m, ["kdv_orani"] = 10m, ["verim_porsiyon"] = 2m }, null,
-            [new Kayit { ["hammadde_id"] = h.Id, ["miktar"] = 1m, ["fire_orani"] = 10m }], Sessiz));
+            [new Kayit { ["hammadde_id"] = hid, ["miktar"] = 1m, ["fire_orani"] = 10m }], Sessiz));
         var u = app.Bul("urun", uid)!;
-        decimal recete = Mp.Yuvarla(1.1m * Mp.Yuvarla(h.Ondalik("ortalama_maliyet")));
         Assert.Equal(200m, u.Ondalik("paket_fiyati"));
         Assert.Equal(30m, u.Ondalik("hedef_maliyet_orani"));
         Assert.False(u.Bos("fiyat_degisim_tarihi"));
-        Assert.Equal(recete, u.Ondalik("recete_toplam"));
-        Assert.Equal(Mp.Yuvarla(recete / 2m), u.Ondalik("recete_maliyet"));
-        Assert.Equal(Mp.Yuvarla(Mp.Yuvarla(recete / 2m) * 1.1m / 200m * 100m), Mp.Yuvarla(u.Ondalik("maliyet_orani")));
+        Assert.Equal(44m, u.Ondalik("recete_toplam"));
+        Assert.Equal(22m, u.Ondalik("recete_maliyet"));
+        Assert.Equal(12.1m, u.Ondalik("maliyet_orani"));
         Assert.Equal(Mp.OnerilenFiyat(app, u.Ondalik("recete_maliyet"), 30m, 10m), u.Ondalik("onerilen_fiyat"));
     }
 
