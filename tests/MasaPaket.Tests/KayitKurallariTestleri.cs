@@ -171,7 +171,8 @@ public class KayitKurallariTestleri
         Assert.Equal("odenmedi", alis.Metin("odeme_durumu"));
         var sonra = app.Bul("hammadde", h.Id)!;
         Assert.Equal(Mp.Yuvarla(stok + 10m, 3), sonra.Ondalik("mevcut_stok"));
-        Assert.Equal(Mp.Yuvarla((stok * ort + 10m * fiyat) / (stok + 10m)), sonra.Ondalik("ortalama_maliyet"));
+        // Saklanan ortalama kuruşa yuvarlıdır; kural hareketleri yuvarlamadan yeniden oynatır: fark en çok bir kuruş.
+        Assert.InRange(sonra.Ondalik("ortalama_maliyet") - (stok * ort + 10m * fiyat) / (stok + 10m), -0.011m, 0.011m);
         Assert.Equal(fiyat, sonra.Ondalik("son_alis_fiyati"));
         Assert.True(app.Bul("urun", urunId)!.Ondalik("recete_maliyet") > receteOnce);
         Assert.Contains(bildirimler, b => b.StartsWith("Enflasyon alarmı: " + h.Metin("ad") + " %", StringComparison.Ordinal));
