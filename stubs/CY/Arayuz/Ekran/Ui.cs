@@ -125,10 +125,10 @@ public static class Ui
 
     /// <summary>
     /// Tablo: sütun genişlikleri "*", "2*", "Auto" ya da piksel; hücreler yazı ya da öğe; isteğe bağlı toplam satırı,
-    /// satıra tıklayınca <paramref name="secim"/>(sıra), satır yoksa <paramref name="bosMesaj"/>.
+    /// satıra tıklayınca <paramref name="secim"/>(sıra), satır yoksa <paramref name="bosMesaj"/>; <paramref name="vurgula"/> = fare altındaki satırı vurgula.
     /// </summary>
-    public static TabloGorunumu Tablo(IReadOnlyList<TabloSutunu> sutunlar, IEnumerable<object?[]> satirlar, object?[]? toplam = null, Action<int>? secim = null, string? bosMesaj = null, bool baslikGoster = true)
-        => UiYardim.TabloKur(sutunlar, satirlar.ToList(), toplam, secim, bosMesaj, baslikGoster, null, false);
+    public static TabloGorunumu Tablo(IReadOnlyList<TabloSutunu> sutunlar, IEnumerable<object?[]> satirlar, object?[]? toplam = null, Action<int>? secim = null, string? bosMesaj = null, bool vurgula = true)
+        => UiYardim.TabloKur(sutunlar, satirlar.ToList(), toplam, secim, bosMesaj, vurgula, null, false);
 
     /// <summary>Düğme; stil ana, ikincil, hayalet, basari, tehlike ya da baglanti; isteğe bağlı simge ve ipucu.</summary>
     public static Button Buton(string metin, string stil, string? ikon, Action tikla, string? ipucu = null)

@@ -4,6 +4,8 @@ namespace CY.Arayuz;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
@@ -61,9 +63,9 @@ internal static class UiYardim
         return double.TryParse(o, NumberStyles.Float, Inv, out double p) && p > 0 ? new GridLength(p) : new GridLength(1, GridUnitType.Star);
     }
 
-    /// <summary>Tek bir Grid'de tablo: başlık, satırlar (isteğe bağlı renkli), boş mesajı, toplam satırı, tıklama.</summary>
+    /// <summary>Tek bir Grid'de tablo: başlık, satırlar (isteğe bağlı renkli), boş mesajı, toplam satırı, tıklama (vurgula: fare altındaki satır).</summary>
     internal static TabloGorunumu TabloKur(IReadOnlyList<TabloSutunu> sutunlar, IReadOnlyList<object?[]> satirlar, object?[]? toplam,
-        Action<int>? secim, string? bosMesaj, bool baslikGoster, Func<int, string?>? satirRengi, bool ciftTik)
+        Action<int>? secim, string? bosMesaj, bool vurgula, Func<int, string?>? satirRengi, bool ciftTik)
     {
         var g = new Grid();
         int n = Math.Max(1, sutunlar.Count);
@@ -72,7 +74,7 @@ internal static class UiYardim
         if (sutunlar.Count == 0) g.ColumnDefinitions.Add(new ColumnDefinition());
 
         int satir = 0;
-        if (baslikGoster && sutunlar.Count > 0)
+        if (sutunlar.Count > 0)
         {
             g.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             var zemin = new Border { BorderThickness = new Thickness(0, 0, 0, 1), CornerRadius = new CornerRadius(6, 6, 0, 0) };
@@ -142,9 +144,9 @@ internal static class UiYardim
 
         if (secim is not null && satirlar.Count > 0)
         {
-            int Bul(object kaynak)
+            int Bul(object kaynak, bool denetimdeDur = false)
             {
-                int? r = GridSatiri(g, kaynak as DependencyObject);
+                int? r = GridSatiri(g, kaynak as DependencyObject, denetimdeDur);
                 return r is int s && s >= ilkVeriSatiri && s - ilkVeriSatiri < satirlar.Count ? s - ilkVeriSatiri : -1;
             }
             Border? uzerinde = null;
@@ -159,6 +161,7 @@ internal static class UiYardim
             for (int i = 0; i < zeminler.Count; i++) zeminler[i].Zemin.Tag = i;
             g.MouseMove += (_, e) =>
             {
+                if (!vurgula) return;
                 int i = Bul(e.OriginalSource);
                 Border? yeni = i >= 0 ? zeminler[i].Zemin : null;
                 if (ReferenceEquals(yeni, uzerinde)) return;
@@ -173,7 +176,7 @@ internal static class UiYardim
                 g.MouseLeftButtonDown += (_, e) =>
                 {
                     if (e.ClickCount != 2) return;
-                    int i = Bul(e.OriginalSource);
+                    int i = Bul(e.OriginalSource, true);
                     if (i < 0) return;
                     e.Handled = true;
                     secim(i);
@@ -181,7 +184,7 @@ internal static class UiYardim
             else
                 g.MouseLeftButtonUp += (_, e) =>
                 {
-                    int i = Bul(e.OriginalSource);
+                    int i = Bul(e.OriginalSource, true);
                     if (i < 0) return;
                     e.Handled = true;
                     secim(i);
@@ -233,11 +236,13 @@ internal static class UiYardim
         return t;
     }
 
-    /// <summary>Tıklanan öğeden yukarı çıkıp Grid'in doğrudan çocuğunu, onun satırını bulur.</summary>
-    static int? GridSatiri(Grid g, DependencyObject? d)
+    /// <summary>Tıklanan öğeden yukarı çıkıp Grid'in doğrudan çocuğunu, onun satırını bulur; denetimdeDur ise hücredeki bir
+    /// düğme, kutu, liste ya da bağlantı içinden gelen tıklamada null (satır açılmaz).</summary>
+    static int? GridSatiri(Grid g, DependencyObject? d, bool denetimdeDur = false)
     {
         while (d is not null)
         {
+            if (denetimdeDur && d is ButtonBase or TextBoxBase or PasswordBox or ComboBox or DatePicker or Hyperlink) return null;
             DependencyObject? ust = d is Visual or Visual3D ? VisualTreeHelper.GetParent(d) ?? LogicalTreeHelper.GetParent(d) : LogicalTreeHelper.GetParent(d);
             if (ReferenceEquals(ust, g)) return d is UIElement u ? Grid.GetRow(u) : null;
             d = ust;
