@@ -33,7 +33,8 @@ public static class Gezgin
             string ad = string.Concat((UiYardim.Etiketle(belge) + " - " + app.GorunumAdi(varlik, id))
                 .Select(c => System.IO.Path.GetInvalidFileNameChars().Contains(c) ? '-' : c));
             string? yol = DisaAktar.Pdf(app, yazici, ad);
-            if (yol is not null) Ileti.DosyaAc(yol);
+            if (yol is null) app.Bildir("hata", "PDF dosyası kaydedilemedi.");
+            else Ileti.DosyaAc(yol);
         }
         catch (Hata h)
         {

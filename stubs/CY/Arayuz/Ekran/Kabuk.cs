@@ -681,12 +681,13 @@ internal sealed class AnaPencere : Window
             {
                 if (form.Kaydet(id) is null) return;
                 KayitIslemleri.Duyur(varlik, id);
+                app.Bildir("basari", vt.Etiket + " kaydedildi.");
                 if (mevcut?.Anahtar == "k:" + varlik) KayitCiz(varlik, id, true);
             })
             : Ui.Ipucu("Bu kaydı değiştirme yetkiniz yok.");
         govde.Children.Add(Ui.Kart(Ui.Dikey(14, form.Govde, kaydet), "Bilgiler"));
 
-        if (!string.IsNullOrEmpty(vt.KalemTablosu))
+        if (!string.IsNullOrEmpty(vt.KalemTablosu) && !form.KalemleriDuzenler)
         {
             UIElement kalemler;
             try { kalemler = KalemTablosu(varlik, vt, vt.KalemTablosu, id); }

@@ -8,12 +8,16 @@ using System.Windows.Input;
 using System.Windows.Media;
 using CY.Veri;
 
-/// <summary>Modelin alanlarından kurulan düz kayıt formu: türe göre girdi, hesaplanan alanlar salt okunur.</summary>
+/// <summary>Modelin alanlarından kurulan düz kayıt formu: türe göre girdi, hesaplanan alanlar salt okunur;
+/// yazma izni varsa alt tablonun satırları (kalemler) da düzenlenir ve kayıtla birlikte saklanır.</summary>
 internal sealed class KayitFormu
 {
     sealed class AlanHatasi(string mesaj) : Exception(mesaj);
 
     sealed record Girdi(AlanTanim Alan, Func<object?> Oku, TextBlock Hata, Control? Kutu);
+
+    /// <summary>Düzenlenen bir kalem satırı: saklı satırın numarası (yeni satırda 0), girdileri ve ekrandaki öğesi.</summary>
+    sealed record KalemSatiri(long Id, List<Girdi> Girdiler, UIElement Oge);
 
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
@@ -23,8 +27,16 @@ internal sealed class KayitFormu
     readonly Kayit baslangic;
     readonly List<Girdi> girdiler = [];
     readonly Border genelHata = new() { Visibility = Visibility.Collapsed };
+    readonly Dictionary<string, List<(long Id, string Ad)>> baglantiListeleri = new(StringComparer.Ordinal);
+    readonly string? kalemTablosu;
+    readonly List<AlanTanim> kalemAlanlari = [];
+    readonly List<KalemSatiri> kalemSatirlari = [];
+    readonly Yigin? kalemYigini;
 
     public UIElement Govde { get; }
+
+    /// <summary>Kalemler formda düzenleniyor mu (yoksa kayıt ekranı onları salt okunur gösterir).</summary>
+    public bool KalemleriDuzenler => kalemYigini is not null;
 
     /// <summary>mevcut null ise yeni kayıt formu; baslangic yeni kaydın önceden verilen değerleri.</summary>
     public KayitFormu(Uygulama app, string varlik, Kayit? mevcut, Kayit? baslangic)
@@ -51,7 +63,73 @@ internal sealed class KayitFormu
             girdiler.Add(new Girdi(a, oku, hata, kutu));
             ogeler.Add((kap, a.Tur is "uzun_metin" or "coklu_secim" ? AlanGenisligi.Tam : AlanGenisligi.Yarim));
         }
-        Govde = Ui.Dikey(12, genelHata, Ui.Form(ogeler.ToArray()));
+        Yigin govde = Ui.Dikey(12, genelHata, Ui.Form(ogeler.ToArray()));
+        Govde = govde;
+
+        if (vt.KalemTablosu is { Length: > 0 } kt && app.Kimlik.Izin(varlik, "yaz"))
+        {
+            kalemTablosu = kt;
+            VarlikTanim kv = app.Varlik(kt);
+            kalemAlanlari = kv.Alanlar.Values.Where(a => a.Ad != vt.KalemBag && a.Tur != "uzun_metin").Take(7).ToList();
+            kalemYigini = Ui.Dikey(6, KalemIzgarasi(kalemAlanlari.Select(a => (UIElement)Ui.Yazi(string.IsNullOrEmpty(a.Etiket) ? UiYardim.Etiketle(a.Ad) : a.Etiket, true, 12, true)).ToList(), null));
+            if (mevcut is not null)
+                foreach (Kayit satir in app.Kalemler(varlik, mevcut.Id)) KalemEkle(satir);
+            var ekle = Ui.Buton("Satır ekle", "ikincil", "ekle", () => KalemEkle(null));
+            govde.Children.Add(Ui.Dikey(8, Ui.Baslik(string.IsNullOrEmpty(kv.Cogul) ? "Kalemler" : kv.Cogul, 3), kalemYigini, ekle));
+        }
+    }
+
+    /// <summary>Kalem satırlarının ortak sütun düzeni: her alan eşit pay, sonda silme düğmesi.</summary>
+    static Grid KalemIzgarasi(List<UIElement> hucreler, UIElement? sil)
+    {
+        var g = new Grid();
+        for (int i = 0; i < hucreler.Count; i++)
+        {
+            g.ColumnDefinitions.Add(new ColumnDefinition { MinWidth = 70 });
+            var kap = new Border { Child = hucreler[i], Margin = new Thickness(0, 0, 8, 0), VerticalAlignment = VerticalAlignment.Top };
+            Grid.SetColumn(kap, i);
+            g.Children.Add(kap);
+        }
+        g.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(36) });
+        if (sil is not null)
+        {
+            Grid.SetColumn(sil, hucreler.Count);
+            g.Children.Add(sil);
+        }
+        return g;
+    }
+
+    /// <summary>Saklı bir kalemi ya da (satir null ise) varsayılanlarla yeni bir satırı düzenlenir ekler.</summary>
+    void KalemEkle(Kayit? satir)
+    {
+        var girdiler = new List<Girdi>();
+        var hucreler = new List<UIElement>();
+        foreach (AlanTanim a in kalemAlanlari)
+        {
+            object? deger = satir is not null ? satir[a.Ad] : a.Varsayilan;
+            if (a.Hesaplanan)
+            {
+                string metin = satir is null ? "" : UiYardim.Gosterim(app, kalemTablosu!, a, deger);
+                var t = Ui.Yazi(metin.Length > 0 ? metin : "—", true, 13);
+                t.Margin = new Thickness(0, 7, 0, 0);
+                hucreler.Add(t);
+                continue;
+            }
+            var (denetim, oku, kutu) = GirdiKur(a, deger);
+            var hata = AlanKurucu.HataYazisi();
+            girdiler.Add(new Girdi(a, oku, hata, kutu));
+            hucreler.Add(Ui.Dikey(0, denetim, hata));
+        }
+        KalemSatiri? ks = null;
+        var sil = Ui.SimgeButon("sil", "Satırı sil", () =>
+        {
+            kalemYigini!.Children.Remove(ks!.Oge);
+            kalemSatirlari.Remove(ks);
+        });
+        sil.VerticalAlignment = VerticalAlignment.Top;
+        ks = new KalemSatiri(satir?.Id ?? 0, girdiler, KalemIzgarasi(hucreler, sil));
+        kalemSatirlari.Add(ks);
+        kalemYigini!.Children.Add(ks.Oge);
     }
 
     UIElement SaltOkunur(AlanTanim a, object? deger)
@@ -107,10 +185,14 @@ internal sealed class KayitFormu
                 long secili = deger is null ? 0 : Cevir.Tam(deger);
                 if (!string.IsNullOrEmpty(a.Tablo))
                 {
-                    VarlikTanim hedef = app.Varlik(a.Tablo);
-                    var liste = app.Listele(a.Tablo, null, null, 2000)
-                        .Select(k => (Id: k.Id, Ad: hedef.GorunumAlani is { } g && k.Metin(g).Length > 0 ? k.Metin(g) : "#" + k.Id.ToString(Inv)))
-                        .OrderBy(x => x.Ad, StringComparer.Create(UiYardim.TrKultur, true)).ToList();
+                    if (!baglantiListeleri.TryGetValue(a.Tablo, out var tum))
+                    {
+                        VarlikTanim hedef = app.Varlik(a.Tablo);
+                        baglantiListeleri[a.Tablo] = tum = app.Listele(a.Tablo, null, null, 2000)
+                            .Select(k => (Id: k.Id, Ad: hedef.GorunumAlani is { } g && k.Metin(g).Length > 0 ? k.Metin(g) : "#" + k.Id.ToString(Inv)))
+                            .OrderBy(x => x.Ad, StringComparer.Create(UiYardim.TrKultur, true)).ToList();
+                    }
+                    var liste = tum.ToList();
                     if (secili != 0 && liste.All(x => x.Id != secili)) liste.Insert(0, (secili, app.GorunumAdi(a.Tablo, secili)));
                     foreach (var (id, ad) in liste)
                     {
@@ -190,7 +272,14 @@ internal sealed class KayitFormu
         if (yeni)
             foreach (var (ad, d) in baslangic)
                 if (!alanAdlari.Contains(ad)) k[ad] = d;
-        bool hata = false;
+        bool hata = !Oku(girdiler, k, yeni);
+        return hata ? null : k;
+    }
+
+    /// <summary>Girdileri kayda okur (yeni kayıtta boş alan atlanır ki varsayılan gelsin); okunamayanı işaretleyip false döner.</summary>
+    static bool Oku(List<Girdi> girdiler, Kayit k, bool yeni)
+    {
+        bool tamam = true;
         foreach (Girdi g in girdiler)
         {
             AlanKurucu.HataYaz(g.Hata, g.Kutu, null);
@@ -203,10 +292,25 @@ internal sealed class KayitFormu
             catch (AlanHatasi e)
             {
                 AlanKurucu.HataYaz(g.Hata, g.Kutu, e.Message);
-                hata = true;
+                tamam = false;
             }
         }
-        return hata ? null : k;
+        return tamam;
+    }
+
+    /// <summary>Düzenlenen kalemler (saklı olanlar numaralarıyla); kalemler düzenlenmiyorsa null.</summary>
+    List<Kayit>? KalemleriTopla(ref bool hata)
+    {
+        if (kalemYigini is null) return null;
+        var liste = new List<Kayit>();
+        foreach (KalemSatiri s in kalemSatirlari)
+        {
+            var k = new Kayit();
+            if (s.Id != 0) k["id"] = s.Id;
+            if (!Oku(s.Girdiler, k, s.Id == 0)) hata = true;
+            if (k.Count > 0) liste.Add(k);
+        }
+        return liste;
     }
 
     /// <summary>Kaydeder (id null ise yeni kayıt); doğrulama ve uygulama hatalarını formda gösterip null döner.</summary>
@@ -214,14 +318,16 @@ internal sealed class KayitFormu
     {
         GenelHata(null);
         Kayit? k = Topla();
-        if (k is null)
+        bool kalemHatasi = false;
+        List<Kayit>? kalemler = KalemleriTopla(ref kalemHatasi);
+        if (k is null || kalemHatasi)
         {
             GenelHata("İşaretli alanları düzeltin.");
             return null;
         }
         try
         {
-            return app.Kaydet(varlik, k, id);
+            return app.Kaydet(varlik, k, id, kalemler);
         }
         catch (DogrulamaHatasi h)
         {
