@@ -15,7 +15,10 @@ public static class DisaAktar
     public static string? Pdf(Uygulama app, BelgeYazici belge, string dosyaAdi)
     {
         var icerik = PdfCizici.Ciz(belge);
-        return Kaydet(dosyaAdi, ".pdf", yol => File.WriteAllBytes(yol, icerik));
+        var yol = Kaydet(dosyaAdi, ".pdf", y => File.WriteAllBytes(y, icerik));
+        if (yol is null) app?.Bildir("hata", "PDF dosyası kaydedilemedi.");
+        else app?.Bildir("basari", "PDF kaydedildi: " + yol);
+        return yol;
     }
 
     /// <summary>Tabloyu CSV olarak (UTF-8 BOM'lu, ';' ayraçlı) belge klasörüne kaydeder.</summary>

@@ -37,7 +37,7 @@ public static class FisSayfasi
         var kagit = Kagit(Govde(app, adisyon, tur, istasyon));
         var sekmeler = MpArayuz.Sekmeler(
             [("hesap", "Hesap fişi"), ("mutfak", "Mutfak fişi"), ("paket", "Paket fişi")], tur,
-            t => MpArayuz.Git(b, ("id", id), ("tur", t), ("istasyon", istasyon.Length > 0 ? istasyon : null)));
+            t => MpArayuz.Git(b, ("adisyon", id), ("tur", t), ("istasyon", istasyon.Length > 0 ? istasyon : null)));
         // Fiş, «CardAltBrush» zemini üzerinde kâğıt gibi sunulur.
         var zemin = new Border { Padding = new Thickness(24), CornerRadius = new CornerRadius(10), Child = kagit };
         zemin.SetResourceReference(Border.BackgroundProperty, "CardAltBrush");

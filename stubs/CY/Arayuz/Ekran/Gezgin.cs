@@ -33,8 +33,7 @@ public static class Gezgin
             string ad = string.Concat((UiYardim.Etiketle(belge) + " - " + app.GorunumAdi(varlik, id))
                 .Select(c => System.IO.Path.GetInvalidFileNameChars().Contains(c) ? '-' : c));
             string? yol = DisaAktar.Pdf(app, yazici, ad);
-            if (yol is null) app.Bildir("hata", "PDF dosyası kaydedilemedi.");
-            else Ileti.DosyaAc(yol);
+            if (yol is not null) Ileti.DosyaAc(yol);
         }
         catch (Hata h)
         {
