@@ -734,30 +734,13 @@ internal sealed class AnaPencere : Window
 
     internal void Bildir(string tur, string mesaj)
     {
-        string r = RenkPaleti.TurRengi(tur);
-        var simge = UiYardim.SimgeKur(tur switch { "basari" => "onay", "bilgi" => "bilgi", _ => "uyari" }, 15, RenkPaleti.Anahtar(r));
-        simge.VerticalAlignment = VerticalAlignment.Top;
-        simge.Margin = new Thickness(0, 1, 10, 0);
-        var yazi = new TextBlock { Text = mesaj, TextWrapping = TextWrapping.Wrap, FontSize = 13 };
-        yazi.SetResourceReference(TextBlock.ForegroundProperty, RenkPaleti.Anahtar(r, "Metin"));
-        var g = new Grid();
-        g.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-        g.ColumnDefinitions.Add(new ColumnDefinition());
-        g.Children.Add(simge);
-        Grid.SetColumn(yazi, 1);
-        g.Children.Add(yazi);
-        var tost = new Border
-        {
-            CornerRadius = new CornerRadius(8),
-            BorderThickness = new Thickness(4, 1, 1, 1),
-            Padding = new Thickness(12, 10, 14, 10),
-            Margin = new Thickness(0, 8, 0, 0),
-            Child = g,
-            Cursor = Cursors.Hand,
-            ToolTip = "Kapatmak için tıklayın",
-        };
-        tost.SetResourceReference(Border.BackgroundProperty, RenkPaleti.Anahtar(r, "Zemin"));
-        tost.SetResourceReference(Border.BorderBrushProperty, RenkPaleti.Anahtar(r));
+        // Bildirim, sayfalardaki uyarı kutusunun (Ui.Uyari) kalın sol çizgili, tıklanınca kapanan hâlidir.
+        var tost = Ui.Uyari(mesaj, tur);
+        tost.BorderThickness = new Thickness(4, 1, 1, 1);
+        tost.Padding = new Thickness(12, 10, 14, 10);
+        tost.Margin = new Thickness(0, 8, 0, 0);
+        tost.Cursor = Cursors.Hand;
+        tost.ToolTip = "Kapatmak için tıklayın";
         bildirimler.Children.Add(tost);
         while (bildirimler.Children.Count > 4) bildirimler.Children.RemoveAt(0);
 
