@@ -84,10 +84,7 @@ public class Uygulama : IDisposable
         => Db.Satir("SELECT deger FROM sistem_ayar WHERE anahtar = ?", anahtar) is { } k ? k.MetinVeyaNull("deger") : varsayilan;
 
     public T? Ayar<T>(string anahtar, T varsayilan)
-    {
-        var k = Db.Satir("SELECT deger FROM sistem_ayar WHERE anahtar = ?", anahtar);
-        return k == null || k["deger"] == null ? varsayilan : Donustur(k["deger"], varsayilan);
-    }
+        => Ayar(anahtar) is { } s ? Donustur(s, varsayilan) : varsayilan;
 
     public void AyarYaz(string anahtar, string deger)
         => Db.Sorgu("INSERT INTO sistem_ayar (anahtar, deger) VALUES (?, ?) ON CONFLICT(anahtar) DO UPDATE SET deger = excluded.deger", anahtar, deger);
@@ -99,10 +96,9 @@ public class Uygulama : IDisposable
     public string SektorAyarMetin(string anahtar, string varsayilan) => Ayar(anahtar) ?? varsayilan;
     public bool SektorAyarBool(string anahtar, bool varsayilan) => Ayar(anahtar) is { } s && s.Trim().Length > 0 ? Cevir.Bool(s) : varsayilan;
 
-    private static T Donustur<T>(object? d, T varsayilan)
+    private static T Donustur<T>(string s, T varsayilan)
     {
         var t = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-        var s = Cevir.Metin(d);
         object? x;
         if (t == typeof(string)) x = s;
         else if (t == typeof(long)) x = Cevir.SayisalMi(s) ? Cevir.Tam(s) : null;
