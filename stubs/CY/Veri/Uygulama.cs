@@ -319,22 +319,11 @@ public class Uygulama : IDisposable
         // --- yaz ---
         var simdi = Tr.Simdi();
         long yeniId;
-        if (eski == null)
-        {
-            if (Cevir.NullVeyaBos(k["olusturma"])) k["olusturma"] = simdi;
-            if (Cevir.Bos(k["olusturan_id"])) k["olusturan_id"] = Kimlik.KullaniciId;
-            k["guncelleme"] = simdi;
-            yeniId = Db.EkleId(tablo, SutunlarIle(v, k, null));
-        }
+        if (eski == null) yeniId = SatirEkle(v, k, simdi);
         else
         {
             yeniId = eski.Id;
-            var degisen = SutunlarIle(v, k, eski);
-            if (degisen.Count > 0)
-            {
-                degisen["guncelleme"] = simdi;
-                Db.Guncelle(tablo, degisen, yeniId);
-            }
+            DegisenleriYaz(v, k, eski, simdi);
         }
 
         // --- kalemleri yenile ---
@@ -348,16 +337,9 @@ public class Uygulama : IDisposable
                 if (!s.Bos("id") && mevcutKalemler.TryGetValue(s.Tam("id"), out var m))
                 {
                     kalanlar.Add(m.Id);
-                    var degisen = SutunlarIle(kv, s, m);
-                    if (degisen.Count > 0) { degisen["guncelleme"] = simdi; Db.Guncelle(kv.Ad, degisen, m.Id); }
+                    DegisenleriYaz(kv, s, m, simdi);
                 }
-                else
-                {
-                    if (Cevir.NullVeyaBos(s["olusturma"])) s["olusturma"] = simdi;
-                    if (Cevir.Bos(s["olusturan_id"])) s["olusturan_id"] = Kimlik.KullaniciId;
-                    s["guncelleme"] = simdi;
-                    s["id"] = Db.EkleId(kv.Ad, SutunlarIle(kv, s, null));
-                }
+                else s["id"] = SatirEkle(kv, s, simdi);
             }
             foreach (var eskiKalem in mevcutKalemler.Keys.Where(x => !kalanlar.Contains(x)))
                 Db.Sorgu("DELETE FROM " + Db.Ad(kv.Ad) + " WHERE id = ?", eskiKalem);
@@ -372,6 +354,24 @@ public class Uygulama : IDisposable
         }
         if (!kimin.Sessiz) KayitEkle(eski == null ? "ekle" : "guncelle", tablo, yeniId, GorunumAdi(tablo, yeniId));
         return yeniId;
+    }
+
+    /// <summary>Yeni satırı çatının sütunlarıyla (olusturma, olusturan_id, guncelleme) ekler; id'sini döndürür.</summary>
+    private long SatirEkle(VarlikTanim v, Kayit k, string simdi)
+    {
+        if (Cevir.NullVeyaBos(k["olusturma"])) k["olusturma"] = simdi;
+        if (Cevir.Bos(k["olusturan_id"])) k["olusturan_id"] = Kimlik.KullaniciId;
+        k["guncelleme"] = simdi;
+        return Db.EkleId(v.Ad, SutunlarIle(v, k, null));
+    }
+
+    /// <summary>Saklı satırdan farklı sütunları yazar (bir şey değiştiyse guncelleme ile).</summary>
+    private void DegisenleriYaz(VarlikTanim v, Kayit k, Kayit eski, string simdi)
+    {
+        var degisen = SutunlarIle(v, k, eski);
+        if (degisen.Count == 0) return;
+        degisen["guncelleme"] = simdi;
+        Db.Guncelle(v.Ad, degisen, eski.Id);
     }
 
     /// <summary>Kalemlerin formülleri ve üst kaydın "toplam" alanları (kalem sütunlarının toplamı).</summary>
