@@ -196,9 +196,15 @@ public class Uygulama : IDisposable
     /// <summary>Okunan satırın değerlerini alan türlerine getirir ve sanal alanlarını doldurur.</summary>
     private void Duzelt(VarlikTanim v, Kayit k)
     {
+        Tiplendir(v, k);
+        foreach (var (alan, hesap) in Davranis.SanalAlanlar(v.Ad)) k[alan] = hesap(k, this);
+    }
+
+    /// <summary>Satırdaki model alanlarını alan türlerine getirir.</summary>
+    private static void Tiplendir(VarlikTanim v, Kayit k)
+    {
         foreach (var a in v.Alanlar.Values)
             if (k.ContainsKey(a.Ad)) k[a.Ad] = Tipli(a, k[a.Ad]);
-        foreach (var (alan, hesap) in Davranis.SanalAlanlar(v.Ad)) k[alan] = hesap(k, this);
     }
 
     /// <summary>Değeri alan türünün C# karşılığına getirir: REAL → decimal, INTEGER → long, TEXT → string.</summary>
@@ -275,7 +281,7 @@ public class Uygulama : IDisposable
             if (eski != null)
                 foreach (var s in Db.Satirlar("SELECT * FROM " + Db.Ad(kt) + " WHERE " + Db.Ad(bag) + " = ?", eski.Id))
                 {
-                    foreach (var a in kv.Alanlar.Values) if (s.ContainsKey(a.Ad)) s[a.Ad] = Tipli(a, s[a.Ad]);
+                    Tiplendir(kv, s);
                     mevcutKalemler[s.Id] = s;
                 }
             foreach (var s in liste)
