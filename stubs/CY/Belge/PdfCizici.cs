@@ -335,14 +335,22 @@ internal sealed class PdfCizici
         };
     }
 
+    const double KutuIci = 6;
+
+    /// Kutunun başlık bloğu, başlık şeridinin yüksekliği, içerik dilimleri ve bölünmemiş toplam yüksekliği.
+    (Blok Baslik, double Serit, List<Dilim> Icerik, double Yukseklik) KutuOlcusu(KutuParca k, double g)
+    {
+        var baslikBlok = Sar("**" + k.Baslik + "**", g - 2 * KutuIci, govde, Vurgu);
+        var serit = baslikBlok.Yukseklik + 6;
+        var icerik = Diz(k.Icerik, g - 2 * KutuIci);
+        return (baslikBlok, serit, icerik, serit + KutuIci + icerik.Sum(d => d.Yukseklik) + KutuIci - 2);
+    }
+
     /// Başlık şeritli, çerçeveli kutu; yukseklik verilirse (yan yana kutular) o yüksekliğe uzar.
     (double Yukseklik, Action<XGraphics, double, double, double> Ciz) KutuCizimi(KutuParca k, double g)
     {
-        const double ic = 6;
-        var baslikBlok = Sar("**" + k.Baslik + "**", g - 2 * ic, govde, Vurgu);
-        var serit = baslikBlok.Yukseklik + 6;
-        var icerik = Diz(k.Icerik, g - 2 * ic);
-        var h = serit + ic + icerik.Sum(d => d.Yukseklik) + ic - 2;
+        const double ic = KutuIci;
+        var (baslikBlok, serit, icerik, h) = KutuOlcusu(k, g);
         return (h, (gfx, x, y, yukseklik) =>
         {
             gfx.DrawRectangle(new XSolidBrush(Zemin), x, y, g, serit);
@@ -360,10 +368,8 @@ internal sealed class PdfCizici
     /// Tek kutu: başlık şeridi, içerik dilimleri ve alt kenar; sayfaya sığıyorsa bölünmez, sığmıyorsa satır arasından bölünür.
     IEnumerable<Dilim> Kutu(KutuParca k, double g)
     {
-        const double ic = 6;
-        var baslikBlok = Sar("**" + k.Baslik + "**", g - 2 * ic, govde, Vurgu);
-        var serit = baslikBlok.Yukseklik + 6;
-        var icerik = Diz(k.Icerik, g - 2 * ic);
+        const double ic = KutuIci;
+        var (baslikBlok, serit, icerik, grup) = KutuOlcusu(k, g);
         var kenar = new XPen(Cizgi, 0.7);
         void Yanlar(XGraphics gfx, double x, double y, double h)
         {
@@ -374,7 +380,7 @@ internal sealed class PdfCizici
         yield return new Dilim
         {
             Yukseklik = serit + ic,
-            Grup = serit + ic + icerik.Sum(d => d.Yukseklik) + ic - 2,
+            Grup = grup,
             Ciz = (gfx, x, y) =>
             {
                 gfx.DrawRectangle(new XSolidBrush(Zemin), x, y, g, serit);
