@@ -24,7 +24,7 @@ public static class PosSayfasi
         // Adisyon henüz yokken yeni siparişin bağlamı korunur; adisyon açılınca yalnız kimliği taşınır.
         (string, object?)[] Temel() => adisyon is not null
             ? [("adisyon", adisyon.Id)]
-            : [("masa", masa), ("kanal", baglam.YeniKanal), ("musteri", baglam.Musteri), ("platformNo", baglam.PlatformNo)];
+            : [("masa", masa), ("kanal", baglam.YeniKanal), ("musteri", baglam.Musteri), ("platformNo", baglam.PlatformNo), ("kisi", b.Al("kisi"))];
         void Ayni(params (string, object?)[] ek) => Git(b, [.. Temel(), .. ek]);
 
         void Islem(Kayit p)
@@ -36,7 +36,7 @@ public static class PosSayfasi
                 KayitIslemleri.Duyur("adisyon");
                 if (sonuc.Fis is not null && sonuc.Adisyon is long fisId) Gezgin.Sayfa("fis", new { adisyon = fisId, tur = sonuc.Fis });
                 if (sonuc.Plan) Git(b);
-                else Git(b, ("adisyon", sonuc.Adisyon), ("tutar", sonuc.Ek.GetValueOrDefault("tutar")));
+                else Git(b, ("adisyon", sonuc.Adisyon), ("tutar", sonuc.Ek.GetValueOrDefault("tutar")), ("kategori", Tam(b, "kategori")));
                 return;
             }
 
@@ -44,15 +44,16 @@ public static class PosSayfasi
         }
 
         return adisyon is null && masa == 0 && baglam.YeniKanal == 0
-            ? Plan(app, b, Cevir.Bool(b.Al("sade")))
+            ? Plan(app, b, Cevir.Bool(b.Al("sade")), Islem)
             : Adisyon(app, b, adisyon, masa, baglam, Islem, Ayni);
     }
 
     // ============================ MASA PLANI ============================
 
-    static object Plan(Uygulama app, SayfaBaglami b, bool sade)
+    static object Plan(Uygulama app, SayfaBaglami b, bool sade, Action<Kayit> islem)
     {
         var masalar = app.Listele("masa", new Kosul(), "sira ASC, ad ASC");
+        var hizlilar = app.Listele("urun", new Kosul { ["aktif"] = 1, ["hizli_dugme"] = 1, ["tukendi"] = 0 }, "ad ASC");
         var govde = Ui.Dikey(16);
         if (!sade)
         {
@@ -67,7 +68,7 @@ public static class PosSayfasi
 
         foreach (var bolum in masalar.GroupBy(m => m.Metin("bolum")))
         {
-            var kutular = bolum.Select(m => (UIElement)MasaKutusu(app, b, m)).ToList();
+            var kutular = bolum.Select(m => (UIElement)MasaKutusu(app, b, m, hizlilar, islem)).ToList();
             govde.Children.Add(Ui.Bolum(bolum.Key.Length > 0 ? app.Goster("masa", "bolum", bolum.Key) : "Masalar", Ui.Izgara(kutular, sade ? 6 : 5, 12, 150)));
         }
 
@@ -78,7 +79,7 @@ public static class PosSayfasi
         return icerik;
     }
 
-    static Border MasaKutusu(Uygulama app, SayfaBaglami b, Kayit m)
+    static Border MasaKutusu(Uygulama app, SayfaBaglami b, Kayit m, List<Kayit> hizlilar, Action<Kayit> islem)
     {
         string durum = m.Metin("durum");
         string renk = durum switch { "dolu" => "sari", "hesap_istendi" => "kirmizi", "kapali" => "gri", _ => "yesil" };
@@ -97,6 +98,9 @@ public static class PosSayfasi
             long id = m.Id;
             kap.Cursor = Cursors.Hand;
             kap.MouseLeftButtonUp += (_, e) => { e.Handled = true; if (acik is not null) Git(b, ("adisyon", acik.Id)); else Git(b, ("masa", id)); };
+            // Hızlı düğme: adisyonu açmadan masaya ekler ve mutfağa gönderir (ör. bir tur çay).
+            if (hizlilar.Count > 0)
+                ic.Children.Add(Dugmeler(hizlilar.Select(u => (UIElement)Kucuk(Ui.Buton(u.Metin("ad"), "ikincil", "alev", () => islem(new Kayit { ["komut"] = "hizli", ["urun_id"] = u.Id, ["masa"] = id })))).ToArray()));
         }
 
         return kap;
@@ -112,7 +116,7 @@ public static class PosSayfasi
         string kanalTur = kanal?.Metin("tur") ?? "salon";
         var kalemler = a is null ? new List<Kayit>() : app.Kalemler("adisyon", a.Id);
         long id = a?.Id ?? 0;
-        MetinAlani? kisi = a is null && masaId != 0 ? Ui.Metin("Kişi", "1") : null;
+        MetinAlani? kisi = a is null && masaId != 0 ? Ui.Metin("Kişi", b.Al("kisi") ?? "1") : null;
 
         Kayit Komut(string komut, params (string Ad, object? Deger)[] alanlar)
         {
@@ -137,6 +141,7 @@ public static class PosSayfasi
         else if (kisi is not null)
         {
             kisi.Width = 90;
+            kisi.Kutu.TextChanged += (_, _) => b.Parametreler["kisi"] = kisi.Deger; // yeniden çizimde Temel() ile korunur
             Ekle(ust, kisi);
         }
 
@@ -149,15 +154,16 @@ public static class PosSayfasi
             sol.Children.Add(Sekmeler(kategoriler.Select(c => (c.Id.ToString(Inv), c.Metin("ad"))), katId.ToString(Inv), s => ayni([("kategori", s)])));
             bool paketKanal = kanalTur is not ("salon" or "gel_al");
             var urunler = app.Listele("urun", new Kosul { ["aktif"] = 1, ["kategori_id"] = katId }, "ad ASC").Where(u => !paketKanal || !u.Bos("paket_satisa_acik")).ToList();
-            var dugmeler = urunler.Select(u => (UIElement)UrunDugmesi(app, u, kanal, () =>
+            void UrunSec(Kayit u)
             {
                 if (Mp.UrunSecenekleri(app, u).Count > 0) ayni([("kategori", katId), ("urun", u.Id)]);
                 else islem(Komut("ekle", ("urun_id", u.Id)));
-            })).ToList();
+            }
+            var dugmeler = urunler.Select(u => (UIElement)UrunDugmesi(app, u, kanal, () => UrunSec(u))).ToList();
             sol.Children.Add(dugmeler.Count > 0 ? Ui.Izgara(dugmeler, 4, 8, 120) : Ui.Ipucu("Bu kategoride satışa açık ürün yok."));
             var hizlilar = app.Listele("urun", new Kosul { ["aktif"] = 1, ["hizli_dugme"] = 1, ["tukendi"] = 0 }, "ad ASC");
             if (hizlilar.Count > 0 && masaId != 0)
-                sol.Children.Add(Ui.Bolum("Hızlı (ekle ve gönder)", Dugmeler(hizlilar.Select(u => (UIElement)Kucuk(Ui.Buton(u.Metin("ad"), "ikincil", "alev", () => islem(Komut("hizli", ("urun_id", u.Id), ("masa", masaId)))))).ToArray())));
+                sol.Children.Add(Ui.Bolum("Hızlı", Dugmeler(hizlilar.Select(u => (UIElement)Kucuk(Ui.Buton(u.Metin("ad"), "ikincil", "alev", () => UrunSec(u)))).ToArray())));
             long urunId = Tam(b, "urun");
             if (urunId != 0 && app.Bul("urun", urunId) is { } secili) sol.Children.Add(SecenekPaneli(app, secili, kanal, (sec, miktar, not) => islem(Komut("ekle", ("urun_id", secili.Id), ("secenek", sec), ("miktar", miktar), ("not", not)))));
         }
@@ -344,8 +350,8 @@ public static class PosSayfasi
         kutu.Children.Add(Acilir("Adisyon bilgileri", () =>
         {
             var kisiSayisi = Ui.Metin("Kişi sayısı", Cevir.Metin(a["kisi_sayisi"]));
-            var garson = Ui.Secim("Garson", Ogeler(app.Listele("personel", new Kosul { ["aktif"] = 1 }, "ad_soyad ASC"), p => p.Metin("ad_soyad")), Cevir.Metin(a["garson_id"]), "Seçin…");
-            var musteri = Ui.Secim("Müşteri", musteriler, Cevir.Metin(a["musteri_id"]), "Seçin…");
+            var garson = BagSecimi(app, a, "Garson", "garson_id", "personel", Ogeler(app.Listele("personel", new Kosul { ["aktif"] = 1 }, "ad_soyad ASC"), p => p.Metin("ad_soyad")));
+            var musteri = BagSecimi(app, a, "Müşteri", "musteri_id", "musteri", musteriler);
             var not = Ui.Metin("Müşteri notu", a.Metin("musteri_notu"));
             var alanlar = new List<(UIElement, AlanGenisligi)> { (kisiSayisi, AlanGenisligi.Yarim), (garson, AlanGenisligi.Yarim), (musteri, AlanGenisligi.Yarim), (not, AlanGenisligi.Yarim) };
             MetinAlani? adres = null, platformNo = null;
@@ -374,5 +380,16 @@ public static class PosSayfasi
                 Dugmeler(Ui.Buton("Adisyonu iptal et", "tehlike", "kapat", () => islem(komut("iptal_et", [("neden", neden.Deger), ("pin", pin.Deger)])))));
         }));
         return kutu;
+    }
+
+    /// <summary>Adisyonun bağlantı alanı için seçim: adisyondaki değer listede yoksa görünüm adıyla eklenir,
+    /// model alanı zorunlu tutmuyorsa boş seçenek de vardır (kayıt formunun bağlantı seçimi gibi).</summary>
+    static SecimAlani BagSecimi(Uygulama app, Kayit a, string etiket, string alan, string tablo, List<SecimOgesi> ogeler)
+    {
+        long secili = a.Tam(alan);
+        string deger = secili.ToString(Inv);
+        if (secili != 0 && ogeler.All(o => o.Deger != deger)) ogeler = [new SecimOgesi(deger, app.GorunumAdi(tablo, secili)), .. ogeler];
+        bool zorunlu = app.Varlik("adisyon").Alan(alan)?.Zorunlu == true;
+        return Ui.Secim(etiket, ogeler, secili != 0 ? deger : null, zorunlu ? "Seçin…" : null, !zorunlu);
     }
 }

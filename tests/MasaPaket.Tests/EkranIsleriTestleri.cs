@@ -155,6 +155,21 @@ public class EkranIsleriTestleri
     }
 
     [Fact]
+    public void Odeme_kutusuna_kalan_binlik_ayracla_yazildiginda_adisyon_tam_odenip_kapanir()
+    {
+        // Ödeme kutusu kalanla dolu gelir: Tr.SayiKisa 4300'ü "4.300" yazar; PosIslem tutarı aynı sayı olarak okumalı.
+        var app = Ortam.Demo();
+        long aid = Id(app, "SELECT id FROM adisyon WHERE masa_id IS NOT NULL AND durum NOT IN ('kapandi','iptal') AND kalan >= 1000 ORDER BY id LIMIT 1");
+        var a = app.Bul("adisyon", aid)!;
+        string tutar = Tr.SayiKisa(a["kalan"], 2);
+        Assert.Matches(@"^[1-9][0-9]{0,2}\.[0-9]{3}$", tutar);
+
+        Pos(app, aid, new Kayit { ["komut"] = "odeme", ["tutar"] = tutar, ["yontem"] = "nakit" });
+        a = app.Bul("adisyon", aid)!;
+        Assert.Equal(("kapandi", a.Ondalik("toplam")), (a.Metin("durum"), a.Ondalik("odenen")));
+    }
+
+    [Fact]
     public void Adisyon_bos_masaya_tasinir_dolu_masayla_birlesir_bilgisi_guncellenir_PINle_iptal_edilir_ve_hizli_dugmeyle_eklenir()
     {
         var app = Ortam.Demo();

@@ -3,6 +3,7 @@ namespace CY.Veri;
 
 using System.Globalization;
 using System.Net;
+using System.Text.RegularExpressions;
 
 /// <summary>Türkçe biçimlendirme yardımcıları. Mp'deki adlarla çakışan üye içermez.</summary>
 public static class Tr
@@ -143,7 +144,9 @@ public static class Tr
     /// <summary>1 = Pazartesi … 7 = Pazar.</summary>
     public static int IsoGun(DateTime tarih) => tarih.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)tarih.DayOfWeek;
 
-    /// <summary>"1.234,5", "1234.5", "1234,5", "₺ 12" gibi metinleri sayıya çevirir; okunamazsa null.</summary>
+    /// <summary>"1.234,5", "1234.5", "1234,5", "₺ 12" gibi metinleri sayıya çevirir; okunamazsa null.
+    /// Tek nokta, 0 ile başlamayan 1–3 haneli tam kısım ve ardında tam üç haneyle ("4.300") binlik ayraçtır; böylece
+    /// SayiKisa / ParaBicim'in yazdığı aynı sayı olarak geri okunur. "0.500", "12.5", "1234.5" ondalıktır.</summary>
     public static decimal? SayiCoz(object? deger)
     {
         switch (deger)
@@ -160,7 +163,7 @@ public static class Tr
             s = virgul > nokta ? s.Replace(".", "").Replace(',', '.') : s.Replace(",", "");
         else if (virgul >= 0)
             s = s.Count(c => c == ',') > 1 ? s.Replace(",", "") : s.Replace(',', '.');
-        else if (nokta >= 0 && s.Count(c => c == '.') > 1)
+        else if (nokta >= 0 && (s.Count(c => c == '.') > 1 || Regex.IsMatch(s, @"^[-+]?[1-9][0-9]{0,2}\.[0-9]{3}$")))
             s = s.Replace(".", "");
         return decimal.TryParse(s, NumberStyles.Float, Inv, out var x) ? x : null;
     }
