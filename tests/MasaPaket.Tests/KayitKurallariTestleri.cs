@@ -285,4 +285,29 @@ public class KayitKurallariTestleri
         Assert.Equal("eksik", h.Metin("durum"));
         Assert.Equal(-50m, h.Ondalik("fark"));
     }
+
+    [Fact]
+    public void Bosluklu_yazilan_telefon_rakamlarla_saklanir_paket_masasinin_aramasi_musteriyi_bulur()
+    {
+        var app = Ortam.Demo();
+        var ps = app.Islem(() => Mp.PaketIslem(app, new Kayit { ["komut"] = "musteri_ekle", ["ad_soyad"] = "Ece Yurt", ["telefon"] = "0532 987 65 43" }, false));
+        long formdan = app.Kaydet("musteri", new Kayit { ["ad_soyad"] = "Can Er", ["telefon"] = "+90 (533) 444 55 66", ["telefon2"] = "yok" }, null, null, Sessiz);
+        // PaketSayfasi.MusteriKarti'nın tam eşleşme araması
+        long Ara(string tel) => app.Db.DegerTam("SELECT id FROM musteri WHERE telefon = ? OR telefon2 = ? ORDER BY id LIMIT 1", Alan.TelefonCoz(tel), Alan.TelefonCoz(tel));
+        Assert.Equal("05329876543", ps.GitParametre!["tel"]);
+        Assert.Equal(app.Db.DegerTam("SELECT id FROM musteri WHERE ad_soyad = 'Ece Yurt'"), Ara("0532 987 65 43"));
+        Assert.Equal(formdan, Ara("0533 444 55 66"));
+        Assert.True(app.Bul("musteri", formdan)!.Bos("telefon2"));
+    }
+
+    [Fact]
+    public void Tarih_saat_alani_gun_ay_yil_saatle_okunur_saniyeli_saklanir_okunamayan_reddedilir()
+    {
+        Assert.Equal("2026-12-11 14:30:00", Alan.TarihSaatCoz("11.12.2026 14:30"));
+        Assert.Equal("2026-02-01 09:05:00", Alan.TarihSaatCoz(" 1.2.2026 9:05 "));
+        Assert.Equal("2026-12-11 00:00:00", Alan.TarihSaatCoz("11.12.2026"));
+        Assert.Equal("2026-12-11 02:57:44", Alan.TarihSaatCoz("2026-12-11 02:57:44"));
+        Assert.Null(Alan.TarihSaatCoz("31.02.2026 10:00"));
+        Assert.Null(Alan.TarihSaatCoz("yarın 14:30"));
+    }
 }

@@ -15,6 +15,15 @@ public static class Alan
             ? t.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) : null;
     }
 
+    /// <summary>dd.MM.yyyy HH:mm, d.M.yyyy H:mm, yyyy-MM-dd HH:mm:ss… → yyyy-MM-dd HH:mm:ss (saatsiz tarih 00:00:00); okunamazsa null.</summary>
+    public static string? TarihSaatCoz(string metin)
+    {
+        var s = (metin ?? "").Trim();
+        string[] bicimler = ["d.M.yyyy H:mm", "d.M.yyyy H:mm:ss", "d.M.yyyy", "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm", "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-dd"];
+        return DateTime.TryParseExact(s, bicimler, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var t)
+            ? t.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) : null;
+    }
+
     /// <summary>Telefonun yurt içi biçimi: yalnız rakamlar, 0 ile başlar (05321112233). 10 haneli ise 0 eklenir, 90 öneki atılır.</summary>
     public static string TelefonCoz(string metin)
     {

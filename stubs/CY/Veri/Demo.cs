@@ -4,7 +4,11 @@ namespace CY.Veri;
 /// <summary>Demo verisi üreticileri (geçerli VKN/TCKN/IBAN denetim haneleriyle).</summary>
 public static class Demo
 {
-    private static readonly Random r = new(20240601);
+    private const int Tohum = 20240601;
+    [ThreadStatic] private static Random? r;
+
+    /// <summary>Diziyi baştan başlatır: her demo yüklemesi (aynı iş parçacığında) aynı veriyi üretir.</summary>
+    internal static void Sifirla() => r = new Random(Tohum);
 
     /// <summary>min ile max arası (ikisi dahil).</summary>
     public static int Sayi(int min, int max) => min >= max ? min : Rastgele(min, max + 1);
@@ -12,7 +16,7 @@ public static class Demo
     /// <summary>Yüzde yuzde olasılıkla true.</summary>
     public static bool Olasilik(int yuzde) => Rastgele(0, 100) < yuzde;
 
-    private static int Rastgele(int min, int ustSinir) { lock (r) return r.Next(min, ustSinir); }
+    private static int Rastgele(int min, int ustSinir) => (r ??= new Random(Tohum)).Next(min, ustSinir);
 
     public static string Telefon() => "05" + Sec<string>(["30", "32", "33", "35", "36", "42", "43", "44", "05", "06", "52", "53", "54"])
         + Rakamlar(7, ilkSifirOlmaz: true);

@@ -8,7 +8,7 @@ internal static class Sema
 {
     private static readonly (string Tablo, string[] Sutunlar)[] Cati =
     [
-        ("sistem_kullanici", ["ad TEXT", "eposta TEXT", "sifre_ozet TEXT", "rol TEXT", "telefon TEXT", "aktif INTEGER DEFAULT 1", "olusturma TEXT"]),
+        ("sistem_kullanici", ["ad TEXT", "eposta TEXT", "sifre_ozet TEXT", "rol TEXT", "telefon TEXT", "aktif INTEGER DEFAULT 1", "olusturma TEXT", "guncelleme TEXT", "olusturan_id INTEGER"]),
         ("sistem_kayit", ["zaman TEXT", "kullanici_id INTEGER", "islem TEXT", "varlik TEXT", "kayit_id INTEGER", "aciklama TEXT"]),
         ("sistem_posta", ["zaman TEXT", "alicilar TEXT", "konu TEXT", "html TEXT", "kategori TEXT"]),
     ];

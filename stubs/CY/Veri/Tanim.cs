@@ -15,6 +15,13 @@ public class Tanim
     public IReadOnlyDictionary<string, VarlikTanim> Varliklar { get; private init; } = new Dictionary<string, VarlikTanim>();
     /// <summary>rol → (tablo ya da "*") → "oku" | "yaz".</summary>
     internal IReadOnlyDictionary<string, IReadOnlyDictionary<string, string>> Roller { get; private init; } = new Dictionary<string, IReadOnlyDictionary<string, string>>();
+    /// <summary>Sayfa ve rapor adlarının menü ve başlık etiketleri (modeldeki "etiketler").</summary>
+    public IReadOnlyDictionary<string, string> Etiketler { get; private init; } = new Dictionary<string, string>();
+    /// <summary>Çatının kullanıcı tablosu (sistem_kullanici): rol seçenekleri modeldeki rollerin etiketleridir.</summary>
+    public VarlikTanim Kullanicilar { get; private init; } = null!;
+
+    /// <summary>Modeldeki tablo ya da çatının kullanıcı tablosu; yoksa null.</summary>
+    public VarlikTanim? VarlikBul(string ad) => Varliklar.TryGetValue(ad, out var v) ? v : ad == Kullanicilar.Ad ? Kullanicilar : null;
 
     /// <summary>Model dosyasının JSON metnini okur.</summary>
     public static Tanim Coz(string json)
@@ -25,6 +32,7 @@ public class Tanim
         if (kok.TryGetProperty("ayarlar", out var a) && a.ValueKind == JsonValueKind.Object)
             foreach (var p in a.EnumerateObject()) ayarlar[p.Name] = AlanOku(p.Name, p.Value);
         var roller = new Dictionary<string, IReadOnlyDictionary<string, string>>(StringComparer.Ordinal);
+        var rolAdlari = new OrderedDictionary<string, string>(StringComparer.Ordinal);
         if (kok.TryGetProperty("roller", out var r) && r.ValueKind == JsonValueKind.Object)
             foreach (var p in r.EnumerateObject())
             {
@@ -32,11 +40,30 @@ public class Tanim
                 if (p.Value.TryGetProperty("izinler", out var iz) && iz.ValueKind == JsonValueKind.Object)
                     foreach (var i in iz.EnumerateObject()) izin[i.Name] = i.Value.GetString() ?? "";
                 roller[p.Name] = izin;
+                rolAdlari[p.Name] = Metin(p.Value, "etiket") ?? p.Name;
             }
         var tablolar = new OrderedDictionary<string, VarlikTanim>(StringComparer.Ordinal);
         if (kok.TryGetProperty("tablolar", out var t) && t.ValueKind == JsonValueKind.Object)
             foreach (var p in t.EnumerateObject()) tablolar[p.Name] = VarlikOku(p.Name, p.Value);
-        return new Tanim { Ad = Metin(kok, "ad") ?? "", Ayarlar = ayarlar, Varliklar = tablolar, Roller = roller };
+        var etiketler = new Dictionary<string, string>(StringComparer.Ordinal);
+        if (kok.TryGetProperty("etiketler", out var et) && et.ValueKind == JsonValueKind.Object)
+            foreach (var p in et.EnumerateObject()) etiketler[p.Name] = p.Value.GetString() ?? p.Name;
+        return new Tanim { Ad = Metin(kok, "ad") ?? "", Ayarlar = ayarlar, Varliklar = tablolar, Roller = roller, Etiketler = etiketler, Kullanicilar = KullaniciTablosu(rolAdlari) };
+    }
+
+    /// <summary>sistem_kullanici'nın formda ve listede görünen alanları; şifre yalnız özet olarak saklanır (Uygulama.Kaydet).</summary>
+    private static VarlikTanim KullaniciTablosu(OrderedDictionary<string, string> roller)
+    {
+        var alanlar = new OrderedDictionary<string, AlanTanim>(StringComparer.Ordinal)
+        {
+            ["ad"] = new() { Ad = "ad", Etiket = "Ad soyad", Zorunlu = true },
+            ["eposta"] = new() { Ad = "eposta", Etiket = "E-posta", Zorunlu = true },
+            ["rol"] = new() { Ad = "rol", Etiket = "Rol", Tur = "secim", Zorunlu = true, Secenekler = roller },
+            ["telefon"] = new() { Ad = "telefon", Etiket = "Telefon", Tur = "telefon" },
+            ["aktif"] = new() { Ad = "aktif", Etiket = "Aktif", Tur = "evet_hayir", Varsayilan = 1L },
+            ["sifre_ozet"] = new() { Ad = "sifre_ozet", Etiket = "Şifre (değiştirmek için yazın)", Tur = "sifre", Zorunlu = true },
+        };
+        return new VarlikTanim(alanlar) { Ad = "sistem_kullanici", Etiket = "Kullanıcı", Cogul = "Kullanıcılar", GorunumAlani = "ad", Liste = ["ad", "eposta", "rol", "telefon", "aktif"] };
     }
 
     private static VarlikTanim VarlikOku(string ad, JsonElement e)
@@ -50,6 +77,12 @@ public class Tanim
         var belgeler = new List<string>();
         if (e.TryGetProperty("belgeler", out var b) && b.ValueKind == JsonValueKind.Array)
             foreach (var x in b.EnumerateArray()) if (x.GetString() is { } s) belgeler.Add(s);
+        var liste = new List<string>();
+        if (e.TryGetProperty("liste", out var l) && l.ValueKind == JsonValueKind.Array)
+            foreach (var x in l.EnumerateArray()) if (x.GetString() is { } s) liste.Add(s);
+        var sanal = new OrderedDictionary<string, AlanTanim>(StringComparer.Ordinal);
+        if (e.TryGetProperty("sanal", out var sa) && sa.ValueKind == JsonValueKind.Object)
+            foreach (var p in sa.EnumerateObject()) sanal[p.Name] = AlanOku(p.Name, p.Value);
         var islemler = new List<VarlikIslemi>();
         if (e.TryGetProperty("islemler", out var i) && i.ValueKind == JsonValueKind.Array)
             foreach (var x in i.EnumerateArray())
@@ -66,7 +99,9 @@ public class Tanim
             NumaraAlani = numaraAlan,
             NumaraOneki = numaraOnek,
             Belgeler = belgeler,
-            Islemler = islemler
+            Islemler = islemler,
+            Liste = liste,
+            Sanal = sanal
         };
     }
 
@@ -135,6 +170,10 @@ public class VarlikTanim
     internal string? NumaraOneki { get; init; }
     public IReadOnlyList<string> Belgeler { get; init; } = [];
     public IReadOnlyList<VarlikIslemi> Islemler { get; init; } = [];
+    /// <summary>Kayıt listesinin sütunları (model ya da sanal alan adları); boşsa ilk alanlar.</summary>
+    public IReadOnlyList<string> Liste { get; init; } = [];
+    /// <summary>Davranis.Sanal ile hesaplanan alanların modeldeki etiket ve türü; salt okunur gösterilir.</summary>
+    public IReadOnlyDictionary<string, AlanTanim> Sanal { get; init; } = new Dictionary<string, AlanTanim>();
 }
 
 /// <summary>Kayıt işlemi: sayfa <see cref="Sayfa"/>, <see cref="Parametre"/> = kayıt id ile açılır.</summary>

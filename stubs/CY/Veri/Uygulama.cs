@@ -116,7 +116,7 @@ public class Uygulama : IDisposable
     /// <summary>Seçim alanının etiketi (çoklu seçimde virgüllü); seçenek yoksa değerin kendisi.</summary>
     public string Goster(string varlik, string alan, object? deger)
     {
-        var a = Tanim.Varliklar.TryGetValue(varlik, out var v) ? v.Alan(alan) : null;
+        var a = Tanim.VarlikBul(varlik)?.Alan(alan);
         var s = Cevir.Metin(deger);
         if (a?.Secenekler is { } sec)
         {
@@ -158,7 +158,7 @@ public class Uygulama : IDisposable
     // ---------------- kayıtlar ----------------
 
     public VarlikTanim Varlik(string ad)
-        => Tanim.Varliklar.TryGetValue(ad, out var v) ? v : throw new Hata($"Veri modelinde «{ad}» tablosu yok.");
+        => Tanim.VarlikBul(ad) ?? throw new Hata($"Veri modelinde «{ad}» tablosu yok.");
 
     public Kayit? Bul(string varlik, long id)
     {
@@ -172,15 +172,29 @@ public class Uygulama : IDisposable
     {
         var v = Varlik(varlik);
         var p = new List<object?>();
-        var sartlar = new List<string>();
-        foreach (var fn in Davranis.ListeKosullari(varlik))
-            if (fn(this) is { } ek) sartlar.AddRange(Kosullar(ek, p));
-        if (kosul != null) sartlar.AddRange(Kosullar(kosul, p));
-        var sql = "SELECT * FROM " + Db.Ad(varlik) + (sartlar.Count > 0 ? " WHERE " + string.Join(" AND ", sartlar) : "")
+        var sql = "SELECT * FROM " + Db.Ad(varlik) + Sartlar(varlik, kosul, p)
             + " ORDER BY " + (string.IsNullOrWhiteSpace(orderBy) ? "id DESC" : orderBy) + (limit is > 0 ? " LIMIT " + limit.Value.ToString(Inv) : "");
         var l = Db.Satirlar(sql, p.ToArray());
         foreach (var k in l) Duzelt(v, k);
         return l;
+    }
+
+    /// <summary>Listele'nin göreceği kayıtların sayısı (aynı liste koşullarıyla).</summary>
+    public long Say(string varlik, Kosul? kosul = null)
+    {
+        Varlik(varlik);
+        var p = new List<object?>();
+        return Db.DegerTam("SELECT COUNT(*) FROM " + Db.Ad(varlik) + Sartlar(varlik, kosul, p), p.ToArray());
+    }
+
+    /// <summary>Sektörün liste koşulları ve verilen koşul: " WHERE …" (yoksa "").</summary>
+    private string Sartlar(string varlik, Kosul? kosul, List<object?> p)
+    {
+        var sartlar = new List<string>();
+        foreach (var fn in Davranis.ListeKosullari(varlik))
+            if (fn(this) is { } ek) sartlar.AddRange(Kosullar(ek, p));
+        if (kosul != null) sartlar.AddRange(Kosullar(kosul, p));
+        return sartlar.Count > 0 ? " WHERE " + string.Join(" AND ", sartlar) : "";
     }
 
     public List<Kayit> Kalemler(string varlik, long ustId)
@@ -268,6 +282,9 @@ public class Uygulama : IDisposable
         var k = eski != null ? eski.Kopya() : Varsayilanlar(v, kayit);
         foreach (var (a, d) in kayit) if (a != "id") k[a] = d;
         if (eski != null) k["id"] = eski.Id; else k.Remove("id");
+        foreach (var a in v.Alanlar.Values)
+            if (a.Tur == "telefon" && k[a.Ad] is string tel) k[a.Ad] = Alan.TelefonCoz(tel) is { Length: > 0 } r ? r : null;
+        if (v == Tanim.Kullanicilar) KullaniciKurali(k, eski);
 
         // --- kalemler: saklı satırla birleştir, formüller, üst toplamlar ---
         List<Kayit>? liste = null;
@@ -316,9 +333,9 @@ public class Uygulama : IDisposable
         if (kimin.Denetim)
         {
             var hatalar = new Dictionary<string, string>(StringComparer.Ordinal);
-            Denetle(v, k, hatalar, "");
+            Denetle(v.Alanlar.Values, k, hatalar, "");
             if (liste != null && kv != null)
-                for (var i = 0; i < liste.Count; i++) Denetle(kv, liste[i], hatalar, (i + 1).ToString(Inv) + ". satır: ");
+                for (var i = 0; i < liste.Count; i++) Denetle(kv.Alanlar.Values, liste[i], hatalar, (i + 1).ToString(Inv) + ". satır: ");
             if (hatalar.Count > 0) throw new DogrulamaHatasi(hatalar);
         }
 
@@ -408,9 +425,9 @@ public class Uygulama : IDisposable
         return k;
     }
 
-    private static void Denetle(VarlikTanim v, Kayit k, Dictionary<string, string> hatalar, string onek)
+    private static void Denetle(IEnumerable<AlanTanim> alanlar, Kayit k, Dictionary<string, string> hatalar, string onek)
     {
-        foreach (var a in v.Alanlar.Values)
+        foreach (var a in alanlar)
         {
             var d = k[a.Ad];
             if (a.Zorunlu && (Cevir.NullVeyaBos(d) || (a.Tur == "baglanti" && Cevir.Tam(d) == 0)))
@@ -424,6 +441,53 @@ public class Uygulama : IDisposable
                     if (!sec.ContainsKey(kod)) { hatalar.TryAdd(onek + a.Ad, onek + $"«{a.Etiket}» için geçersiz seçim: {kod}."); break; }
             }
         }
+    }
+
+    /// <summary>Kullanıcı kaydı: yazılan şifre yalnız özetiyle saklanır (boşsa eskisi kalır), e-posta tekildir, etkin bir yönetici kalır.</summary>
+    private void KullaniciKurali(Kayit k, Kayit? eski)
+    {
+        var hatalar = new Dictionary<string, string>(StringComparer.Ordinal);
+        var sifre = k.MetinVeyaNull("sifre_ozet");
+        if (string.IsNullOrEmpty(sifre)) k["sifre_ozet"] = eski?["sifre_ozet"];
+        else if (sifre != eski?.MetinVeyaNull("sifre_ozet"))
+        {
+            if (sifre.Length < 6) hatalar["sifre_ozet"] = "Şifre en az 6 karakter olmalı.";
+            else k["sifre_ozet"] = Kimlik.SifreOzeti(sifre);
+        }
+        k["eposta"] = k.Metin("eposta").Trim();
+        if (Db.DegerTam("SELECT COUNT(*) FROM sistem_kullanici WHERE lower(eposta) = lower(?) AND id <> ?", k.Metin("eposta"), eski?.Id ?? 0) > 0)
+            hatalar["eposta"] = "Bu e-posta adresiyle kayıtlı bir kullanıcı var.";
+        if (eski != null && SonYonetici(eski) && !(k.Metin("rol") == "yonetici" && Cevir.Bool(k["aktif"])))
+            hatalar["rol"] = "En az bir etkin yönetici kalmalı.";
+        if (hatalar.Count > 0) throw new DogrulamaHatasi(hatalar);
+    }
+
+    /// <summary>Kullanıcı, etkin yöneticilerin sonuncusu mu.</summary>
+    private bool SonYonetici(Kayit kullanici) => kullanici.Metin("rol") == "yonetici" && Cevir.Bool(kullanici["aktif"])
+        && Db.DegerTam("SELECT COUNT(*) FROM sistem_kullanici WHERE rol = 'yonetici' AND aktif = 1 AND id <> ?", kullanici.Id) == 0;
+
+    /// <summary>Ayarlar görünümünün kaydı: modeldeki ayarlar zorunluluk ve seçeneklerine göre denetlenip metin olarak yazılır
+    /// (boş değer varsayılana bırakır).</summary>
+    public void AyarlariKaydet(Kayit degerler)
+    {
+        if (!Kimlik.Yonetici) throw new Hata("Ayarları yalnız yönetici değiştirebilir.");
+        foreach (var ad in degerler.Keys)
+            if (!Tanim.Ayarlar.ContainsKey(ad)) throw new Hata($"Veri modelinde «{ad}» ayarı yok.");
+        var hatalar = new Dictionary<string, string>(StringComparer.Ordinal);
+        Denetle(Tanim.Ayarlar.Values.Where(a => degerler.ContainsKey(a.Ad)), degerler, hatalar, "");
+        if (hatalar.Count > 0) throw new DogrulamaHatasi(hatalar);
+        var virgul = new NumberFormatInfo { NumberDecimalSeparator = "," };
+        Db.Islem(() =>
+        {
+            foreach (var (ad, d) in degerler)
+                AyarYaz(ad, d switch
+                {
+                    decimal m => m.ToString("0.##########", virgul), // "1.250" binlik sayılır; ondalık virgülle yazılır
+                    string t when Tanim.Ayarlar[ad].Tur == "telefon" => Alan.TelefonCoz(t),
+                    _ => Cevir.Metin(d)
+                });
+            KayitEkle("guncelle", "sistem_ayar", null, string.Join(", ", degerler.Keys));
+        });
     }
 
     /// <summary>Yazılacak sütunlar: modeldeki alanlar + çatının sütunları; eski verilirse yalnız değişenler.</summary>
@@ -462,6 +526,7 @@ public class Uygulama : IDisposable
         Db.Islem(() =>
         {
             var k = Bul(varlik, id) ?? throw new Hata($"{v.Etiket} kaydı bulunamadı.");
+            if (v == Tanim.Kullanicilar && SonYonetici(k)) throw new Hata("En az bir etkin yönetici kalmalı.");
             foreach (var fn in Davranis.SilOnceKurallari(varlik)) fn(k, this);
             if (v.KalemTablosu is { } kt && v.KalemBag is { } bag)
                 Db.Sorgu("DELETE FROM " + Db.Ad(kt) + " WHERE " + Db.Ad(bag) + " = ?", id);

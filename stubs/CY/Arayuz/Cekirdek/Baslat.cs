@@ -28,6 +28,7 @@ public static partial class Baslat
         if (app.Davranis.DemoYukle is not { } yukle) return;
         foreach (var t in app.Tanim.Varliklar.Keys)
             if (app.Db.DegerTam("SELECT COUNT(*) FROM " + Db.Ad(t)) > 0) return;
+        Demo.Sifirla();
         app.Db.Islem(() => yukle(app));
         app.Motor.OnbellekTemizle();
     }

@@ -30,7 +30,7 @@ public static class Gezgin
         try
         {
             var yazici = BelgeServisi.Olustur(app, varlik, id, belge);
-            string ad = string.Concat((UiYardim.Etiketle(belge) + " - " + app.GorunumAdi(varlik, id))
+            string ad = string.Concat((BelgeServisi.BelgeAdi(belge) + " - " + app.GorunumAdi(varlik, id))
                 .Select(c => System.IO.Path.GetInvalidFileNameChars().Contains(c) ? '-' : c));
             string? yol = DisaAktar.Pdf(app, yazici, ad);
             if (yol is not null) Ileti.DosyaAc(yol);

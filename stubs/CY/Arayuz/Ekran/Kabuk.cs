@@ -179,7 +179,7 @@ internal static class Kabuk
         var kayit = tur == "r" ? app.Davranis.Raporlar : app.Davranis.Sayfalar;
         if (tur is not ("s" or "r") || !kayit.TryGetValue(ad, out var fn)) throw new Hata("Bilinmeyen ekran hedefi: " + s.Hedef);
         var b = new SayfaBaglami(app, ad, UiYardim.Parametreler(s.Parametreler));
-        SayfaSonucu sonuc = SayfaCercevesi.Coz(fn(app, b), UiYardim.Etiketle(ad));
+        SayfaSonucu sonuc = SayfaCercevesi.Coz(fn(app, b), UiYardim.SayfaEtiketi(app, ad));
         var ust = SayfaCercevesi.Ust(sonuc, null);
         var govde = new DockPanel { LastChildFill = true };
         var ustKap = new Border { Padding = new Thickness(28, 20, 28, 12), Child = ust };
@@ -342,9 +342,9 @@ internal sealed class AnaPencere : Window
         var markaKap = new Border { Padding = new Thickness(18, 18, 18, 14), Child = marka };
         DockPanel.SetDock(markaKap, Dock.Top);
 
-        string kullanici = app.Kimlik.Kullanici?.Metin("ad_soyad") ?? "";
+        string kullanici = app.Kimlik.Kullanici?.Metin("ad") ?? "";
         var alt = Ui.Dikey(6);
-        if (kullanici.Length > 0) alt.Children.Add(Ui.Yazi(kullanici + " · " + app.Kimlik.Rol, true, 12));
+        if (kullanici.Length > 0) alt.Children.Add(Ui.Yazi(kullanici + " · " + app.Goster("sistem_kullanici", "rol", app.Kimlik.Rol), true, 12));
         alt.Children.Add(Ui.Buton("Çıkış yap", "hayalet", "cikis", () =>
         {
             CikisIstendi = true;
@@ -361,18 +361,24 @@ internal sealed class AnaPencere : Window
         if (d.Sayfalar.Count > 0)
         {
             NavBaslik("Ekranlar");
-            foreach (string s in d.Sayfalar.Keys) NavOge("s:" + s, UiYardim.Etiketle(s), "ileri", () => SayfaAc(s, []));
+            foreach (string s in d.Sayfalar.Keys) NavOge("s:" + s, UiYardim.SayfaEtiketi(app, s), "ileri", () => SayfaAc(s, []));
         }
         if (d.Raporlar.Count > 0)
         {
             NavBaslik("Raporlar");
-            foreach (string r in d.Raporlar.Keys) NavOge("r:" + r, UiYardim.Etiketle(r), "grafik", () => RaporAc(r, []));
+            foreach (string r in d.Raporlar.Keys) NavOge("r:" + r, UiYardim.SayfaEtiketi(app, r), "grafik", () => RaporAc(r, []));
         }
         var tablolar = AnaTablolar();
         if (tablolar.Count > 0)
         {
             NavBaslik("Kayıtlar");
             foreach (VarlikTanim v in tablolar) NavOge("l:" + v.Ad, Cogul(v), "kitap", () => ListeAc(v.Ad));
+        }
+        if (app.Kimlik.Yonetici)
+        {
+            NavBaslik("Yönetim");
+            NavOge("l:" + app.Tanim.Kullanicilar.Ad, app.Tanim.Kullanicilar.Cogul, "kullanici", () => ListeAc(app.Tanim.Kullanicilar.Ad));
+            NavOge("a:", "Ayarlar", "duzenle", () => Git(new Gorunum("a:", AyarlarCiz, false)));
         }
 
         var dp = new DockPanel();
@@ -495,7 +501,7 @@ internal sealed class AnaPencere : Window
         foreach (VarlikTanim v in AnaTablolar())
         {
             long n;
-            try { n = app.Db.DegerTam("SELECT COUNT(*) FROM \"" + v.Ad.Replace("\"", "") + "\""); }
+            try { n = app.Say(v.Ad); }
             catch (Hata) { continue; }
             var kutu = Ui.Istatistik(Cogul(v), Tr.SayiBicim(n), "kitap", "ana");
             string ad = v.Ad;
@@ -537,7 +543,7 @@ internal sealed class AnaPencere : Window
         string ad = rapor && b.Parametreler.TryGetValue("k", out string? k) && app.Davranis.Raporlar.ContainsKey(k) ? k : b.Ad;
         var kayit = rapor ? app.Davranis.Raporlar : app.Davranis.Sayfalar;
         string nav = (rapor ? "r:" : "s:") + ad;
-        string baslik = UiYardim.Etiketle(ad);
+        string baslik = UiYardim.SayfaEtiketi(app, ad);
         if (!kayit.TryGetValue(ad, out var fn))
         {
             Goster(new SayfaSonucu(baslik, null, [], Ui.Uyari((rapor ? "Rapor" : "Sayfa") + " bulunamadı: " + ad, "hata")), koru, nav);
@@ -574,13 +580,18 @@ internal sealed class AnaPencere : Window
             return;
         }
 
-        var alanlar = vt.Alanlar.Values.Where(a => a.Tur != "uzun_metin" && a.Ad != vt.KalemBag).ToList();
-        if (vt.GorunumAlani is { } g && alanlar.FirstOrDefault(a => a.Ad == g) is { } ga)
+        // Sütunlar: modelin liste sütunları (sanal alanlar dahil), yoksa görünüm alanı önde ilk yedi alan.
+        var alanlar = vt.Liste.Select(ad => vt.Alan(ad) ?? vt.Sanal.GetValueOrDefault(ad)).OfType<AlanTanim>().ToList();
+        if (alanlar.Count == 0)
         {
-            alanlar.Remove(ga);
-            alanlar.Insert(0, ga);
+            alanlar = vt.Alanlar.Values.Where(a => a.Tur != "uzun_metin" && a.Ad != vt.KalemBag).ToList();
+            if (vt.GorunumAlani is { } g && alanlar.FirstOrDefault(a => a.Ad == g) is { } ga)
+            {
+                alanlar.Remove(ga);
+                alanlar.Insert(0, ga);
+            }
+            alanlar = alanlar.Take(7).ToList();
         }
-        alanlar = alanlar.Take(7).ToList();
         var sutunlar = alanlar.Select((a, i) => new TabloSutunu(a.Etiket, UiYardim.SayisalTur(a.Tur), i == 0 ? "2*" : "*")).ToList();
         if (sutunlar.Count == 0) sutunlar.Add(new TabloSutunu("Kayıt"));
 
@@ -628,7 +639,7 @@ internal sealed class AnaPencere : Window
 
     // ------------------------------------------------------------------ kayıt formu
 
-    internal void KayitAc(string varlik, long id) => Git(new Gorunum("k:" + varlik, koru => KayitCiz(varlik, id, koru), false));
+    internal void KayitAc(string varlik, long id) => Git(new Gorunum("k:" + varlik, koru => KayitCiz(varlik, id, koru), true));
 
     void KayitCiz(string varlik, long id, bool koru)
     {
@@ -657,7 +668,7 @@ internal sealed class AnaPencere : Window
         foreach (string belge in vt.Belgeler)
         {
             if (!app.Davranis.Belgeler.ContainsKey(belge) || !app.Davranis.BelgeUygun(belge, k, app)) continue;
-            aks.Add(Ui.Buton(UiYardim.Etiketle(belge), "hayalet", "yazdir", () => Gezgin.Yazdir(varlik, id, belge)));
+            aks.Add(Ui.Buton(BelgeServisi.BelgeAdi(belge), "hayalet", "yazdir", () => Gezgin.Yazdir(varlik, id, belge)));
         }
         for (int i = 0; i < vt.Islemler.Count; i++)
         {
@@ -675,7 +686,13 @@ internal sealed class AnaPencere : Window
         if (detay is UIElement du) govde.Children.Add(Ui.Kart(du));
         else if (detay is not null) govde.Children.Add(Ui.Kart(Ui.Yazi(detay.ToString() ?? "", kaydir: true)));
 
-        var form = new KayitFormu(app, varlik, k, null);
+        KayitFormu form;
+        try { form = new KayitFormu(app, varlik, k, null); }
+        catch (Exception e)
+        {
+            HataGoster(vt.Etiket, e, koru, nav);
+            return;
+        }
         UIElement kaydet = yazabilir
             ? Ui.Buton("Kaydet", "ana", "kaydet", () =>
             {
@@ -728,6 +745,21 @@ internal sealed class AnaPencere : Window
         KayitIslemleri.Duyur(varlik, id);
         if (gecmis.Count > 0) Geri();
         else ListeAc(varlik);
+    }
+
+    // ------------------------------------------------------------------ ayarlar
+
+    /// <summary>Modeldeki ayarlar (işletme bilgileri dahil), yönetici için; Kaydet ile AyarYaz'a gider.</summary>
+    void AyarlarCiz(bool koru)
+    {
+        var form = new KayitFormu(app);
+        var kaydet = Ui.Buton("Kaydet", "ana", "kaydet", () =>
+        {
+            if (!form.AyarlariKaydet()) return;
+            app.Bildir("basari", "Ayarlar kaydedildi.");
+            if (mevcut?.Anahtar == "a:") AyarlarCiz(true);
+        });
+        Goster(new SayfaSonucu("Ayarlar", "İşletme bilgileri ve çalışma kuralları", [], Ui.Kart(Ui.Dikey(14, form.Govde, kaydet))), koru, "a:");
     }
 
     // ------------------------------------------------------------------ bildirimler

@@ -56,17 +56,14 @@ internal sealed class KayitFormu
                 if (mevcut is not null) ogeler.Add((SaltOkunur(a, deger), AlanGenisligi.Yarim));
                 continue;
             }
-            var (denetim, oku, kutu) = GirdiKur(a, deger);
-            var hata = AlanKurucu.HataYazisi();
-            var kap = new StackPanel();
-            AlanKurucu.Kur(kap, string.IsNullOrEmpty(a.Etiket) ? UiYardim.Etiketle(a.Ad) : a.Etiket, a.Zorunlu, denetim, hata);
-            girdiler.Add(new Girdi(a, oku, hata, kutu));
-            ogeler.Add((kap, a.Tur is "uzun_metin" or "coklu_secim" ? AlanGenisligi.Tam : AlanGenisligi.Yarim));
+            ogeler.Add(AlanKur(a, deger));
         }
+        if (mevcut is not null)
+            foreach (AlanTanim a in vt.Sanal.Values) ogeler.Add((SaltOkunur(a, mevcut[a.Ad]), AlanGenisligi.Yarim));
         Yigin govde = Ui.Dikey(12, genelHata, Ui.Form(ogeler.ToArray()));
         Govde = govde;
 
-        if (vt.KalemTablosu is { Length: > 0 } kt && app.Kimlik.Izin(varlik, "yaz"))
+        if (vt.KalemTablosu is { Length: > 0 } kt && app.Kimlik.Izin(varlik, "yaz") && app.Kimlik.Izin(kt, "yaz"))
         {
             kalemTablosu = kt;
             VarlikTanim kv = app.Varlik(kt);
@@ -77,6 +74,26 @@ internal sealed class KayitFormu
             var ekle = Ui.Buton("Satır ekle", "ikincil", "ekle", () => KalemEkle(null));
             govde.Children.Add(Ui.Dikey(8, Ui.Baslik(string.IsNullOrEmpty(kv.Cogul) ? "Kalemler" : kv.Cogul, 3), kalemYigini, ekle));
         }
+    }
+
+    /// <summary>Ayarlar formu: modeldeki ayarlar, kayıtlı değerleriyle (yoksa varsayılanla); <see cref="AyarlariKaydet"/> ile saklanır.</summary>
+    public KayitFormu(Uygulama app)
+    {
+        this.app = app;
+        varlik = "";
+        baslangic = new Kayit();
+        Govde = Ui.Dikey(12, genelHata, Ui.Form(app.Tanim.Ayarlar.Values.Select(a => AlanKur(a, app.Ayar(a.Ad) ?? a.Varsayilan)).ToArray()));
+    }
+
+    /// <summary>Alanın etiketli girdisi; girdi okunmak üzere listeye eklenir.</summary>
+    (UIElement, AlanGenisligi) AlanKur(AlanTanim a, object? deger)
+    {
+        var (denetim, oku, kutu) = GirdiKur(a, deger);
+        var hata = AlanKurucu.HataYazisi();
+        var kap = new StackPanel();
+        AlanKurucu.Kur(kap, string.IsNullOrEmpty(a.Etiket) ? UiYardim.Etiketle(a.Ad) : a.Etiket, a.Zorunlu, denetim, hata);
+        girdiler.Add(new Girdi(a, oku, hata, kutu));
+        return (kap, a.Tur is "uzun_metin" or "coklu_secim" ? AlanGenisligi.Tam : AlanGenisligi.Yarim);
     }
 
     /// <summary>Kalem satırlarının ortak sütun düzeni: her alan eşit pay, sonda silme düğmesi.</summary>
@@ -213,6 +230,18 @@ internal sealed class KayitFormu
                 var dp = new DatePicker { SelectedDate = deger is null ? null : Cevir.Tarih(deger), MinHeight = 32, VerticalContentAlignment = VerticalAlignment.Center };
                 return (dp, () => dp.SelectedDate?.ToString("yyyy-MM-dd", Inv), dp);
             }
+            case "tarih_saat":
+            {
+                string ilk = Tr.TarihSaatBicim(deger);
+                var t = Kutu(ilk);
+                return (t, () => t.Text.Trim().Length == 0 ? null : t.Text.Trim() == ilk ? deger
+                    : Alan.TarihSaatCoz(t.Text) ?? throw new AlanHatasi("Gün.ay.yıl saat:dakika yazın (örn. 11.12.2026 14:30)."), t);
+            }
+            case "sifre":
+            {
+                var p = new PasswordBox { MinHeight = 32, VerticalContentAlignment = VerticalAlignment.Center, Padding = new Thickness(6, 3, 6, 3) };
+                return (p, () => p.Password.Length == 0 ? null : p.Password, p);
+            }
             case "tam":
             {
                 var t = Kutu(deger is null ? "" : Cevir.Tam(deger).ToString(Inv));
@@ -325,9 +354,26 @@ internal sealed class KayitFormu
             GenelHata("İşaretli alanları düzeltin.");
             return null;
         }
+        long? sonuc = null;
+        return Dene(() => sonuc = app.Kaydet(varlik, k, id, kalemler)) ? sonuc : null;
+    }
+
+    /// <summary>Ayarları saklar; okunamayan ya da reddedilen alanları formda gösterip false döner.</summary>
+    public bool AyarlariKaydet()
+    {
+        GenelHata(null);
+        Kayit? k = Topla();
+        if (k is null) GenelHata("İşaretli alanları düzeltin.");
+        return k is not null && Dene(() => app.AyarlariKaydet(k));
+    }
+
+    /// <summary>Kaydetme işini yürütür; doğrulama hatalarını alanların altına, diğer hataları formun üstüne yazar.</summary>
+    bool Dene(Action yurut)
+    {
         try
         {
-            return app.Kaydet(varlik, k, id, kalemler);
+            yurut();
+            return true;
         }
         catch (DogrulamaHatasi h)
         {
@@ -340,7 +386,7 @@ internal sealed class KayitFormu
         {
             GenelHata(h.Message);
         }
-        return null;
+        return false;
     }
 }
 

@@ -40,6 +40,9 @@ internal static class UiYardim
         return s.Length == 0 ? "" : s[..1].ToUpper(TrKultur) + s[1..];
     }
 
+    /// <summary>Sayfa ya da raporun etiketi: modeldeki "etiketler", yoksa adından.</summary>
+    internal static string SayfaEtiketi(Uygulama app, string ad) => app.Tanim.Etiketler.TryGetValue(ad, out string? e) ? e : Etiketle(ad);
+
     internal static string SayiBicimle(double deger, string bicim)
     {
         decimal d = double.IsFinite(deger) && Math.Abs(deger) < 1e15 ? (decimal)Math.Round(deger, 4) : 0m;
