@@ -480,7 +480,8 @@ public class Uygulama : IDisposable
         Db.Islem(() =>
         {
             foreach (var (ad, d) in degerler)
-                AyarYaz(ad, d switch
+                if (Cevir.NullVeyaBos(d)) Db.Sorgu("DELETE FROM sistem_ayar WHERE anahtar = ?", ad);
+                else AyarYaz(ad, d switch
                 {
                     decimal m => m.ToString("0.##########", virgul), // "1.250" binlik sayılır; ondalık virgülle yazılır
                     string t when Tanim.Ayarlar[ad].Tur == "telefon" => Alan.TelefonCoz(t),
