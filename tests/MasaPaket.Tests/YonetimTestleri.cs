@@ -78,6 +78,10 @@ public class YonetimTestleri
         app.AyarlariKaydet(new Kayit { ["kasa_fark_esigi"] = 12.25m, ["garson_tahsilat"] = 1L, ["firma_telefon"] = "0224 441 22 33" });
         Assert.Equal(("12,25", "1", "02244412233"), (app.Ayar("kasa_fark_esigi"), app.Ayar("garson_tahsilat"), app.Ayar("firma_telefon")));
         Assert.Contains("(eşik 12,25 ₺)", KapanisUyarisi(app));
+        // Küsuratlı varsayılan hedef maliyet oranı yeni ürüne yuvarlanmadan gelir.
+        app.AyarlariKaydet(new Kayit { ["hedef_maliyet_orani"] = 27.5m });
+        long urun = app.Kaydet("urun", new Kayit { ["ad"] = "Deneme tost", ["satis_fiyati"] = 100m });
+        Assert.Equal(27.5m, app.Bul("urun", urun)!.Ondalik("hedef_maliyet_orani"));
 
         Assert.Equal("«İşletme adı» girilmelidir.", Hatasi(() => app.AyarlariKaydet(new Kayit { ["firma_adi"] = null })));
         Assert.True(app.GirisYap("kasiyer@demo.local", "Demo1234"));

@@ -40,7 +40,7 @@ public sealed class MasaPaketSektoru : ArayuzSektoru
         d.Sanal("kategori", "urun_sayisi", (k, app) => (object)app.Db.DegerTam("SELECT COUNT(*) FROM urun WHERE kategori_id = ?", k.Id));
 
         // ---------- Ürün / reçete ----------
-        d.Varsayilan("urun", "hedef_maliyet_orani", app => (object)app.SektorAyar("hedef_maliyet_orani", 30));
+        d.Varsayilan("urun", "hedef_maliyet_orani", app => (object)app.SektorAyarOndalik("hedef_maliyet_orani", 30m));
         d.KaydetOnce("urun", (u, eski, app, kalemler) => Mp.UrunOnce(u, eski, app));
         d.KaydetSonra("urun", (u, eski, app, kalemler) => Mp.ReceteYenile(app, u.Id));
         d.DetayEk("urun", (u, app) => MpArayuz.UrunDetay(app, u));
