@@ -129,6 +129,7 @@ public class Tanim
             Tur = tur,
             Tablo = Metin(e, "tablo"),
             Zorunlu = e.TryGetProperty("zorunlu", out var z) && z.ValueKind == JsonValueKind.True,
+            Gizli = e.TryGetProperty("gizli", out var g) && g.ValueKind == JsonValueKind.True,
             Varsayilan = varsayilan,
             Secenekler = secenekler,
             Renkler = renkler,
@@ -193,6 +194,8 @@ public class AlanTanim
     public string Tur { get; init; } = "metin";
     public string? Tablo { get; init; }
     public bool Zorunlu { get; init; }
+    /// <summary>Yalnız kurallarca yazılan alan (ör. PIN özeti): formda ve listede gösterilmez.</summary>
+    public bool Gizli { get; init; }
     public object? Varsayilan { get; init; }
     public OrderedDictionary<string, string>? Secenekler { get; init; }
     public IReadOnlyDictionary<string, string>? Renkler { get; init; }

@@ -584,7 +584,7 @@ internal sealed class AnaPencere : Window
         var alanlar = vt.Liste.Select(ad => vt.Alan(ad) ?? vt.Sanal.GetValueOrDefault(ad)).OfType<AlanTanim>().ToList();
         if (alanlar.Count == 0)
         {
-            alanlar = vt.Alanlar.Values.Where(a => a.Tur != "uzun_metin" && a.Ad != vt.KalemBag).ToList();
+            alanlar = vt.Alanlar.Values.Where(a => a.Tur != "uzun_metin" && a.Ad != vt.KalemBag && !a.Gizli).ToList();
             if (vt.GorunumAlani is { } g && alanlar.FirstOrDefault(a => a.Ad == g) is { } ga)
             {
                 alanlar.Remove(ga);

@@ -50,6 +50,7 @@ internal sealed class KayitFormu
         var ogeler = new List<(UIElement, AlanGenisligi)>();
         foreach (AlanTanim a in vt.Alanlar.Values)
         {
+            if (a.Gizli) continue;
             object? deger = mevcut is not null ? mevcut[a.Ad] : this.baslangic.ContainsKey(a.Ad) ? this.baslangic[a.Ad] : a.Varsayilan;
             if (a.Hesaplanan)
             {
