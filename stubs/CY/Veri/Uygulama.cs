@@ -57,23 +57,17 @@ public class Uygulama : IDisposable
 
     public void CikisYap() => Kimlik.Kullanici = null;
 
+    /// <summary>Kullanıcıyı kullanıcı formunun kurallarıyla (şifre özeti, tekil e-posta, geçerli rol) sessizce ekler.</summary>
     public long KullaniciOlustur(string adSoyad, string eposta, string sifre, string rol, string? telefon = null)
-    {
-        eposta = (eposta ?? "").Trim();
-        if (eposta.Length == 0) throw new Hata("Kullanıcının e-posta adresi girilmelidir.");
-        if (Db.DegerTam("SELECT COUNT(*) FROM sistem_kullanici WHERE lower(eposta) = lower(?)", eposta) > 0)
-            throw new Hata("Bu e-posta adresiyle kayıtlı bir kullanıcı var.");
-        return Db.EkleId("sistem_kullanici", new Kayit
+        => Kaydet("sistem_kullanici", new Kayit
         {
             ["ad"] = (adSoyad ?? "").Trim(),
             ["eposta"] = eposta,
-            ["sifre_ozet"] = Kimlik.SifreOzeti(sifre ?? ""),
+            ["sifre_ozet"] = sifre,
             ["rol"] = rol,
-            ["telefon"] = string.IsNullOrWhiteSpace(telefon) ? null : telefon.Trim(),
-            ["aktif"] = 1L,
-            ["olusturma"] = Tr.Simdi()
-        });
-    }
+            ["telefon"] = telefon,
+            ["aktif"] = 1L
+        }, null, null, KaydetSecenek.SessizSecenek);
 
     public string KullaniciAdi(long? id)
         => id is null or 0 ? "" : Db.DegerMetin("SELECT ad FROM sistem_kullanici WHERE id = ?", id.Value) ?? "";
