@@ -423,7 +423,7 @@ public static class MpDemo
         // ---------------- 40 günlük geçmiş
         var v = new Dictionary<int, (string Tedarikci, string Fatura, (string Kod, decimal Miktar, decimal Fiyat, decimal Kdv)[] Kalem, string? Odeme)>
         {
-            [-42] = ("kasap", "NK-2026-" + Demo.Sayi(1000, 1999), [("H001", 25m, 520m, 1), ("H002", 12m, 690m, 1), ("H003", 14m, 640m, 1), ("H004", 10m, 210m, 1)], "banka"),
+            [-40] = ("kasap", "NK-2026-" + Demo.Sayi(1000, 1999), [("H001", 25m, 520m, 1), ("H002", 12m, 690m, 1), ("H003", 14m, 640m, 1), ("H004", 10m, 210m, 1)], "banka"),
             [-38] = ("toptan", "UT-" + Demo.Sayi(40000, 49999), [("H005", 80m, 21m, 1), ("H013", 12m, 68m, 1), ("H014", 12m, 62m, 1), ("H019", 15m, 38m, 1), ("H018", 4m, 255m, 1), ("H021", 8m, 165m, 1), ("H024", 200m, 2.5m, 1)], "banka"),
             [-33] = ("sut", "BS-" + Demo.Sayi(7000, 7999), [("H006", 12m, 330m, 1), ("H007", 6m, 390m, 1), ("H022", 7m, 290m, 1), ("H025", 25m, 31m, 1)], "banka"),
             [-28] = ("manav", "YB-" + Demo.Sayi(300, 399), [("H009", 20m, 32m, 1), ("H010", 10m, 48m, 1), ("H011", 18m, 18m, 1), ("H012", 30m, 10m, 1)], "banka"),
@@ -703,7 +703,8 @@ public static class MpDemo
             ? new OrderedDictionary<string, int>(Icecek.Where(kv => kv.Key is not ("cay" or "kahve")),
                 StringComparer.Ordinal)
             : Icecek;
-        for (var i = 0; i < Math.Max(1, kisi - Demo.Sayi(0, 1)); i++)
+        var icecekSay = Math.Max(1, kisi - Demo.Sayi(0, 1));
+        for (var i = 0; i < icecekSay; i++)
         {
             var k = Agirlikli(icecek);
             menu[k] = (menu.TryGetValue(k, out var w) ? w : 0) + 1;

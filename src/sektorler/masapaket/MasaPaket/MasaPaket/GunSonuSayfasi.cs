@@ -16,9 +16,9 @@ public static class GunSonuSayfasi
         var sut = Ui.Dikey(16);
         var kapanan = MpArayuz.Tam(b, "kapandi");
 
-        void Islem(Func<long?> fn)
+        void Islem(Func<long?> fn, string varlik = "vardiya")
         {
-            if (!yazabilir)
+            if (!app.Kimlik.Izin(varlik, "yaz"))
             {
                 app.Bildir("hata", "Bu işlem için yetkiniz yok. Yöneticinizle görüşün.");
                 return;
@@ -129,7 +129,7 @@ public static class GunSonuSayfasi
                         }, null, null, KaydetSecenek.SessizSecenek);
                         app.Bildir("basari", "Kasadan gider kaydedildi.");
                         return null;
-                    });
+                    }, "gider");
                 }));
             }
             var son = app.Listele("odeme", new Kosul { ["vardiya_id"] = acik.Id }, "tarih DESC", 15);
