@@ -409,6 +409,9 @@ public class EkranIsleriTestleri
         KuryeHakedisSayfasi.Ode(app, kurye, bas, bit, "banka");
         Assert.Equal(("hata", "Ödenmemiş hakediş yok."), bildirim[^1]);
         Assert.Equal(1, Id(app, "SELECT COUNT(*) FROM gider WHERE id > ? AND kategori = 'kurye_hakedis'", oncekiGider));
+        // Hakediş gideri silinince paketler yeniden ödenmemiş görünür.
+        app.Sil("gider", g.Id);
+        Assert.Equal(paketler.Count, KuryeHakedisSayfasi.Hazirla(app, kurye.Id, bas, bit, false).Paketler.Count);
     }
 
     // ============================ 6. TOPLU FİYAT GÜNCELLEME ============================

@@ -113,6 +113,10 @@ public class KayitKurallariTestleri
         long kapali = app.Db.DegerTam("SELECT id FROM adisyon WHERE durum = 'kapandi' ORDER BY id LIMIT 1");
         Assert.StartsWith("Kapanmış adisyon silinemez", Hatasi(() => app.Islem(() => { app.Sil("adisyon", kapali); return 0; })));
         Assert.NotNull(app.Bul("adisyon", kapali));
+        // Silinen adisyondan sonra açılan adisyon günün son sıra numarasını tekrarlamaz.
+        app.Sil("adisyon", app.Db.DegerTam("SELECT id FROM adisyon WHERE masa_id = ? AND durum = 'acik'", Masa(app, "T1")));
+        var yeni = app.Bul("adisyon", MasaAdisyonuAc(app, Masa(app, "T1"), SadeUrun(app)))!;
+        Assert.Equal(1, app.Db.DegerTam("SELECT COUNT(*) FROM adisyon WHERE gunluk_sira = ? AND substr(siparis_zamani, 1, 10) = ?", yeni.Tam("gunluk_sira"), Tr.AltMetin(yeni.Metin("siparis_zamani"), 0, 10)));
     }
 
     [Fact]

@@ -283,7 +283,7 @@ public static class Mp
         {
             if (k.Bos("siparis_zamani")) k["siparis_zamani"] = simdi;
             var gun = Tr.AltMetin(k.Metin("siparis_zamani"), 0, 10);
-            k["gunluk_sira"] = 1 + app.Db.DegerTam("SELECT COUNT(*) FROM adisyon WHERE siparis_zamani >= ? AND siparis_zamani <= ?", gun + " 00:00:00", gun + " 23:59:59");
+            k["gunluk_sira"] = 1 + app.Db.DegerTam("SELECT MAX(gunluk_sira) FROM adisyon WHERE siparis_zamani >= ? AND siparis_zamani <= ?", gun + " 00:00:00", gun + " 23:59:59");
             if (k.Bos("garson_id") && tur == "salon") k["garson_id"] = PersonelId(app);
         }
 
@@ -1442,6 +1442,7 @@ public static class Mp
     {
         if (!g.Bos("vardiya_id")) VardiyaYenile(app, g.Tam("vardiya_id"));
         if (!g.Bos("alis_id")) AlisOdemeYenile(app, g.Tam("alis_id"));
+        app.Db.Sorgu("UPDATE adisyon SET hakedis_gider_id = NULL WHERE hakedis_gider_id = ?", g.Id);
     }
 
     // --- Personel ---
