@@ -14,7 +14,6 @@ public static class Mp
     public static readonly OrderedDictionary<string, string> Istasyonlar = Sozluk((
         "mutfak", "Mutfak"), ("izgara", "Izgara"), ("firin", "Fırın"), ("bar", "Bar / içecek"), ("tatli", "Tatlı"), ("yok", "Mutfağa gitmez"));
 
-    private static readonly string[] KapaliDurumlar = ["kapandi", "iptal"];
     /// <summary>Açık adisyon durumları.</summary>
     public static readonly string[] Acik = ["acik", "onay_bekliyor", "mutfakta", "hazir", "yolda", "teslim_edildi"];
     public static readonly OrderedDictionary<string, string> Durumlar = Sozluk(("acik", "Açık"), ("onay_bekliyor", "Gönderilmedi"), ("mutfakta", "Mutfakta"), ("hazir", "Hazır"), ("yolda", "Yolda"), ("teslim_edildi", "Teslim edildi"), ("kapandi", "Kapandı"), ("iptal", "İptal"));
@@ -314,10 +313,7 @@ public static class Mp
         }
         // Kapanan adisyon, vardiyası boşsa açık vardiyaya bağlanır.
         if (KapaliMi(durum) && k.Bos("vardiya_id"))
-        {
-            var vardiya = AcikVardiya(app);
-            k["vardiya_id"] = vardiya?.Id;
-        }
+            k["vardiya_id"] = AcikVardiya(app)?.Id;
         // Paket gecikmesi: teslim süresi bölgenin tahmini süresini (yoksa 45 dk) aşarsa.
         if (tur != "salon" && !k.Bos("teslim_zamani") && !k.Bos("siparis_zamani"))
         {
@@ -407,7 +403,7 @@ public static class Mp
         app.Db.Sorgu("DELETE FROM stok_hareket WHERE adisyon_id = ?", id);
         if (KapaliMi(a.Metin("durum")))
         {
-            var kaynak = !a.Bos("kapanis_zamani") ? a.Metin("kapanis_zamani") : Tr.Simdi();
+            var tarih = !a.Bos("kapanis_zamani") ? a.Metin("kapanis_zamani") : Tr.Simdi();
             var tuketim = new OrderedDictionary<(long HammaddeId, string Tur), decimal>();
             foreach (var kalem in app.Kalemler("adisyon", id))
             {
@@ -429,7 +425,7 @@ public static class Mp
                 app.Db.Ekle("stok_hareket", new Kayit
                 {
                     ["hammadde_id"] = hid,
-                    ["tarih"] = kaynak,
+                    ["tarih"] = tarih,
                     ["tur"] = tur,
                     ["miktar"] = -Yuvarla(miktar, 4),
                     ["birim_maliyet"] = bm,
@@ -450,13 +446,13 @@ public static class Mp
     {
         var masa = app.Db.Satir("SELECT * FROM masa WHERE id = ?", masaId);
         if (masa == null) return;
-        var son = app.Db.Satir("SELECT id, siparis_zamani FROM adisyon WHERE masa_id = ? AND durum IN " + AcikSql + " ORDER BY id ASC LIMIT 1", masaId);
+        var acikAdisyon = app.Db.Satir("SELECT id, siparis_zamani FROM adisyon WHERE masa_id = ? AND durum IN " + AcikSql + " ORDER BY id ASC LIMIT 1", masaId);
         string? durum;
         string? zaman;
-        if (son != null)
+        if (acikAdisyon != null)
         {
             durum = masa.Metin("durum") == "hesap_istendi" ? "hesap_istendi" : "dolu";
-            zaman = son.MetinVeyaNull("siparis_zamani");
+            zaman = acikAdisyon.MetinVeyaNull("siparis_zamani");
         }
         else
         {
@@ -492,9 +488,9 @@ public static class Mp
         var degisir = new Kayit();
         if (Math.Abs(odenen - a.Ondalik("odenen")) > 0.001m) degisir["odenen"] = odenen;
         var kalan = Yuvarla(a.Ondalik("toplam") - odenen);
-        var kanal = Kanal(app, a.Tam("kanal_id"))?.MetinVeyaNull("tur") ?? "salon";
+        var tur = Kanal(app, a.Tam("kanal_id"))?.MetinVeyaNull("tur") ?? "salon";
         if (kalan <= 0.009m && a.Ondalik("toplam") > 0 && a.Metin("durum") is "acik" or "mutfakta" or "hazir" or "teslim_edildi"
-            && (kanal is "salon" or "gel_al" || a.Metin("durum") == "teslim_edildi"))
+            && (tur is "salon" or "gel_al" || a.Metin("durum") == "teslim_edildi"))
             degisir["durum"] = "kapandi";
         if (degisir.Count > 0)
         {
@@ -555,13 +551,13 @@ public static class Mp
     /// <summary>Yeni adisyonu ilk kalemiyle birlikte oluşturur.</summary>
     public static long AdisyonAc(Uygulama app, Kayit ust, Kayit kalem)
     {
-        var kanal = Kanal(app, ust.Tam("kanal_id"))?.MetinVeyaNull("tur") ?? "salon";
+        var tur = Kanal(app, ust.Tam("kanal_id"))?.MetinVeyaNull("tur") ?? "salon";
         if (!ust.ContainsKey("durum"))
-            ust["durum"] = kanal is "paket_kendi" or "platform" ? "onay_bekliyor" : "acik";
+            ust["durum"] = tur is "paket_kendi" or "platform" ? "onay_bekliyor" : "acik";
         // Varsayılan ödeme şekli: platform siparişi platformda ödenmiş, kendi paketimiz kapıda nakit.
-        if (kanal == "platform" && ust.Bos("paket_odeme_sekli"))
+        if (tur == "platform" && ust.Bos("paket_odeme_sekli"))
             ust["paket_odeme_sekli"] = "platform_odendi";
-        if (kanal == "paket_kendi" && ust.Bos("paket_odeme_sekli"))
+        if (tur == "paket_kendi" && ust.Bos("paket_odeme_sekli"))
             ust["paket_odeme_sekli"] = "kapida_nakit";
         return app.Kaydet("adisyon", ust, kalemler: new[] { kalem }, kimin: KaydetSecenek.SessizSecenek);
     }
@@ -572,15 +568,15 @@ public static class Mp
         if (a == null || !AcikMi(a.Metin("durum"))) throw new Hata("Adisyon kapalı; yeni kalem eklenemez.");
         var satir = KalemHazirla(app, Kanal(app, a.Tam("kanal_id")), urunId, miktar, secenekIds ?? Array.Empty<long>(), not);
         var mevcut = app.Kalemler("adisyon", adisyonId);
-        var acik = false;
+        var birlesti = false;
         foreach (var s in mevcut)
         {
             if (s.Bos("mutfak_durumu") && s.Bos("ikram") && s.Bos("iptal")
                 && s.Tam("urun_id") == urunId && s.Metin("secenek_ids") == satir.Metin("secenek_ids")
                 && s.Metin("secenek_metni") == satir.Metin("secenek_metni") && Math.Abs(s.Ondalik("birim_fiyat") - satir.Ondalik("birim_fiyat")) < 0.001m)
-            { s["miktar"] = s.Ondalik("miktar") + satir.Ondalik("miktar"); acik = true; break; }
+            { s["miktar"] = s.Ondalik("miktar") + satir.Ondalik("miktar"); birlesti = true; break; }
         }
-        if (!acik) mevcut.Add(satir);
+        if (!birlesti) mevcut.Add(satir);
         KalemleriKaydet(app, adisyonId, mevcut);
     }
 
@@ -677,8 +673,8 @@ public static class Mp
         if (tur == "ikram" && onay.Gorev == "kasiyer")
         {
             var limit = app.SektorAyarOndalik("kasiyer_ikram_limiti", 500m);
-            var bugun = onay.Id == null ? 0m : app.Db.DegerOndalik("SELECT COALESCE(SUM(k.ikram_tutar),0) FROM adisyon_kalem k JOIN adisyon a ON a.id = k.adisyon_id WHERE k.onaylayan_id = ? AND a.siparis_zamani >= ?", onay.Id, Tr.Bugun() + " 00:00:00");
-            if (limit > 0 && bugun + tutar > limit + 0.009m) throw new Hata("Kasiyer günlük ikram limiti (" + Tr.ParaBicim(limit) + ") aşılıyor; bugün onaylanan " + Tr.ParaBicim(bugun) + ". Yönetici PIN'i girin.");
+            var bugunIkram = onay.Id == null ? 0m : app.Db.DegerOndalik("SELECT COALESCE(SUM(k.ikram_tutar),0) FROM adisyon_kalem k JOIN adisyon a ON a.id = k.adisyon_id WHERE k.onaylayan_id = ? AND a.siparis_zamani >= ?", onay.Id, Tr.Bugun() + " 00:00:00");
+            if (limit > 0 && bugunIkram + tutar > limit + 0.009m) throw new Hata("Kasiyer günlük ikram limiti (" + Tr.ParaBicim(limit) + ") aşılıyor; bugün onaylanan " + Tr.ParaBicim(bugunIkram) + ". Yönetici PIN'i girin.");
         }
         if (tur == "ikram") k["ikram"] = 1L; else { k["iptal"] = 1L; k["iptal_nedeni"] = IptalNedenleri.ContainsKey(neden) ? neden : "diger"; }
         k["onaylayan_id"] = onay.Id;
@@ -753,15 +749,15 @@ public static class Mp
     public static KaymaSonucu KaymaHesabi(Uygulama app, IEnumerable<KanalOzeti> ozet, decimal oran)
     {
         decimal komisyon = 0;
-        long geldi = 0, kendi = 0, kendiAdet = 0;
+        long platformAdet = 0, platformKuryeli = 0, kendiAdet = 0;
         decimal kurye = 0;
         foreach (var s in ozet)
         {
             if (s.Tur == "platform")
             {
                 komisyon += s.Komisyon;
-                geldi += s.Adet;
-                if (s.Kanal != null && !s.Kanal!.Bos("kurye_platformdan")) kendi += s.Adet;
+                platformAdet += s.Adet;
+                if (s.Kanal != null && !s.Kanal.Bos("kurye_platformdan")) platformKuryeli += s.Adet;
             }
             else if (s.Tur == "paket_kendi")
             {
@@ -769,10 +765,10 @@ public static class Mp
                 kurye += s.Kurye;
             }
         }
-        var kuryeBaslik = kendiAdet > 0 ? kurye / kendiAdet : app.Db.DegerOndalik("SELECT COALESCE(AVG(paket_basi_ucret),0) FROM personel WHERE gorev = 'kurye' AND aktif = 1");
-        var maliyet = oran / 100 * (komisyon - kendi * kuryeBaslik);
-        var toplam = geldi + kendiAdet;
-        return new KaymaSonucu(Yuvarla(komisyon), geldi, kendiAdet, toplam > 0 ? Yuvarla((decimal)kendiAdet / toplam * 100, 1) : 0m, Yuvarla(kuryeBaslik), Yuvarla(Math.Max(0, maliyet)), oran);
+        var ortKurye = kendiAdet > 0 ? kurye / kendiAdet : app.Db.DegerOndalik("SELECT COALESCE(AVG(paket_basi_ucret),0) FROM personel WHERE gorev = 'kurye' AND aktif = 1");
+        var kazanc = oran / 100 * (komisyon - platformKuryeli * ortKurye);
+        var toplam = platformAdet + kendiAdet;
+        return new KaymaSonucu(Yuvarla(komisyon), platformAdet, kendiAdet, toplam > 0 ? Yuvarla((decimal)kendiAdet / toplam * 100, 1) : 0m, Yuvarla(ortKurye), Yuvarla(Math.Max(0, kazanc)), oran);
     }
 
     // --- Ürün satış (menü mühendisliği) ---
@@ -1625,7 +1621,7 @@ public static class Mp
         else degisir["mevcut_stok"] = Yuvarla(app.Db.DegerOndalik("SELECT COALESCE(SUM(miktar),0) FROM stok_hareket WHERE hammadde_id = ?", hid), 3);
         app.Db.Guncelle("hammadde", degisir, hid);
         app.Motor.OnbellekTemizle();
-        if (degisir["ortalama_maliyet"] is decimal bm2 && Math.Abs(bm2 - h.Ondalik("ortalama_maliyet")) > 0.001m)
+        if (degisir["ortalama_maliyet"] is decimal yeniOrt && Math.Abs(yeniOrt - h.Ondalik("ortalama_maliyet")) > 0.001m)
             HammaddeReceteleri(app, hid);
     }
 
