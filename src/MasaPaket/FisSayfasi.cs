@@ -21,7 +21,7 @@ public static class FisSayfasi
     {
         var id = MpArayuz.Tam(b, "adisyon");
         var tur = b.Al<string?>("tur", null);
-        tur = tur is "hesap" or "mutfak" or "paket" ? b.Al<string?>("tur", null) : "hesap";
+        tur = tur is "hesap" or "mutfak" or "paket" ? tur : "hesap";
         var istasyon = b.Al<string?>("istasyon", null) ?? string.Empty;
         var adisyon = id != 0 ? app.Bul("adisyon", id) : null;
         // Seçili adisyon yok → boş durum.
@@ -193,12 +193,12 @@ public static class FisSayfasi
         {
             if (!k.Bos("iptal")) continue;
             var ikram = !k.Bos("ikram");
-            var ciftTutar = k.Ondalik("birim_fiyat") + k.Ondalik("secenek_tutari");
+            var birimTutar = k.Ondalik("birim_fiyat") + k.Ondalik("secenek_tutari");
             yapı.Children.Add(Satir(Tr.SayiKisa(k["miktar"], 2) + " x " + app.GorunumAdi("urun", k.Tam("urun_id")),
                 ikram ? "İKRAM" : Tr.ParaBicim(k["tutar"], string.Empty).Trim()));
             if (!k.Bos("secenek_metni")) yapı.Children.Add(Metin("  " + k.Metin("secenek_metni"), 11));
             if (k.Ondalik("miktar") != decimal.One && !ikram)
-                yapı.Children.Add(Metin("  " + Tr.ParaBicim(ciftTutar, string.Empty).Trim() + " / adet", 11));
+                yapı.Children.Add(Metin("  " + Tr.ParaBicim(birimTutar, string.Empty).Trim() + " / adet", 11));
         }
 
         yapı.Children.Add(Cizgi());

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -12,7 +11,6 @@ namespace MasaPaket;
 /// sonra fiyat değiştiyse uyarır; yazdırınca "son baskı" işaretini günceller. Salt okunur görünüm.
 public static class FiyatListesiSayfasi
 {
-    private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
     private sealed record Satir(string Ad, IReadOnlyList<string> Alerjen, bool Tukendi, string? Aciklama, decimal Masa, decimal Paket);
     private sealed record Bolum(string Ad, List<Satir> Satirlar);
 
@@ -71,7 +69,7 @@ public static class FiyatListesiSayfasi
 
         var onizleme = Onizleme(bolumler, paketSutun, son, Lejant(alerjenler));
 
-        var icerik = new SayfaIcerigi(Ui.Dikey(16, uyari, Ui.Kart(onizleme, "Önizleme")))
+        return new SayfaIcerigi(Ui.Dikey(16, uyari, Ui.Kart(onizleme, "Önizleme")))
         {
             Aksiyonlar =
             {
@@ -83,7 +81,6 @@ public static class FiyatListesiSayfasi
                     () => MpArayuz.Git(b, ("paket", paketSutun ? null : (object)1))),
             }
         };
-        return icerik;
     }
 
     // ── Önizleme — yazdırmayla aynı sütun dağılımını WPF öğeleriyle kurar ─────────────

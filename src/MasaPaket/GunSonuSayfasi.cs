@@ -29,7 +29,7 @@ public static class GunSonuSayfasi
                 KayitIslemleri.Duyur("vardiya", 0);
                 KayitIslemleri.Duyur("gider", 0);
             }
-            MpArayuz.Git(b, new (string, object)[] { ("kapandi", sonuc) });
+            MpArayuz.Git(b, ("kapandi", sonuc));
         }
 
         if (kapanan != 0)
@@ -52,7 +52,7 @@ public static class GunSonuSayfasi
                                 + ozet.Ondalik("veresiye_tahsilat") - ozet.Ondalik("kasadan_gider");
             if (string.CompareOrdinal(Tr.AltMetin(acik.Metin("acilis"), 0, 10), Tr.Bugun()) < 0)
                 sut.Children.Add(Ui.Uyari("Bu vardiya " + Tr.TarihBicim(acik["acilis"]) + " tarihinde açıldı ve gün dönümünde kapatılmadı. Sayım yapıp kapatın.", "uyari"));
-            var acikAd = app.Db.DegerTam("SELECT COUNT(*) FROM adisyon WHERE durum IN ('acik','onay_bekliyor','mutfakta','hazir','yolda','teslim_edildi')");
+            var acikAd = app.Db.DegerTam("SELECT COUNT(*) FROM adisyon WHERE durum IN " + Mp.AcikSql);
             sut.Children.Add(Ui.Izgara(new[]
             {
                 Ui.Istatistik("Nakit", Tr.ParaBicim(ozet["nakit_tahsilat"]), "para", "yesil"),
@@ -106,15 +106,15 @@ public static class GunSonuSayfasi
             }
             else if (acikAd == 0)
                 kapatPanel.Children.Add(Ui.Yazi("Kapanış yetkiniz yok.", true, 13, false, true));
-            var ustCubuk = Ui.Dikey(12);
+            var giderPaneli = Ui.Dikey(12);
             if (app.Kimlik.Izin("gider", "yaz"))
             {
                 var secenek = app.Varlik("gider").Alanlar["kategori"].Secenekler ?? new System.Collections.Generic.OrderedDictionary<string, string>();
                 var kat = Ui.Secim("Gider türü", secenek, "mutfak_alisveris");
                 var gTutar = Ui.Para("Tutar", null, true);
                 var aciklama = Ui.Metin("Açıklama", null, "ör. Pazardan maydanoz, ekmek");
-                ustCubuk.Children.Add(Ui.Form((kat, AlanGenisligi.Yarim), (gTutar, AlanGenisligi.Yarim), (aciklama, AlanGenisligi.Tam)));
-                ustCubuk.Children.Add(Ui.Buton("Kasadan öde", "ikincil", "cuzdan", () =>
+                giderPaneli.Children.Add(Ui.Form((kat, AlanGenisligi.Yarim), (gTutar, AlanGenisligi.Yarim), (aciklama, AlanGenisligi.Tam)));
+                giderPaneli.Children.Add(Ui.Buton("Kasadan öde", "ikincil", "cuzdan", () =>
                 {
                     if (gTutar.Deger == null || gTutar.Deger <= 0) { gTutar.HataGoster("Tutarı girin."); return; }
                     Islem(() =>
@@ -133,7 +133,7 @@ public static class GunSonuSayfasi
                 }));
             }
             var son = app.Listele("odeme", new Kosul { ["vardiya_id"] = acik.Id }, "tarih DESC", 15);
-            ustCubuk.Children.Add(Ui.Tablo(
+            giderPaneli.Children.Add(Ui.Tablo(
                 new TabloSutunu[]
                 {
                     new TabloSutunu("Saat", false, "Auto", 0, false),
@@ -159,7 +159,7 @@ public static class GunSonuSayfasi
             sut.Children.Add(Ui.Izgara(new[]
             {
                 Ui.Kart(kapatPanel, "Kapanış — " + acik.Metin("no") + " · " + app.KullaniciAdi(acik.TamVeyaNull("kasiyer_id"))),
-                Ui.Kart(ustCubuk, "Kasadan gider ve son tahsilatlar")
+                Ui.Kart(giderPaneli, "Kasadan gider ve son tahsilatlar")
             }, 2, 16, 420));
         }
         else
@@ -201,7 +201,7 @@ public static class GunSonuSayfasi
                 Tr.ParaBicim(r["ciro"]),
                 Tr.ParaBicim(r["beklenen_nakit"]),
                 r["fark"] == null ? (object)"—" : MpArayuz.RenkliMetin(Tr.ParaBicim(r["fark"]), Math.Abs(r.Ondalik("fark")) > esik ? "kirmizi" : null, true),
-                r["okc_fark"] != null ? Tr.ParaBicim(r["okc_fark"]) : (object)"—",
+                r["okc_fark"] != null ? Tr.ParaBicim(r["okc_fark"]) : "—",
                 r.Metin("durum") == "kapandi" ? Ui.SimgeButon("yazdir", "Gün sonu raporu", () => Gezgin.Yazdir("vardiya", rid, "gun-sonu-raporu")) : null
             };
         }).ToList();

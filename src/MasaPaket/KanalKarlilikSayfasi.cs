@@ -25,16 +25,16 @@ public static class KanalKarlilikSayfasi
         KaymaSonucu k = Mp.KaymaHesabi(app, ozet, oran);
 
         long totAdet = 0;
-        decimal totSatis = 0m, totPlk = 0m, totNet = 0m, totMal = 0m, totRec = 0m, totKar = 0m;
+        decimal totSatis = 0m, totKomisyon = 0m, totNet = 0m, totMal = 0m, totKurye = 0m, totKar = 0m;
         var satirlar = new List<object[]>();
         foreach (KanalOzeti o in ozet)
         {
             totAdet += o.Adet;
             totSatis += o.Brut;
-            totPlk += o.Komisyon;
+            totKomisyon += o.Komisyon;
             totNet += o.Net;
             totMal += o.Maliyet;
-            totRec += o.Kurye;
+            totKurye += o.Kurye;
             totKar += o.Kar;
             decimal marj = o.Net > 0m ? o.Kar / o.Net * 100m : 0m;
             object ad = o.Kanal == null ? MpArayuz.Kalin(o.Ad) : (object)MpArayuz.IkiSatir(o.Ad, app.Goster("kanal", "tur", o.Tur));
@@ -53,7 +53,7 @@ public static class KanalKarlilikSayfasi
             });
         }
         object[]? toplam = satirlar.Count > 0
-            ? new object[] { "Toplam", totAdet.ToString(Inv), Tr.ParaBicim(totSatis), null!, Tr.ParaBicim(totPlk), Tr.ParaBicim(totNet), Tr.ParaBicim(totMal), Tr.ParaBicim(totRec), Tr.ParaBicim(totKar), null! }
+            ? new object[] { "Toplam", totAdet.ToString(Inv), Tr.ParaBicim(totSatis), null!, Tr.ParaBicim(totKomisyon), Tr.ParaBicim(totNet), Tr.ParaBicim(totMal), Tr.ParaBicim(totKurye), Tr.ParaBicim(totKar), null! }
             : null;
 
         TextBlock ozetMetin = MpArayuz.Zengin(
@@ -87,16 +87,16 @@ public static class KanalKarlilikSayfasi
         CY.Veri.Db db = app.Db;
         DateTime ayBasi = Saat.Bugun; ayBasi = ayBasi.AddDays(1 - Saat.Bugun.Day);
         string bas6 = ayBasi.AddMonths(-5).ToString("yyyy-MM-dd", Inv);
-        var tarih = new List<(string, double)>();
+        var aylikPay = new List<(string, double)>();
         foreach (Kayit t in db.Satirlar("SELECT " + db.AyIfadesi("a.`kapanis_zamani`") + " AS ay, SUM(CASE WHEN k.tur = 'paket_kendi' THEN 1 ELSE 0 END) AS kendi, SUM(CASE WHEN k.tur = 'platform' THEN 1 ELSE 0 END) AS plat" +
             " FROM adisyon a JOIN kanal k ON k.id = a.kanal_id WHERE a.durum = 'kapandi' AND a.kapanis_zamani >= ? GROUP BY ay ORDER BY ay", bas6 + " 00:00:00"))
         {
             long paket = t.Tam("kendi") + t.Tam("plat");
             string[] d = t.Metin("ay").Split('-'); string yil = d[0]; string ayAdi = Tr.AyAdi(d.Length > 1 ? (int)Cevir.Tam(d[1]) : 1);
-            tarih.Add((ayAdi.Substring(0, Math.Min(3, ayAdi.Length)) + " " + (yil.Length >= 4 ? yil.Substring(2) : yil),
+            aylikPay.Add((ayAdi.Substring(0, Math.Min(3, ayAdi.Length)) + " " + (yil.Length >= 4 ? yil.Substring(2) : yil),
                 paket > 0 ? (double)Mp.Yuvarla((decimal)t.Tam("kendi") / paket * 100m, 1) : 0));
         }
-        UIElement grafik = tarih.Count > 0 ? Ui.Dikey(8, Ui.CubukGrafik(tarih, "yuzde", 180, "ana"), MpArayuz.Not("Paket siparişleri içinde kendi kanalınızın payı (%).")) : Ui.Bos("Paket siparişi yok.", "grafik");
+        UIElement grafik = aylikPay.Count > 0 ? Ui.Dikey(8, Ui.CubukGrafik(aylikPay, "yuzde", 180, "ana"), MpArayuz.Not("Paket siparişleri içinde kendi kanalınızın payı (%).")) : Ui.Bos("Paket siparişi yok.", "grafik");
 
         Border donem = MpArayuz.DonemCubugu(bas, bit, (s1, s2) => MpArayuz.Git(b, ("bas", s1), ("bit", s2), ("kayma", Tr.SayiKisa(oran, 4))));
         TabloGorunumu tablo = Ui.Tablo(

@@ -69,7 +69,7 @@ public static class MaliyetSayfasi
         }
 
         // Platform seçimi
-        UIElement? platformSeceri = null;
+        UIElement? platformSecici = null;
         if (platformlar.Count > 0)
         {
             var sec = Ui.Secim(null, platformlar.Select(k => new SecimOgesi(k.Id.ToString(Inv), k.Metin("ad") + " (%" + Tr.SayiKisa(k.Ondalik("komisyon_orani") + k.Ondalik("odeme_hizmet_orani"), 1) + ")")), platform?.Id.ToString(Inv));
@@ -77,7 +77,7 @@ public static class MaliyetSayfasi
             sec.Degisti += (_, _) => { if (sec.SeciliDeger is { } v && v != platform?.Id.ToString(Inv)) MpArayuz.Git(b, ("kanal", v)); };
             var etiket = Ui.Yazi("Platform:", true);
             etiket.VerticalAlignment = VerticalAlignment.Center;
-            platformSeceri = Ui.Yatay(8, etiket, sec);
+            platformSecici = Ui.Yatay(8, etiket, sec);
         }
 
         // Ürün maliyet ve platform karlılığı tablosu
@@ -104,10 +104,10 @@ public static class MaliyetSayfasi
             var fiyat = u.Ondalik("paket_fiyati") != 0 && Math.Abs(u.Ondalik("paket_fiyati") - u.Ondalik("satis_fiyati")) > 0.001m
                 ? MpArayuz.IkiSatir(Tr.ParaBicim(u["satis_fiyati"], "₺"), "paket " + Tr.ParaBicim(u["paket_fiyati"], "₺"), false)
                 : (object)Tr.ParaBicim(u["satis_fiyati"], "₺");
-            if (fiyat is StackPanel yigin2)
+            if (fiyat is StackPanel fiyatYigini)
             {
-                yigin2.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
-                foreach (var satir in yigin2.Children.OfType<System.Windows.Controls.TextBlock>()) satir.TextAlignment = System.Windows.TextAlignment.Right;
+                fiyatYigini.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
+                foreach (var satir in fiyatYigini.Children.OfType<System.Windows.Controls.TextBlock>()) satir.TextAlignment = System.Windows.TextAlignment.Right;
             }
             var maliyet = MpArayuz.Zengin(
                 zarar ? MpArayuz.R("%" + Tr.SayiKisa(u["maliyet_orani"], 1), "kirmizi", true) : MpArayuz.K("%" + Tr.SayiKisa(u["maliyet_orani"], 1)),
@@ -125,14 +125,14 @@ public static class MaliyetSayfasi
             tabloSatirlari, null, i => Gezgin.Ac("urun", liste[i].Id), "Aktif ürün yok.");
         var tabloyigi = Ui.Dikey(14, urunTablo);
         if (yonetici) tabloyigi.Children.Add(TopluForm(app, b, seciciler));
-        yigin.Children.Add(Ui.Kart(tabloyigi, "Ürünlerin maliyeti ve kanal bazlı birim net kârı", platformSeceri));
+        yigin.Children.Add(Ui.Kart(tabloyigi, "Ürünlerin maliyeti ve kanal bazlı birim net kârı", platformSecici));
         yigin.Children.Add(MpArayuz.Not("Net kâr = KDV hariç fiyat − platform komisyonu − porsiyon maliyeti. Platform fiyat önerisi, kendi paket kanalınızdaki geliri koruyan fiyattır: (paket fiyatı + sabit ücret) ÷ (1 − komisyon − ödeme hizmet oranı). Platformlarda farklı fiyat uygulamadan önce platform sözleşmenizdeki fiyat eşitliği şartını kontrol edin."));
 
         // Menü mühendisliği
         var analiz = Mp.UrunSatis(app, Mp.GunEkle(-29), Tr.Bugun());
         var siniflar = Mp.Siniflar.Keys.ToDictionary(k => k, _ => new List<string>(), StringComparer.Ordinal);
         foreach (var s in analiz.Liste) siniflar[s.Sinif].Add(s.Ad + " (" + Tr.SayiKisa(s.Adet, 4) + ")");
-        var kartlar = Mp.Siniflar.Keys.Select(k => (System.Windows.UIElement)MpRaporlar.Ceyrek(k, null, siniflar[k].Take(10))).ToList();
+        var kartlar = Mp.Siniflar.Keys.Select(k => MpRaporlar.Ceyrek(k, null, siniflar[k].Take(10))).ToList();
         yigin.Children.Add(Ui.Kart(Ui.Izgara(kartlar, 2, 14, 300), "Menü mühendisliği (son 30 gün)",
             Ui.Buton("Ayrıntılı rapor", "hayalet", "grafik", () => Gezgin.Rapor("urun-satis"))));
 

@@ -5,7 +5,7 @@ using CY.Arayuz;
 using CY.Veri;
 
 /// <summary>Sektörün öz denetimleri: çatının test kipinde demo veri üzerinde, sayfaların çağırdığı gibi
-/// <see cref="Mp"/> üzerinden çalışır; her biri beklenen sonucu tutmazsa <see cref="Hata"/> atar.</summary>
+/// <see cref="Mp"/> üzerinden çalışır; her biri ozet sonucu tutmazsa <see cref="Hata"/> atar.</summary>
 public static class MpTestler
 {
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
@@ -53,11 +53,11 @@ public static class MpTestler
     static void VardiyaKapanisi(Uygulama app)
     {
         var v = Mp.AcikVardiya(app) ?? app.Bul("vardiya", app.Kaydet("vardiya", new Kayit { ["acilis_nakit"] = 500m }, null, null, KaydetSecenek.SessizSecenek))!;
-        var beklenen = Mp.VardiyaToplamlar(app, v.Id);
-        decimal hesap = v.Ondalik("acilis_nakit") + beklenen.Ondalik("nakit_tahsilat") + beklenen.Ondalik("veresiye_tahsilat") - beklenen.Ondalik("kasadan_gider");
-        app.Db.Islem(() => app.Kaydet("vardiya", new Kayit { ["durum"] = "kapandi", ["sayilan_nakit"] = hesap - 25m }, v.Id, null, KaydetSecenek.SessizSecenek));
+        var ozet = Mp.VardiyaToplamlar(app, v.Id);
+        decimal beklenenNakit = v.Ondalik("acilis_nakit") + ozet.Ondalik("nakit_tahsilat") + ozet.Ondalik("veresiye_tahsilat") - ozet.Ondalik("kasadan_gider");
+        app.Db.Islem(() => app.Kaydet("vardiya", new Kayit { ["durum"] = "kapandi", ["sayilan_nakit"] = beklenenNakit - 25m }, v.Id, null, KaydetSecenek.SessizSecenek));
         var k = app.Bul("vardiya", v.Id)!;
-        Dogrula(k.Metin("durum") == "kapandi" && k.Ondalik("beklenen_nakit") == hesap, "Beklenen nakit yanlış: " + Tr.ParaBicim(k["beklenen_nakit"]) + ", olması gereken " + Tr.ParaBicim(hesap) + ".");
+        Dogrula(k.Metin("durum") == "kapandi" && k.Ondalik("beklenen_nakit") == beklenenNakit, "Beklenen nakit yanlış: " + Tr.ParaBicim(k["beklenen_nakit"]) + ", olması gereken " + Tr.ParaBicim(beklenenNakit) + ".");
         Dogrula(k.Ondalik("fark") == -25m, "Kasa farkı yanlış: " + Tr.ParaBicim(k["fark"]) + ".");
     }
 }

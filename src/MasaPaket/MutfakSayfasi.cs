@@ -21,20 +21,20 @@ namespace MasaPaket
             if (!Mp.Istasyonlar.ContainsKey(istasyon) || istasyon == "yok")
                 istasyon = string.Empty;  // geçersiz/yok → tümü
 
-            Action<Kayit> tl = p => MutfakIslemi(app, b, p);
+            Action<Kayit> islem = p => MutfakIslemi(app, b, p);
 
             // Hazırlanacak kalemler — yol sürecindeki (hazır/yolda/servis edildi)
             // siparişler de aktif sayılır, çünkü kart bunlardan çiziliyor.
-            var ks = new List<object>();
+            var parametreler = new List<object>();
             var ek = string.Empty;
-            if (istasyon.Length > 0) { ek = " AND k.istasyon = ?"; ks.Add(istasyon); }
+            if (istasyon.Length > 0) { ek = " AND k.istasyon = ?"; parametreler.Add(istasyon); }
             var satirlar = app.Db.Satirlar(
                 "SELECT k.*, u.ad AS urun_adi, u.hazirlama_dk FROM adisyon_kalem k " +
                 "JOIN adisyon a ON a.id = k.adisyon_id " +
                 "LEFT JOIN urun u ON u.id = k.urun_id " +
-                "WHERE a.durum IN ('acik','onay_bekliyor','mutfakta','hazir','yolda','teslim_edildi') " +
+                "WHERE a.durum IN " + Mp.AcikSql + " " +
                 "AND k.mutfak_durumu IN ('gonderildi','hazirlaniyor')" + ek +
-                " ORDER BY k.gonderim_zamani ASC, k.id ASC", ks.ToArray());
+                " ORDER BY k.gonderim_zamani ASC, k.id ASC", parametreler.ToArray());
 
             // Adisyon başına grupla (sırada ilk ulaşan önce)
             var gruplar = new OrderedDictionary<long, List<Kayit>>();
@@ -50,10 +50,10 @@ namespace MasaPaket
             var kartlar = new List<UIElement>();
             foreach (var (aid, kalemler) in gruplar)
             {
-                Kayit? ad = app.Bul("adisyon", aid);
-                if (ad == null) continue;
-                Kayit? kanal = kanallar.TryGetValue(ad.Tam("kanal_id"), out var kn) ? kn : null;
-                long gecen = Mp.DkFarki(!kalemler[0].Bos("gonderim_zamani") ? kalemler[0]["gonderim_zamani"] : ad["mutfaga_gonderim"]) ?? 0;
+                Kayit? adisyon = app.Bul("adisyon", aid);
+                if (adisyon == null) continue;
+                Kayit? kanal = kanallar.TryGetValue(adisyon.Tam("kanal_id"), out var kn) ? kn : null;
+                long gecen = Mp.DkFarki(!kalemler[0].Bos("gonderim_zamani") ? kalemler[0]["gonderim_zamani"] : adisyon["mutfaga_gonderim"]) ?? 0;
 
                 // En geç ürün — kart renginin gerçeği buradan gelir
                 decimal orani = 0;
@@ -66,9 +66,9 @@ namespace MasaPaket
                 string renk = orani >= 2 ? "kirmizi" : orani >= 1 ? "sari" : "yesil";
 
                 var liste = Ui.Dikey(8);
-                foreach (var k in kalemler) liste.Children.Add(KalemSatiri(app, k, istasyon, tl));
+                foreach (var k in kalemler) liste.Children.Add(KalemSatiri(app, k, istasyon, islem));
 
-                string masa = !ad.Bos("masa_id") ? "Masa " + app.GorunumAdi("masa", ad.Tam("masa_id")) : Mp.Etiket(app, ad);
+                string masa = !adisyon.Bos("masa_id") ? "Masa " + app.GorunumAdi("masa", adisyon.Tam("masa_id")) : Mp.Etiket(app, adisyon);
                 var ust = new Grid();
                 ust.ColumnDefinitions.Add(new ColumnDefinition());
                 ust.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
@@ -80,22 +80,21 @@ namespace MasaPaket
                 Grid.SetColumn(sure, 1);
                 ust.Children.Add(sure);
 
-                var karta = Ui.Dikey(8, ust);
-                if (!ad.Bos("musteri_notu"))
-                    karta.Children.Add(NotKutusu(Tr.Kisalt(ad.Metin("musteri_notu"), 120)));
-                karta.Children.Add(liste);
-                string ist = istasyon;
-                karta.Children.Add(MpArayuz.Dugmeler(
-                    MpArayuz.Kucuk(Ui.Buton("Hepsine başla", "hayalet", "alev", () => tl(new Kayit { ["komut"] = "kart_basla:" + aid + ":" + ist }))),
-                    MpArayuz.Kucuk(Ui.Buton("Hepsi hazır", "basari", "onay", () => tl(new Kayit { ["komut"] = "kart_hazir:" + aid + ":" + ist }))),
-                    MpArayuz.Kucuk(Ui.Buton("Fiş", "hayalet", "yazdir", () => Gezgin.Sayfa("fis", new { adisyon = aid, tur = "mutfak", istasyon = ist })))));
+                var kartIcerigi = Ui.Dikey(8, ust);
+                if (!adisyon.Bos("musteri_notu"))
+                    kartIcerigi.Children.Add(NotKutusu(Tr.Kisalt(adisyon.Metin("musteri_notu"), 120)));
+                kartIcerigi.Children.Add(liste);
+                kartIcerigi.Children.Add(MpArayuz.Dugmeler(
+                    MpArayuz.Kucuk(Ui.Buton("Hepsine başla", "hayalet", "alev", () => islem(new Kayit { ["komut"] = "kart_basla:" + aid + ":" + istasyon }))),
+                    MpArayuz.Kucuk(Ui.Buton("Hepsi hazır", "basari", "onay", () => islem(new Kayit { ["komut"] = "kart_hazir:" + aid + ":" + istasyon }))),
+                    MpArayuz.Kucuk(Ui.Buton("Fiş", "hayalet", "yazdir", () => Gezgin.Sayfa("fis", new { adisyon = aid, tur = "mutfak", istasyon })))));
 
                 var kart = new Border
                 {
                     CornerRadius = new CornerRadius(12),
                     BorderThickness = new Thickness(1, 6, 1, 1),
                     Padding = new Thickness(14, 12, 14, 12),
-                    Child = karta,
+                    Child = kartIcerigi,
                 };
                 kart.SetResourceReference(Border.BorderBrushProperty, RenkPaleti.Anahtar(renk));
                 kart.SetResourceReference(Border.BackgroundProperty, "CardBrush");
@@ -112,15 +111,15 @@ namespace MasaPaket
                 : Ui.Kart(Ui.Bos("Bekleyen sipariş yok.", "alev")));
 
             // Son 30 dakikada hazır işlenenler (servis bekleyenler).
-            var yeni = new List<object> { Saat.Simdi.AddMinutes(-30).ToString("yyyy-MM-dd HH:mm:ss", Mp.Inv) };
-            if (istasyon.Length > 0) yeni.Add(istasyon);
+            var sonParametreler = new List<object> { Saat.Simdi.AddMinutes(-30).ToString("yyyy-MM-dd HH:mm:ss", Mp.Inv) };
+            if (istasyon.Length > 0) sonParametreler.Add(istasyon);
             var son = app.Db.Satirlar(
                 "SELECT k.adisyon_id, k.miktar, k.hazir_zamani, u.ad AS urun_adi FROM adisyon_kalem k " +
                 "LEFT JOIN urun u ON u.id = k.urun_id JOIN adisyon a ON a.id = k.adisyon_id " +
                 "WHERE k.mutfak_durumu = 'hazir' AND k.hazir_zamani >= ? " +
-                "AND a.durum IN ('acik','onay_bekliyor','mutfakta','hazir','yolda','teslim_edildi')" +
+                "AND a.durum IN " + Mp.AcikSql +
                 (istasyon.Length > 0 ? " AND k.istasyon = ?" : string.Empty) +
-                " ORDER BY k.hazir_zamani DESC LIMIT 12", yeni.ToArray());
+                " ORDER BY k.hazir_zamani DESC LIMIT 12", sonParametreler.ToArray());
             if (son.Count > 0)
                 icerik.Children.Add(MpArayuz.Zengin(
                     MpArayuz.K("Son 30 dakikada hazırlanan (servis bekliyor): "),
@@ -147,9 +146,9 @@ namespace MasaPaket
                     bool tk = !u.Bos("tukendi");
                     var dugme = tk
                         ? Ui.Buton(u.Metin("ad") + " · tükendi", "tehlike", "kapat",
-                            () => tl(new Kayit { ["komut"] = "var:" + uid }), "Yeniden satışa aç")
+                            () => islem(new Kayit { ["komut"] = "var:" + uid }), "Yeniden satışa aç")
                         : Ui.Buton(u.Metin("ad"), "hayalet", null,
-                            () => tl(new Kayit { ["komut"] = "tukendi:" + uid }), "Tükendi olarak işaretle");
+                            () => islem(new Kayit { ["komut"] = "tukendi:" + uid }), "Tükendi olarak işaretle");
                     MpArayuz.Ekle(dugmeler, MpArayuz.Kucuk(dugme));
                 }
                 return Ui.Dikey(8, MpArayuz.Not(

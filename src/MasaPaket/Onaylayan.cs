@@ -1,9 +1,9 @@
 namespace MasaPaket;
 
 /// <summary>
-/// Onaylayan kişi kaydı: görev/makam adı ve kişinin adı.
+/// İkram ve iptali onaylayan kişi: görevi ve adı.
 /// </summary>
-/// <param name="Id">Birincil anahtarı.</param>
-/// <param name="Gorev">Görev/makam adı — ör. "Bakteriyoloji Uzmanı".</param>
+/// <param name="Id">Personel kimliği (yoksa null).</param>
+/// <param name="Gorev">Görev — ör. "yonetici", "kasiyer".</param>
 /// <param name="Ad">Kişinin adı.</param>
 public sealed record Onaylayan(long? Id, string Gorev, string Ad);

@@ -57,7 +57,7 @@ public static class PlatformMutabakatSayfasi
 
 		// Bekleyen/eksik ödemeler
 		var bekleyenler = app.Listele("hakedis", new Kosul { ["durum"] = new[] { "bekliyor", "eksik", "itiraz" } }, "beklenen_yatis ASC", 50);
-		var odemeyeRenk = new List<object[]>();
+		var odemeSatirlari = new List<object[]>();
 		foreach (var h in bekleyenler)
 		{
 			bool gecikti = !h.Bos("beklenen_yatis") && string.CompareOrdinal(h.Metin("beklenen_yatis"), Tr.Bugun()) < 0 && h.Metin("durum") == "bekliyor";
@@ -74,7 +74,7 @@ public static class PlatformMutabakatSayfasi
 			}
 			var ilerleme = Yatay(6); ilerleme.Children.Add(MpArayuz.SecimRozeti(app, "hakedis", "durum", h["durum"]));
 			if (h.Ondalik("fark") != 0m) ilerleme.Children.Add(MpArayuz.RenkliMetin(Tr.ParaBicim(h["fark"], "₺"), "kirmizi", false));
-			odemeyeRenk.Add(new object[]
+			odemeSatirlari.Add(new object[]
 			{
 				MpArayuz.Kalin(app.GorunumAdi("kanal", h.Tam("kanal_id"))), Tr.TarihBicim(h["donem_bas"]) + " – " + Tr.TarihBicim(h["donem_bit"]), MpArayuz.Kalin(Tr.ParaBicim(h["beklenen_odeme"], "₺")),
 				MpArayuz.RenkliMetin(Tr.TarihBicim(h["beklenen_yatis"]) + (gecikti ? $" ({Tr.GunFarki(h.Metin("beklenen_yatis"), Tr.Bugun())} gün gecikti)" : string.Empty), gecikti ? "kirmizi" : null, false),
@@ -90,7 +90,7 @@ public static class PlatformMutabakatSayfasi
 		var odemeTablosu = Tablo(new TabloSutunu[]
 		{
 			new("Platform", false, "*", 0, false), new("Dönem", false, "Auto", 0, false), "Beklenen:sag", new("Beklenen yatış", false, "Auto", 0, false), new("Durum", false, "Auto", 0, false), new(string.Empty, false, "Auto", 0, false),
-		}, odemeyeRenk, null, satir => Gezgin.Ac("hakedis", bekleyenler[satir].Id), "Bekleyen hakediş yok.");
+		}, odemeSatirlari, null, satir => Gezgin.Ac("hakedis", bekleyenler[satir].Id), "Bekleyen hakediş yok.");
 
 		return Dikey(16, donem,
 			Kart(tablo, $"Dönem hesabı: {Tr.TarihBicim(bas)} – {Tr.TarihBicim(bit)}"),

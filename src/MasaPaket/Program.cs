@@ -5,7 +5,7 @@ using CY.Veri;
 namespace MasaPaket;
 
 /// <summary>
-/// Masa Paket — İhale Günlüklerinin Tutulması Ve Takibi.
+/// Masa Paket — restoran, kafe ve paket servis programı; giriş noktası.
 /// </summary>
 public static class Giris
 {

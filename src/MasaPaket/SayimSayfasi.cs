@@ -3,7 +3,6 @@ using CY.Belge;
 using CY.Veri;
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -46,8 +45,8 @@ public static class SayimSayfasi
                 MpArayuz.IkiSatir(h.Metin("ad"), Mp.Etiketi(gruplar, h.MetinVeyaNull("grup")), true),
                 Tr.SayiKisa(h["mevcut_stok"]) + " " + h.Metin("birim"), alan,
                 Tr.ParaBicim(h["ortalama_maliyet"]),
-                (object?)(gecen.HasValue ? MpArayuz.RenkliMetin(gecen + " gün önce", gecen > 7 ? "turuncu" : null)
-                    : MpArayuz.RenkliMetin("Hiç sayılmadı", "kirmizi"))
+                gecen.HasValue ? MpArayuz.RenkliMetin(gecen + " gün önce", gecen > 7 ? "turuncu" : null)
+                    : MpArayuz.RenkliMetin("Hiç sayılmadı", "kirmizi")
             });
         }
         var sekmeler = new List<(string Anahtar, string Baslik)> { new(string.Empty, "Tümü") };
@@ -126,7 +125,7 @@ public static class SayimSayfasi
     {
         var gruplar = Gruplar(app);
         var b = BelgeServisi.Yazici(app, "Stok sayım formu",
-            grup.Length > 0 && gruplar.TryGetValue(grup, out var modulAdi) ? modulAdi : "Tüm gruplar",
+            grup.Length > 0 && gruplar.TryGetValue(grup, out var grupAdi) ? grupAdi : "Tüm gruplar",
             null, Saat.Bugun);
         var satirlar = Hammaddeler(app, grup).Select(h => (IReadOnlyList<string>)new[]
         {
@@ -139,5 +138,4 @@ public static class SayimSayfasi
         return b;
     }
 
-    private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 }

@@ -32,7 +32,7 @@ public sealed record KaymaSonucu(
     decimal Oran);
 
 /// <summary>Urun satis raporunun bir satiri: ciro, maliyet ve
-/// Pop/Katki/Kopek siniflandirmasi.</summary>
+/// Yildiz/At/Bulmaca/Kopek siniflandirmasi.</summary>
 public sealed class UrunSatisSatiri
 {
     public long UrunId { get; init; }
@@ -46,7 +46,7 @@ public sealed class UrunSatisSatiri
     public decimal BirimKatki { get; init; }
     public decimal MaliyetOrani { get; init; }
     public decimal Pay { get; set; }
-    /// <summary>Siniflandirma: "pop" | "katki" | "kopek".</summary>
+    /// <summary>Siniflandirma: "yildiz" | "at" | "bulmaca" | "kopek".</summary>
     public string Sinif { get; set; } = "kopek";
 }
 
