@@ -11,7 +11,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using CY.Arayuz;
 using CY.Veri;
-using MasaPaket;
 
 namespace MasaPaket;
 
@@ -89,11 +88,11 @@ public static class MpArayuz
         var alislar = app.Db.Satirlar(
             "SELECT a.id, a.belge_no, a.fatura_tarihi, ak.miktar, ak.birim_fiyat FROM alis_kalem ak"
             + " JOIN alis a ON a.id = ak.alis_id WHERE ak.hammadde_id = ? ORDER BY a.fatura_tarihi DESC, a.id DESC LIMIT 6", h.Id);
-        var tablo2 = Ui.Tablo(new[] { new TabloSutunu("Fatura", false, "2*", 0, false), "Miktar:sag", "Birim fiyat:sag" },
+        var alisTablosu = Ui.Tablo(new[] { new TabloSutunu("Fatura", false, "2*", 0, false), "Miktar:sag", "Birim fiyat:sag" },
             alislar.Select(r => new object[] { IkiSatir(r.Metin("belge_no"), Tr.TarihBicim(r["fatura_tarihi"])), Tr.SayiKisa(r["miktar"], 3) + " " + h.Metin("birim"), Tr.ParaBicim(r["birim_fiyat"]) }).ToList(),
             bosMesaj: "Alış kaydı yok.", secim: i => Gezgin.Ac("alis", alislar[i].Id));
 
-        return Ui.Dikey(16, Ui.Bolum("Kullanıldığı reçeteler", tablo), Ui.Bolum("Son alışlar", tablo2));
+        return Ui.Dikey(16, Ui.Bolum("Kullanıldığı reçeteler", tablo), Ui.Bolum("Son alışlar", alisTablosu));
     }
 
     /// <summary>Müşterinin kartındaki özet — adisyon, tahsilat ve paket mesajı kendi ekranlarına köprülenir.</summary>
@@ -373,7 +372,7 @@ public static class MpArayuz
         AlanTanim? a = app.Varlik(v).Alan(alan);
         string kod = Cevir.Metin(deger);
         if (kod.Length == 0) return Ui.Yazi("—", true, 13, false, true);
-        string renk = a?.Renkler is { } r && r.TryGetValue(kod, out string? v2) ? v2 : "gri";
+        string renk = a?.Renkler is { } r && r.TryGetValue(kod, out string? kodRengi) ? kodRengi : "gri";
         return Ui.Rozet(app.Goster(v, alan, deger), renk, notr: true);
     }
 
@@ -413,10 +412,9 @@ public static class MpArayuz
         string grup = "Sekme" + Guid.NewGuid().ToString("N");
         foreach (var (kod, baslik) in sekmeler)
         {
-            string k = kod;
-            var s = new RadioButton { Content = baslik, GroupName = grup, IsChecked = k == secili };
+            var s = new RadioButton { Content = baslik, GroupName = grup, IsChecked = kod == secili };
             s.SetResourceReference(FrameworkElement.StyleProperty, "SegmentToggle");
-            s.Checked += (_, _) => { if (k != secili) sec(k); };
+            s.Checked += (_, _) => { if (kod != secili) sec(kod); };
             wrap.Children.Add(s);
         }
         kap.Child = wrap;
@@ -437,15 +435,15 @@ public static class MpArayuz
         b.SetResourceReference(TextBlock.ForegroundProperty, "TextBrush");
         Border basCizgi = new() { Padding = new Thickness(14, 10, 14, 10), Cursor = Cursors.Hand, Background = Brushes.Transparent };
         basCizgi.Child = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Children = { simge, b } };
-        void kh(bool ac)
+        void AcKapat(bool ac)
         {
             if (ac && govde.Child == null) govde.Child = icerik();
             govde.Visibility = ac ? Visibility.Visible : Visibility.Collapsed;
             simge.Ad = ac ? "asagi" : "ileri"; kap.Tag = ac ? "acik" : null;
         }
-        basCizgi.MouseLeftButtonUp += (_, e) => { e.Handled = true; kh(govde.Visibility == Visibility.Collapsed); };
+        basCizgi.MouseLeftButtonUp += (_, e) => { e.Handled = true; AcKapat(govde.Visibility == Visibility.Collapsed); };
         kap.Child = new StackPanel { Children = { basCizgi, govde } };
-        if (acik) kh(true);
+        if (acik) AcKapat(true);
         return kap;
     }
 
@@ -475,9 +473,9 @@ public static class MpArayuz
         b1.Width = 150; b2.Width = 150;
         Button f = Ui.Buton("Uygula", "ikincil", "filtre", () =>
         {
-            string a = (b1.Deger?.ToString("yyyy-MM-dd", Inv) ?? bas), m = b2.Deger?.ToString("yyyy-MM-dd", Inv) ?? bit;
-            if (string.CompareOrdinal(m, a) < 0) (a, m) = (m, a);
-            uygula(a, m);
+            string ilk = (b1.Deger?.ToString("yyyy-MM-dd", Inv) ?? bas), son = b2.Deger?.ToString("yyyy-MM-dd", Inv) ?? bit;
+            if (string.CompareOrdinal(son, ilk) < 0) (ilk, son) = (son, ilk);
+            uygula(ilk, son);
         });
         var satir = new WrapPanel { VerticalAlignment = System.Windows.VerticalAlignment.Center };
         foreach (UIElement o in new UIElement[] { Ui.Yazi("Dönem", true, 13), b1, Ui.Yazi("–", true, 13), b2, f }.Concat(ekler))
@@ -488,7 +486,6 @@ public static class MpArayuz
         }
         var kart = new Border { Padding = new Thickness(16, 12, 16, 12), Child = satir };
         kart.SetResourceReference(FrameworkElement.StyleProperty, "Card");
-        kart.Padding = new Thickness(16, 12, 16, 12);
         return kart;
     }
 

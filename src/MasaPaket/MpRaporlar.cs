@@ -96,7 +96,7 @@ public static class MpRaporlar
         }
 
         // Dört çeyrek özeti
-        var ceyrekler = Mp.Siniflar.Keys.Select(k => (UIElement)Ceyrek(k,
+        var ceyrekler = Mp.Siniflar.Keys.Select(k => Ceyrek(k,
             siniflar[k].Count + " ürün",
             siniflar[k].Take(12))).ToList();
         var ceyrekKart = Kart(Dikey(14,
@@ -135,7 +135,7 @@ public static class MpRaporlar
         var bas2 = bas + " 00:00:00"; var bit2 = bit + " 23:59:59";
         var db = app.Db;
 
-        var onayl = db.Satirlar("""
+        var onaylayanlar = db.Satirlar("""
             SELECT k.onaylayan_id, COALESCE(SUM(k.ikram_tutar),0) AS ikram,
                 SUM(CASE WHEN k.ikram = 1 AND k.iptal = 0 THEN 1 ELSE 0 END) AS ikram_adet,
                 COALESCE(SUM(k.iptal_tutar),0) AS iptal,
@@ -186,30 +186,30 @@ public static class MpRaporlar
         }
 
         decimal tIkram = 0, tIptal = 0;
-        var v1 = new List<object?[]>();
-        foreach (var r in onayl)
+        var onaylayanSatirlari = new List<object?[]>();
+        foreach (var r in onaylayanlar)
         {
             tIkram += r.Ondalik("ikram"); tIptal += r.Ondalik("iptal");
-            v1.Add(new object?[] { OnaylayanAdi(r.Tam("onaylayan_id")), r.Tam("ikram_adet").ToString(Inv), Tr.ParaBicim(r["ikram"]), r.Tam("iptal_adet").ToString(Inv), Tr.ParaBicim(r["iptal"]) });
+            onaylayanSatirlari.Add(new object?[] { OnaylayanAdi(r.Tam("onaylayan_id")), r.Tam("ikram_adet").ToString(Inv), Tr.ParaBicim(r["ikram"]), r.Tam("iptal_adet").ToString(Inv), Tr.ParaBicim(r["iptal"]) });
         }
-        var v2 = olusturan.Select(r => new object?[]
+        var ekleyenSatirlari = olusturan.Select(r => new object?[]
         {
             EkleyenAdi(r.Tam("olusturan_id")),
             r.Tam("satir").ToString(Inv),
             MpArayuz.RenkliMetin(r.Tam("gonderim_sonrasi").ToString(Inv), r.Tam("gonderim_sonrasi") > 0 ? "kirmizi" : null, true),
             Tr.ParaBicim(r["gs_tutar"]), Tr.ParaBicim(r["ikram"]),
         }).ToList();
-        var v3 = nedenler.Select(r => new object?[]
+        var nedenSatirlari = nedenler.Select(r => new object?[]
         {
             Mp.Etiketi(Mp.IptalNedenleri, r.MetinVeyaNull("iptal_nedeni"), "Belirtilmedi"),
             r.Tam("n").ToString(Inv), Tr.ParaBicim(r["t"]),
         }).ToList();
-        var v4 = indirim.Select(r => new object?[]
+        var indirimSatirlari = indirim.Select(r => new object?[]
         {
             r.Tam("garson_id") != 0 ? app.GorunumAdi("personel", r.Tam("garson_id")) : "—",
             r.Tam("n").ToString(Inv), Tr.ParaBicim(r["t"]),
         }).ToList();
-        var v5 = detay.Select(r => new object?[]
+        var detaySatirlari = detay.Select(r => new object?[]
         {
             Tr.TarihSaatBicim(r["siparis_zamani"]), MpArayuz.Kalin(r.Metin("no")),
             app.GorunumAdi("urun", r.Tam("urun_id")) + " × " + Tr.SayiKisa(r["miktar"], 4),
@@ -227,11 +227,11 @@ public static class MpRaporlar
         var ikiKolon = Izgara(new UIElement[]
         {
             Kart(Tablo(new TabloSutunu[] { new TabloSutunu("Onaylayan", oran: "2*"), "İkram:sag", "İkram tutarı:sag", "İptal:sag", "İptal tutarı:sag" },
-                v1, bosMesaj: "İkram / iptal yok."), "Onaylayana göre"),
+                onaylayanSatirlari, bosMesaj: "İkram / iptal yok."), "Onaylayana göre"),
             Kart(Tablo(new TabloSutunu[] { new TabloSutunu("Kalemi ekleyen", oran: "2*"), "Satır:sag", "Gönderim sonrası iptal:sag",
-                "Tutar:sag", "İkram:sag" }, v2, bosMesaj: "Kayıt yok."), "Ekleyen kullanıcıya göre (kaçak takibi)"),
-            Kart(Tablo(new TabloSutunu[] { new TabloSutunu("Neden", oran: "2*"), "Adet:sag", "Tutar:sag" }, v3, bosMesaj: "İptal yok."), "İptal nedenleri"),
-            Kart(Tablo(new TabloSutunu[] { new TabloSutunu("Garson", oran: "2*"), "Adisyon:sag", "İndirim:sag" }, v4, bosMesaj: "İndirim yok."), "İndirimler"),
+                "Tutar:sag", "İkram:sag" }, ekleyenSatirlari, bosMesaj: "Kayıt yok."), "Ekleyen kullanıcıya göre (kaçak takibi)"),
+            Kart(Tablo(new TabloSutunu[] { new TabloSutunu("Neden", oran: "2*"), "Adet:sag", "Tutar:sag" }, nedenSatirlari, bosMesaj: "İptal yok."), "İptal nedenleri"),
+            Kart(Tablo(new TabloSutunu[] { new TabloSutunu("Garson", oran: "2*"), "Adisyon:sag", "İndirim:sag" }, indirimSatirlari, bosMesaj: "İndirim yok."), "İndirimler"),
         }, 2, 16, 420);
         var tablo = Tablo(new TabloSutunu[]
             {
@@ -239,7 +239,7 @@ public static class MpRaporlar
                 new TabloSutunu("Ürün", oran: "2*"), "Tutar:sag", new TabloSutunu("Neden"), new TabloSutunu("Onaylayan"),
                 new TabloSutunu("Ekleyen"),
             },
-            v5, null, i => Gezgin.Ac("adisyon", detay[i].Tam("aid")),
+            detaySatirlari, null, i => Gezgin.Ac("adisyon", detay[i].Tam("aid")),
             "Mutfağa gönderildikten sonra iptal edilen kalem yok.");
 
         return Dikey(16,
@@ -403,12 +403,12 @@ public static class MpRaporlar
 
     public static object KarZarar(Uygulama app, SayfaBaglami b)
     {
-        var gider = (int)Math.Max(2, Math.Min(12, Cevir.Tam(b.Al("ay") ?? "6")));
-        var bugun = Saat.Bugun.AddDays(1 - Saat.Bugun.Day);
-        var bas = bugun.AddMonths(-(gider - 1)).ToString("yyyy-MM-dd", Inv);
+        var aySayisi = (int)Math.Max(2, Math.Min(12, Cevir.Tam(b.Al("ay") ?? "6")));
+        var buAyBasi = Saat.Bugun.AddDays(1 - Saat.Bugun.Day);
+        var bas = buAyBasi.AddMonths(-(aySayisi - 1)).ToString("yyyy-MM-dd", Inv);
         var db = app.Db;
         var aylar = new OrderedDictionary<string, AyVerisi>(StringComparer.Ordinal);
-        for (var i = gider - 1; i >= 0; i--) aylar[bugun.AddMonths(-i).ToString("yyyy-MM", Inv)] = new();
+        for (var i = aySayisi - 1; i >= 0; i--) aylar[buAyBasi.AddMonths(-i).ToString("yyyy-MM", Inv)] = new();
         foreach (var r in db.Satirlar($"SELECT {db.AyIfadesi("`kapanis_zamani`")} AS ay, COUNT(*) AS n, COALESCE(SUM(toplam - kdv_tutari),0) AS s, COALESCE(SUM(recete_maliyeti),0) AS m, COALESCE(SUM(platform_komisyon),0) AS k FROM adisyon WHERE durum = 'kapandi' AND kapanis_zamani >= ? GROUP BY ay", bas + " 00:00:00"))
             if (aylar.TryGetValue(r.Metin("ay"), out var v)) { v.Satis = r.Ondalik("s"); v.Maliyet = r.Ondalik("m"); v.Komisyon = r.Ondalik("k"); v.Adet = r.Tam("n"); }
 
@@ -454,18 +454,18 @@ public static class MpRaporlar
             secim = Secim(null,
             [
                 new("3", "Son 3 ay"), new("6", "Son 6 ay"), new("12", "Son 12 ay"),
-            ], gider.ToString(Inv));
+            ], aySayisi.ToString(Inv));
             secim.Width = 170;
             secim.HorizontalAlignment = HorizontalAlignment.Left;
             secim.Degisti += (_, _) =>
             {
                 var s = secim.SeciliDeger;
-                if (s is not null && s != gider.ToString(Inv)) MpArayuz.Git(b, ("k", "kar-zarar"), ("ay", s));
+                if (s is not null && s != aySayisi.ToString(Inv)) MpArayuz.Git(b, ("k", "kar-zarar"), ("ay", s));
             };
             var kap = new Border { Child = Yatay(10, Yazi("Dönem", true, 13), secim) };
             kap.SetResourceReference(Border.StyleProperty, "Card");
             kap.Padding = new Thickness(16, 12, 16, 12);
-            if (kap.Child is Panel p) foreach (var ogo in p.Children.OfType<FrameworkElement>()) ogo.VerticalAlignment = VerticalAlignment.Center;
+            if (kap.Child is Panel p) foreach (var oge in p.Children.OfType<FrameworkElement>()) oge.VerticalAlignment = VerticalAlignment.Center;
             return kap;
         }
 

@@ -71,14 +71,14 @@ public static class PaketSayfasi
     /// <summary>Paket kartı: saat, müşteri/platform numarası, kanal rozeti, adres, tutarlar.</summary>
     static Border SiparisKarti(Uygulama app, Kayit a, Dictionary<long, Kayit> kanallar, UIElement? aksiyon)
     {
-        Kayit? ad = kanallar.TryGetValue(a.Tam("kanal_id"), out Kayit? c) ? c : null;
-        Kayit? d = a.Bos("musteri_id") ? null : app.Bul("musteri", a.Tam("musteri_id"));
-        Kayit? e = a.Bos("bolge_id") ? null : app.Bul("bolge", a.Tam("bolge_id"));
-        long? g = Mp.DkFarki(a["siparis_zamani"]);
+        Kayit? kanal = kanallar.TryGetValue(a.Tam("kanal_id"), out Kayit? c) ? c : null;
+        Kayit? musteri = a.Bos("musteri_id") ? null : app.Bul("musteri", a.Tam("musteri_id"));
+        Kayit? bolge = a.Bos("bolge_id") ? null : app.Bul("bolge", a.Tam("bolge_id"));
+        long? gecenDk = Mp.DkFarki(a["siparis_zamani"]);
         const long varsayilanSure = 45;
-        long h = e?.Tam("tahmini_sure_dk") is long o and not 0 ? o : varsayilanSure;
-        bool k = g > h;
-        string l = Mp.Etiketi(Mp.PaketOdeme, a.MetinVeyaNull("paket_odeme_sekli"));
+        long hedefDk = bolge?.Tam("tahmini_sure_dk") is long o and not 0 ? o : varsayilanSure;
+        bool gecikti = gecenDk > hedefDk;
+        string odemeEtiketi = Mp.Etiketi(Mp.PaketOdeme, a.MetinVeyaNull("paket_odeme_sekli"));
         long aid = a.Id;
 
         Grid ust = new();
@@ -89,7 +89,7 @@ public static class PaketSayfasi
         baslik.FontWeight = FontWeights.Bold;
         baslik.FontSize = 14;
         ust.Children.Add(baslik);
-        UIElement kanalRozeti = KanalRozeti(ad);
+        UIElement kanalRozeti = KanalRozeti(kanal);
         if (kanalRozeti is FrameworkElement fk)
         {
             fk.Margin = new Thickness(8, 0, 0, 0);
@@ -97,27 +97,27 @@ public static class PaketSayfasi
 
         Grid.SetColumn(kanalRozeti, 1);
         ust.Children.Add(kanalRozeti);
-        TextBlock saat = RenkliMetin(Mp.DkBicim(g), k ? "kirmizi" : null, kalin: k);
+        TextBlock saat = RenkliMetin(Mp.DkBicim(gecenDk), gecikti ? "kirmizi" : null, kalin: gecikti);
         saat.VerticalAlignment = VerticalAlignment.Center;
         Grid.SetColumn(saat, 2);
         ust.Children.Add(saat);
 
         Yigin govde = Ui.Dikey(4, ust);
-        if (d is not null)
+        if (musteri is not null)
         {
-            govde.Children.Add(Zengin(K(d.Metin("ad_soyad") + " "), S(Tr.TelefonBicim(d.Metin("telefon")))));
+            govde.Children.Add(Zengin(K(musteri.Metin("ad_soyad") + " "), S(Tr.TelefonBicim(musteri.Metin("telefon")))));
         }
         else if (!a.Bos("platform_siparis_no"))
         {
             govde.Children.Add(Zengin(S("Platform no: "), K(a.Metin("platform_siparis_no"))));
         }
 
-        if (e is not null || !a.Bos("teslim_adresi"))
+        if (bolge is not null || !a.Bos("teslim_adresi"))
         {
             WrapPanel adres = Dugmeler();
-            if (e is not null)
+            if (bolge is not null)
             {
-                Ekle(adres, Ui.Rozet(e.Metin("ad"), "gri", true));
+                Ekle(adres, Ui.Rozet(bolge.Metin("ad"), "gri", true));
             }
 
             if (!a.Bos("teslim_adresi"))
@@ -136,10 +136,10 @@ public static class PaketSayfasi
             govde.Children.Add(not);
         }
 
-        TextBlock tutar = Zengin(K(Tr.ParaBicim(a["toplam"]))) !;
-        if (l.Length > 0)
+        TextBlock tutar = Zengin(K(Tr.ParaBicim(a["toplam"])));
+        if (odemeEtiketi.Length > 0)
         {
-            tutar.Inlines.Add(D(" · " + l));
+            tutar.Inlines.Add(D(" · " + odemeEtiketi));
         }
 
         if (a.Ondalik("kalan") > 0.009m && a.Ondalik("odenen") > 0m)
@@ -167,13 +167,13 @@ public static class PaketSayfasi
         Border kart = new()
         {
             CornerRadius = new CornerRadius(10),
-            BorderThickness = new Thickness(k ? 1.5 : 1),
+            BorderThickness = new Thickness(gecikti ? 1.5 : 1),
             Padding = new Thickness(12, 10, 12, 8),
             Margin = new Thickness(0, 0, 0, 10),
             Child = govde
         };
         kart.SetResourceReference(Border.BackgroundProperty, "CardBrush");
-        kart.SetResourceReference(Border.BorderBrushProperty, k ? RenkPaleti.Anahtar("kirmizi") : "LineBrush");
+        kart.SetResourceReference(Border.BorderBrushProperty, gecikti ? RenkPaleti.Anahtar("kirmizi") : "LineBrush");
         return kart;
     }
 
@@ -243,16 +243,16 @@ public static class PaketSayfasi
             kartlar.Add(SiparisKarti(app, a, kanallar, icerik));
         }
 
-        long bugun = app.Db.DegerTam("SELECT COUNT(*) FROM adisyon WHERE kurye_id = ? AND durum = 'kapandi' AND teslim_zamani >= ?", personel.Value, Tr.Bugun() + " 00:00:00");
+        long bugunTeslim = app.Db.DegerTam("SELECT COUNT(*) FROM adisyon WHERE kurye_id = ? AND durum = 'kapandi' AND teslim_zamani >= ?", personel.Value, Tr.Bugun() + " 00:00:00");
         UIElement govde = kartlar.Count > 0
             ? Ui.Izgara(kartlar, 3, 14, 300)
             : Ui.Kart(Ui.Bos("Size atanmış açık paket yok.", "kamyon"));
-        Yigin icerik0 = Ui.Dikey(14, govde);
-        OtomatikYenile(icerik0, 30, b);
-        return new SayfaIcerigi(icerik0)
+        Yigin sayfaKoku = Ui.Dikey(14, govde);
+        OtomatikYenile(sayfaKoku, 30, b);
+        return new SayfaIcerigi(sayfaKoku)
         {
             Baslik = "Paketlerim",
-            AltBaslik = "Bugün teslim edilen: " + bugun,
+            AltBaslik = "Bugün teslim edilen: " + bugunTeslim,
             Aksiyonlar = { Ui.Buton("Hakedişim", "ikincil", "cuzdan", () => Gezgin.Sayfa("kurye-hakedis")) }
         };
     }
@@ -322,8 +322,8 @@ public static class PaketSayfasi
                 "hazir" => 2,
                 _ => 3
             };
-            Kayit? ad = kanallar.TryGetValue(a.Tam("kanal_id"), out Kayit? c) ? c : null;
-            string tur = ad?.Metin("tur") ?? "paket_kendi";
+            Kayit? kanal = kanallar.TryGetValue(a.Tam("kanal_id"), out Kayit? c) ? c : null;
+            string tur = kanal?.Metin("tur") ?? "paket_kendi";
             long aid = a.Id;
             WrapPanel eylemler = Dugmeler();
             switch (kol)
@@ -336,12 +336,12 @@ public static class PaketSayfasi
                     Ekle(eylemler, Kucuk(Ui.Buton("Hazır", "ikincil", "tik", () => islem(new Kayit { ["komut"] = "hazir:" + aid }))));
                     break;
                 case 2:
-                    bool kuryeYolu = tur == "gel_al" || (tur == "platform" && ad is not null && !ad.Bos("kurye_platformdan"));
+                    bool kuryeYolu = tur == "gel_al" || (tur == "platform" && kanal is not null && !kanal.Bos("kurye_platformdan"));
                     if (kuryeYolu)
                     {
-                        SecimAlani o = YontemSecimi(yontemSec, tur == "platform" ? "platform" : Mp.PaketYontem(a.MetinVeyaNull("paket_odeme_sekli")));
-                        eylemler.Children.Add(o);
-                        Ekle(eylemler, Kucuk(Ui.Buton(tur == "gel_al" ? "Teslim et" : "Kuryeye verildi", "basari", "onay", () => islem(new Kayit { ["komut"] = "teslim:" + aid, ["yontem"] = o.SeciliDeger }))));
+                        SecimAlani kuryeYontemi = YontemSecimi(yontemSec, tur == "platform" ? "platform" : Mp.PaketYontem(a.MetinVeyaNull("paket_odeme_sekli")));
+                        eylemler.Children.Add(kuryeYontemi);
+                        Ekle(eylemler, Kucuk(Ui.Buton(tur == "gel_al" ? "Teslim et" : "Kuryeye verildi", "basari", "onay", () => islem(new Kayit { ["komut"] = "teslim:" + aid, ["yontem"] = kuryeYontemi.SeciliDeger }))));
                     }
                     else
                     {
@@ -354,9 +354,9 @@ public static class PaketSayfasi
                 default:
                     Kayit? m = a.Bos("musteri_id") ? null : app.Bul("musteri", a.Tam("musteri_id"));
                     string? wa = m is null ? null : Mp.WaBaglanti(m.Metin("telefon"), "Merhaba, " + app.Ayar("firma_adi") + " siparişiniz yola çıktı. Afiyet olsun!");
-                    SecimAlani oy = YontemSecimi(yontemSec, Mp.PaketYontem(a.MetinVeyaNull("paket_odeme_sekli")));
-                    eylemler.Children.Add(oy);
-                    Ekle(eylemler, Kucuk(Ui.Buton("Teslim edildi", "basari", "onay", () => islem(new Kayit { ["komut"] = "teslim:" + aid, ["yontem"] = oy.SeciliDeger }))));
+                    SecimAlani teslimYontemi = YontemSecimi(yontemSec, Mp.PaketYontem(a.MetinVeyaNull("paket_odeme_sekli")));
+                    eylemler.Children.Add(teslimYontemi);
+                    Ekle(eylemler, Kucuk(Ui.Buton("Teslim edildi", "basari", "onay", () => islem(new Kayit { ["komut"] = "teslim:" + aid, ["yontem"] = teslimYontemi.SeciliDeger }))));
                     if (wa is not null)
                     {
                         Ekle(eylemler, Kucuk(Ui.Buton("Yola çıktı mesajı", "hayalet", "whatsapp", () => Ileti.Baglanti(wa))));
@@ -409,11 +409,11 @@ public static class PaketSayfasi
             panolar.Children.Add(kolon);
         }
 
-        Yigin icerik2 = Ui.Dikey(16,
+        Yigin sayfaKoku = Ui.Dikey(16,
             Ui.Izgara(bloklar, 2, 16, 420),
             Ui.Kart(panolar, "Açık paket ve gel-al siparişleri (" + paketler.Count + ")", Ui.Ipucu("Sayfa 30 sn'de bir yenilenir")));
-        OtomatikYenile(icerik2, 30, b);
-        return new SayfaIcerigi(icerik2)
+        OtomatikYenile(sayfaKoku, 30, b);
+        return new SayfaIcerigi(sayfaKoku)
         {
             Aksiyonlar =
             {
@@ -488,9 +488,9 @@ public static class PaketSayfasi
             {
                 icerik.Children.Add(Ui.Tablo([new("Tarih / kanal", false, "Auto", 0, false), new("Sipariş", false, "3*", 0, true), "Tutar:sag", new(string.Empty, false, "Auto", 0, false)], gecmis.Select(a =>
                 {
-                    string icerik = string.Join(", ", app.Kalemler("adisyon", a.Id).Where(s => s.Bos("iptal")).Select(s => Tr.SayiKisa(s["miktar"], 4) + "× " + app.GorunumAdi("urun", s.Tam("urun_id"))));
+                    string kalemOzeti = string.Join(", ", app.Kalemler("adisyon", a.Id).Where(s => s.Bos("iptal")).Select(s => Tr.SayiKisa(s["miktar"], 4) + "× " + app.GorunumAdi("urun", s.Tam("urun_id"))));
                     long aid = a.Id;
-                    return new object[] { IkiSatir(Tr.TarihBicim(a["siparis_zamani"]), app.GorunumAdi("kanal", a.Tam("kanal_id"))), Tr.Kisalt(icerik, 70), Tr.ParaBicim(a["toplam"]), Kucuk(Ui.Buton("Aynısını tekrarla", "ikincil", "yenile", () => islem(new Kayit { ["komut"] = "tekrarla:" + aid }))) };
+                    return new object[] { IkiSatir(Tr.TarihBicim(a["siparis_zamani"]), app.GorunumAdi("kanal", a.Tam("kanal_id"))), Tr.Kisalt(kalemOzeti, 70), Tr.ParaBicim(a["toplam"]), Kucuk(Ui.Buton("Aynısını tekrarla", "ikincil", "yenile", () => islem(new Kayit { ["komut"] = "tekrarla:" + aid }))) };
                 }).ToList()));
             }
             else
@@ -514,7 +514,6 @@ public static class PaketSayfasi
         }
 
         // Yeni müşteri kaydı
-        SecimAlani bolgeSec0 = null!;
         List<SecimOgesi> bolgeler = Ogeler(app.Listele("bolge", new Kosul { ["aktif"] = 1 }, "ad ASC"), x => x.Metin("ad"));
         MetinAlani ad = Ui.Metin("Ad soyad", null, null, true);
         MetinAlani telAlani = Ui.Metin("Telefon", cozulen, null, true);
