@@ -37,10 +37,10 @@ public sealed class MasaPaketSektoru : ArayuzSektoru
     public override void Davranislar(Davranis d)
     {
         // ---------- Kategori ----------
-        d.Sanal("kategori", "urun_sayisi", (k, app) => (object)app.Db.DegerTam("SELECT COUNT(*) FROM urun WHERE kategori_id = ?", k.Id));
+        d.Sanal("kategori", "urun_sayisi", (k, app) => app.Db.DegerTam("SELECT COUNT(*) FROM urun WHERE kategori_id = ?", k.Id));
 
         // ---------- Ürün / reçete ----------
-        d.Varsayilan("urun", "hedef_maliyet_orani", app => (object)app.SektorAyarOndalik("hedef_maliyet_orani", 30m));
+        d.Varsayilan("urun", "hedef_maliyet_orani", app => app.SektorAyarOndalik("hedef_maliyet_orani", 30m));
         d.KaydetOnce("urun", (u, eski, app, kalemler) => Mp.UrunOnce(u, eski, app));
         d.KaydetSonra("urun", (u, eski, app, kalemler) => Mp.ReceteYenile(app, u.Id));
         d.DetayEk("urun", (u, app) => MpArayuz.UrunDetay(app, u));
@@ -50,13 +50,13 @@ public sealed class MasaPaketSektoru : ArayuzSektoru
         d.KaydetOnce("secenek", (s, eski, app, kalemler) => Mp.SecenekOnce(s, eski, app));
 
         // ---------- Hammadde ----------
-        d.Sanal("hammadde", "kullanildigi", (k, app) => (object)app.Db.DegerTam("SELECT COUNT(DISTINCT urun_id) FROM recete_kalem WHERE hammadde_id = ?", k.Id));
+        d.Sanal("hammadde", "kullanildigi", (k, app) => app.Db.DegerTam("SELECT COUNT(DISTINCT urun_id) FROM recete_kalem WHERE hammadde_id = ?", k.Id));
         d.KaydetSonra("hammadde", (h, eski, app, kalemler) => Mp.HammaddeSonra(h, eski, app));
         d.DetayEk("hammadde", (h, app) => MpArayuz.HammaddeDetay(app, h));
         d.SatirRengi("hammadde", (k, app) => k.Ondalik("kritik_stok") > 0 && k.Ondalik("mevcut_stok") <= k.Ondalik("kritik_stok") ? "kirmizi" : k.Ondalik("fiyat_degisim_yuzde") >= 5m ? "sari" : null);
 
         // ---------- Masa	----------
-        d.Sanal("masa", "acik_tutar", (k, app) => (object)app.Db.DegerOndalik("SELECT COALESCE(SUM(toplam - COALESCE(odenen,0)),0) FROM adisyon WHERE masa_id = ? AND durum IN ('acik','onay_bekliyor','mutfakta','hazir','yolda','teslim_edildi')", k.Id));
+        d.Sanal("masa", "acik_tutar", (k, app) => app.Db.DegerOndalik("SELECT COALESCE(SUM(toplam - COALESCE(odenen,0)),0) FROM adisyon WHERE masa_id = ? AND durum IN " + Mp.AcikSql, k.Id));
         d.KaydetOnce("masa", (m, eski, app, kalemler) =>
         {   // Açık hesabı olan masa kapatılamaz
             if (eski != null && m.Metin("durum") == "kapali" && Mp.MasaAcikAdisyon(app, eski.Id) != null)
@@ -66,18 +66,18 @@ public sealed class MasaPaketSektoru : ArayuzSektoru
         d.SatirRengi("masa", (k, app) => k.Metin("durum") == "hesap_istendi" ? "kirmizi" : k.Metin("durum") == "dolu" ? "sari" : null);
 
         // ---------- Müşteri / kanal ----------
-        d.Sanal("musteri", "veresiye_bakiye", (k, app) => (object)Mp.VeresiyeBakiye(app, k.Id));
+        d.Sanal("musteri", "veresiye_bakiye", (k, app) => Mp.VeresiyeBakiye(app, k.Id));
         d.DetayEk("musteri", (m, app) => MpArayuz.MusteriDetay(app, m));
         d.SatirRengi("musteri", (k, app) => k.Bos("kara_liste") ? (k.Ondalik("veresiye_bakiye") > 0 && k.Ondalik("veresiye_bakiye") > k.Ondalik("veresiye_limiti") ? "sari" : null) : "kirmizi");
 
         // ---------- Personel / kurye ----------
-        d.Sanal("personel", "pin_var", (k, app) => (object)(k.Bos("pin_ozet") ? 0L : 1L));
+        d.Sanal("personel", "pin_var", (k, app) => k.Bos("pin_ozet") ? 0L : 1L);
         d.KaydetOnce("personel", (p, eski, app, kalemler) => Mp.PersonelOnce(p, eski, app));
         d.IslemKosulu("personel", 0, (k, app) => k.Metin("gorev") == "kurye");
         d.SatirRengi("personel", (k, app) => k.Bos("aktif") ? "gri" : null);
 
         // ---------- Adisyon ----------
-        d.Varsayilan("adisyon", "kanal_id", app => (object)Mp.KanalId(app, "salon"));
+        d.Varsayilan("adisyon", "kanal_id", app => Mp.KanalId(app, "salon"));
         d.KaydetOnce("adisyon", (k, eski, app, kalemler) => Mp.AdisyonOnce(k, eski, app, kalemler));
         d.KaydetSonra("adisyon", (k, eski, app, kalemler) => Mp.AdisyonSonra(k, eski, app, kalemler));
         d.SilOnce("adisyon", (k, app) => Mp.AdisyonSilOnce(k, app));
@@ -100,7 +100,7 @@ public sealed class MasaPaketSektoru : ArayuzSektoru
         d.SatirRengi("vardiya", (k, app) => k.Metin("durum") == "acik" ? "yesil" : Math.Abs(k.Ondalik("fark")) > app.SektorAyarOndalik("kasa_fark_esigi", 100m) ? "kirmizi" : null);
 
         // ---------- Alış ----------
-        d.Sanal("tedarikci", "bakiye", (k, app) => (object)Mp.Yuvarla(app.Db.DegerOndalik("SELECT COALESCE(SUM(genel_toplam - COALESCE(odenen,0)),0) FROM alis WHERE tedarikci_id = ?", k.Id), 2));
+        d.Sanal("tedarikci", "bakiye", (k, app) => Mp.Yuvarla(app.Db.DegerOndalik("SELECT COALESCE(SUM(genel_toplam - COALESCE(odenen,0)),0) FROM alis WHERE tedarikci_id = ?", k.Id), 2));
         d.KaydetOnce("alis", (a, eski, app, kalemler) => Mp.AlisOnce(a, eski, app));
         d.KaydetSonra("alis", (a, eski, app, kalemler) => Mp.AlisSonra(a, eski, app, kalemler));
         d.SilOnce("alis", (a, app) => Mp.AlisSil(a, app));
@@ -165,7 +165,7 @@ public sealed class MasaPaketSektoru : ArayuzSektoru
     public override IEnumerable<EkranSenaryosu> EkranSenaryolari(Uygulama app)
     {
         // En kalabalık açık masa adisyonu: adisyon, iptal onayı ve hesap bölme ekranları
-        long buyukMasa = app.Db.DegerTam("SELECT a.id FROM adisyon a JOIN masa m ON m.id = a.masa_id WHERE a.durum IN ('acik','onay_bekliyor','mutfakta','hazir','yolda','teslim_edildi') ORDER BY a.kisi_sayisi DESC, a.id ASC LIMIT 1");
+        long buyukMasa = app.Db.DegerTam("SELECT a.id FROM adisyon a JOIN masa m ON m.id = a.masa_id WHERE a.durum IN " + Mp.AcikSql + " ORDER BY a.kisi_sayisi DESC, a.id ASC LIMIT 1");
         if (buyukMasa != 0)
         {
             yield return new EkranSenaryosu("sayfa-pos-adisyon", "s:pos", new { adisyon = buyukMasa });
@@ -179,7 +179,7 @@ public sealed class MasaPaketSektoru : ArayuzSektoru
         if (acikMasa != 0 && secenekliUrun != 0) yield return new EkranSenaryosu("sayfa-pos-secenek", "s:pos", new { adisyon = acikMasa, urun = secenekliUrun });
         yield return new EkranSenaryosu("sayfa-pos-sade-mod", "s:pos", new { sade = 1 });
         // Paket servis adisyonu ve paket panosu
-        long paket = app.Db.DegerTam("SELECT a.id FROM adisyon a JOIN kanal k ON k.id = a.kanal_id WHERE a.masa_id IS NULL AND k.tur = 'paket_kendi' AND a.durum IN ('acik','onay_bekliyor','mutfakta','hazir','yolda','teslim_edildi') ORDER BY a.id LIMIT 1");
+        long paket = app.Db.DegerTam("SELECT a.id FROM adisyon a JOIN kanal k ON k.id = a.kanal_id WHERE a.masa_id IS NULL AND k.tur = 'paket_kendi' AND a.durum IN " + Mp.AcikSql + " ORDER BY a.id LIMIT 1");
         if (paket != 0) yield return new EkranSenaryosu("sayfa-pos-paket", "s:pos", new { adisyon = paket });
         string mevcutTelefon = app.Db.DegerMetin("SELECT telefon FROM musteri WHERE siparis_sayisi > 0 AND kara_liste = 0 AND telefon IS NOT NULL ORDER BY siparis_sayisi DESC LIMIT 1");
         if (mevcutTelefon != null) yield return new EkranSenaryosu("sayfa-paket-musteri", "s:paket", new { tel = mevcutTelefon });

@@ -31,9 +31,9 @@ public static class MpBelgeler
         {
             if (k.Bos("iptal"))
             {
-                var secenek = k.Ondalik("birim_fiyat") + k.Ondalik("secenek_tutari");
+                var birimFiyat = k.Ondalik("birim_fiyat") + k.Ondalik("secenek_tutari");
                 satirlar.Add([(no++).ToString(Inv), app.GorunumAdi("urun", k.Tam("urun_id")) + (k.Bos("secenek_metni") ? "" : "\n" + k.Metin("secenek_metni")),
-                              k["miktar"].SayiKisa(2), secenek.ParaBicim(), $"%{k["kdv_orani"].SayiKisa(4)}", k.Bos("ikram") ? k["tutar"].ParaBicim() : "İkram"]);
+                              k["miktar"].SayiKisa(2), birimFiyat.ParaBicim(), $"%{k["kdv_orani"].SayiKisa(4)}", k.Bos("ikram") ? k["tutar"].ParaBicim() : "İkram"]);
             }
         }
         BelgeServisi.TabloYaz(b, ["#", "Ürün", "Adet", "Birim fiyat", "KDV", "Tutar"], satirlar, enSaglar: [0, 2, 3, 4, 5]);
@@ -119,50 +119,50 @@ public static class MpBelgeler
     /// <summary>Gün sonu raporu - vardiya özeti, nakit sayımı ve yazar kasa Z raporu farkı.</summary>
     public static void GunSonuRaporu(BelgeYazici b, Kayit kayit, Uygulama app)
     {
-        var t = VardiyaToplamlar(app, kayit.Id);
+        var toplamlar = VardiyaToplamlar(app, kayit.Id);
 
         b.IkiSutun(
             sol: s => s.TanimTablosu([("Vardiya", kayit.Metin("no")), ("Kasiyer", app.KullaniciAdi(kayit.TamVeyaNull("kasiyer_id"))),
                                        ("Açılış", kayit["acilis"].TarihSaatBicim()),
                                        ("Kapanış", kayit.Bos("kapanis") ? "Açık" : kayit["kapanis"].TarihSaatBicim()),
-                                       ("Kapanan adisyon", t.Tam("adisyon_sayisi").ToString(Inv) + " · ciro " + ig(t["ciro"]))]),
+                                       ("Kapanan adisyon", toplamlar.Tam("adisyon_sayisi").ToString(Inv) + " · ciro " + ParaYaz(toplamlar["ciro"]))]),
             sag: s => s.TanimTablosu([
-                ("Nakit tahsilat", ig(t["nakit_tahsilat"])),
-                ("Kart", ig(t["kart_tahsilat"])),
-                ("Yemek kartı", ig(t["yemek_karti_tahsilat"])),
-                ("Online / platform / havale", ig(t["diger_tahsilat"])),
-                ("Veresiye satış / tahsilat", ig(t["veresiye_satis"]) + " / " + ig(t["veresiye_tahsilat"])),
-                ("Bahşiş (ciro dışı)", ig(t["bahsis_toplam"])),
+                ("Nakit tahsilat", ParaYaz(toplamlar["nakit_tahsilat"])),
+                ("Kart", ParaYaz(toplamlar["kart_tahsilat"])),
+                ("Yemek kartı", ParaYaz(toplamlar["yemek_karti_tahsilat"])),
+                ("Online / platform / havale", ParaYaz(toplamlar["diger_tahsilat"])),
+                ("Veresiye satış / tahsilat", ParaYaz(toplamlar["veresiye_satis"]) + " / " + ParaYaz(toplamlar["veresiye_tahsilat"])),
+                ("Bahşiş (ciro dışı)", ParaYaz(toplamlar["bahsis_toplam"])),
             ]));
 
-        var beklenen = kayit.Ondalik("acilis_nakit") + t.Ondalik("nakit_tahsilat") + t.Ondalik("veresiye_tahsilat") - t.Ondalik("kasadan_gider");
+        var beklenen = kayit.Ondalik("acilis_nakit") + toplamlar.Ondalik("nakit_tahsilat") + toplamlar.Ondalik("veresiye_tahsilat") - toplamlar.Ondalik("kasadan_gider");
         b.Kutu("Nakit sayımı", k => k.TanimTablosu(
         [
-            ("Açılış nakdi", ig(kayit["acilis_nakit"])),
-            ("+ Nakit ve veresiye tahsilatı", ig(t.Ondalik("nakit_tahsilat") + t.Ondalik("veresiye_tahsilat"))),
-            ("− Kasadan gider", ig(t["kasadan_gider"])),
-            ("= Beklenen nakit", "**" + ig(beklenen) + "**"),
-            ("Sayılan nakit", kayit["sayilan_nakit"] == null ? "—" : ig(kayit["sayilan_nakit"])),
-            ("Sayım farkı", "**" + (kayit["fark"] == null ? "—" : ig(kayit["fark"])) + "**"),
-            ("Yazar kasa Z raporu", (kayit.Bos("okc_z_no") ? "—" : kayit.Metin("okc_z_no")) + " · " + (kayit["okc_z_toplam"] == null ? "—" : ig(kayit["okc_z_toplam"]))),
-            ("Z raporu farkı (Z − nakit − kart − yemek kartı)", "**" + (kayit["okc_fark"] == null ? "—" : ig(kayit["okc_fark"])) + "**"),
+            ("Açılış nakdi", ParaYaz(kayit["acilis_nakit"])),
+            ("+ Nakit ve veresiye tahsilatı", ParaYaz(toplamlar.Ondalik("nakit_tahsilat") + toplamlar.Ondalik("veresiye_tahsilat"))),
+            ("− Kasadan gider", ParaYaz(toplamlar["kasadan_gider"])),
+            ("= Beklenen nakit", "**" + ParaYaz(beklenen) + "**"),
+            ("Sayılan nakit", kayit["sayilan_nakit"] == null ? "—" : ParaYaz(kayit["sayilan_nakit"])),
+            ("Sayım farkı", "**" + (kayit["fark"] == null ? "—" : ParaYaz(kayit["fark"])) + "**"),
+            ("Yazar kasa Z raporu", (kayit.Bos("okc_z_no") ? "—" : kayit.Metin("okc_z_no")) + " · " + (kayit["okc_z_toplam"] == null ? "—" : ParaYaz(kayit["okc_z_toplam"]))),
+            ("Z raporu farkı (Z − nakit − kart − yemek kartı)", "**" + (kayit["okc_fark"] == null ? "—" : ParaYaz(kayit["okc_fark"])) + "**"),
         ]));
 
         var kanallar = app.Db.Satirlar("SELECT kanal_id, COUNT(*) AS n, COALESCE(SUM(toplam),0) AS t, COALESCE(SUM(platform_komisyon),0) AS k FROM adisyon WHERE vardiya_id = ? AND durum = 'kapandi' GROUP BY kanal_id ORDER BY t DESC", kayit.Id);
         if (kanallar.Count > 0)
         {
             BelgeServisi.TabloYaz(b, ["Kanal", "Adisyon", "Ciro", "Komisyon"],
-                kanallar.Select(r => (IReadOnlyList<string>)[app.GorunumAdi("kanal", r.Tam("kanal_id")), r.Tam("n").ToString(Inv), ig(r["t"]), ig(r["k"])]), enSaglar: [1, 2, 3]);
+                kanallar.Select(r => (IReadOnlyList<string>)[app.GorunumAdi("kanal", r.Tam("kanal_id")), r.Tam("n").ToString(Inv), ParaYaz(r["t"]), ParaYaz(r["k"])]), enSaglar: [1, 2, 3]);
         }
 
         var gider = app.Listele("gider", new Kosul { ["vardiya_id"] = kayit.Id, ["odeme_yontemi"] = "nakit_kasadan" }, orderBy: "tarih ASC");
         if (gider.Count > 0)
         {
             BelgeServisi.TabloYaz(b, ["Kasadan gider", "Açıklama", "Tutar"],
-                gider.Select(g => (IReadOnlyList<string>)[app.Goster("gider", "kategori", g["kategori"]), g.Metin("aciklama"), ig(g["tutar"])]), enSaglar: [2]);
+                gider.Select(g => (IReadOnlyList<string>)[app.Goster("gider", "kategori", g["kategori"]), g.Metin("aciklama"), ParaYaz(g["tutar"])]), enSaglar: [2]);
         }
 
-        b.Not("İkram toplamı " + ig(t["ikram_toplam"]) + " · iptal toplamı " + ig(t["iptal_toplam"]) + ". " + (kayit.Bos("aciklama") ? "" : "Not: " + kayit.Metin("aciklama")));
+        b.Not("İkram toplamı " + ParaYaz(toplamlar["ikram_toplam"]) + " · iptal toplamı " + ParaYaz(toplamlar["iptal_toplam"]) + ". " + (kayit.Bos("aciklama") ? "" : "Not: " + kayit.Metin("aciklama")));
         b.Imzalar("Kasiyer", "Kontrol eden");
     }
 
@@ -266,5 +266,5 @@ public static class MpBelgeler
 
     private static readonly System.Globalization.CultureInfo Inv = System.Globalization.CultureInfo.InvariantCulture;
 
-    internal static string ig(object x) => x.ParaBicim();
+    internal static string ParaYaz(object x) => x.ParaBicim();
 }

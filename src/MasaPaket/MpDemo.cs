@@ -66,7 +66,6 @@ public static class MpDemo
 
     private static void Doldur(Uygulama app)
     {
-        var bdc = 1;
         var simdi = Saat.Simdi;
         // Saniyeye yuvarlanır.
         simdi = simdi.AddTicks(-(simdi.Ticks % TimeSpan.TicksPerSecond));
@@ -100,7 +99,7 @@ public static class MpDemo
         }, null, null, SessizDenetimsiz);
 
         var perId = new Dictionary<string, List<long>>(StringComparer.Ordinal);
-        foreach (var r in new (string Ad, string Gorev, string Tur, long? Uid, int? Pin, decimal Adet, decimal Km,
+        foreach (var r in new (string Ad, string Gorev, string Tur, long? Uid, int? Pin, decimal PaketUcret, decimal Km,
                      string? Plaka, int Sag, int Hij)[]
                  {
                      ("Kemal Çınar", "yonetici", "kadrolu", yoneticiId, 9999, 0, 0, null, 220, 150),
@@ -122,7 +121,7 @@ public static class MpDemo
                 ["tckn"] = Demo.Tckn(),
                 ["kullanici_id"] = r.Uid is > 0 ? r.Uid : null,
                 ["pin_yeni"] = r.Pin,
-                ["paket_basi_ucret"] = r.Adet,
+                ["paket_basi_ucret"] = r.PaketUcret,
                 ["km_ucreti"] = r.Km,
                 ["plaka"] = r.Plaka,
                 ["saglik_raporu_bitis"] = Tarih(Saat.Bugun.AddDays(r.Sag)),
@@ -190,7 +189,7 @@ public static class MpDemo
 
         var hm = new Dictionary<string, long>(StringComparer.Ordinal);
         var acilisTarih = Zaman(Gun(-46, "07:00"));
-        foreach (var r in new (string Kod, string Ad, string Grup, string Birim, decimal Kritik, decimal Kredi, decimal Maliyet, string Ted)[]
+        foreach (var r in new (string Kod, string Ad, string Grup, string Birim, decimal Kritik, decimal AcilisMiktar, decimal Maliyet, string Ted)[]
                  {
                      ("H001", "Dana kıyma", "et_tavuk", "kg", 8, 30, 520, "kasap"),
                      ("H002", "Dana kuşbaşı", "et_tavuk", "kg", 5, 18, 690, "kasap"),
@@ -237,13 +236,13 @@ public static class MpDemo
                 ["hammadde_id"] = hm[r.Kod],
                 ["tarih"] = acilisTarih,
                 ["tur"] = "acilis",
-                ["miktar"] = r.Kredi,
+                ["miktar"] = r.AcilisMiktar,
                 ["birim_maliyet"] = r.Maliyet,
                 ["aciklama"] = "Programa geçiş açılış sayımı",
             }, null, null, SessizDenetimsiz);
         }
 
-        var k = new Dictionary<string, long>(StringComparer.Ordinal);
+        var kategori = new Dictionary<string, long>(StringComparer.Ordinal);
         foreach (var r in new (string Key, string Ad, string Istasyon, string Renk, int Sira)[]
                  {
                      ("pide", "Pideler", "firin", "kirmizi", 10),
@@ -255,7 +254,7 @@ public static class MpDemo
                      ("sicak", "Sıcak içecekler", "bar", "turkuaz", 70),
                      ("soguk", "Soğuk içecekler", "bar", "mavi", 80),
                  })
-            k[r.Key] = app.Kaydet("kategori", new Kayit
+            kategori[r.Key] = app.Kaydet("kategori", new Kayit
             {
                 ["ad"] = r.Ad,
                 ["istasyon"] = r.Istasyon,
@@ -271,7 +270,7 @@ public static class MpDemo
             c.Urun[r.Key] = app.Kaydet("urun", new Kayit
             {
                 ["ad"] = r.Ad,
-                ["kategori_id"] = k[r.Kategori],
+                ["kategori_id"] = kategori[r.Kategori],
                 ["satis_fiyati"] = r.SatisFiyati,
                 ["paket_fiyati"] = r.PaketFiyati,
                 ["kdv_orani"] = 10,
@@ -291,25 +290,25 @@ public static class MpDemo
         foreach (var r in new (string Ad, string Grup, string? Urun, string? Kat, decimal Fark, string? Ham, decimal? HamMik, int Sira)[]
                  {
                      ("Ekstra kaşar", "ekstra", null, "pide", 45, "H006", 0.05m, 10),
-                     ("Yumurta ekle", "ekstra", null, "pide", 15, "H008", bdc, 20),
+                     ("Yumurta ekle", "ekstra", null, "pide", 15, "H008", 1m, 20),
                      ("Acılı", "sos", null, "pide", 0, null, null, 30),
                      ("Soğansız", "cikarilacak", null, "pide", 0, "H011", -0.02m, 40),
                      ("İyi pişmiş", "pisirme", null, "pide", 0, null, null, 50),
                      ("Bir buçuk porsiyon", "boy", "adana", null, 190, "H003", 0.09m, 10),
-                     ("Ekstra lavaş", "ekstra", null, "kebap", 10, "H024", bdc, 20),
+                     ("Ekstra lavaş", "ekstra", null, "kebap", 10, "H024", 1m, 20),
                      ("Acısız", "sos", null, "kebap", 0, null, null, 30),
                      ("Sade", "seker", "kahve", null, 0, null, null, 10),
                      ("Az şekerli", "seker", "kahve", null, 0, "H019", 0.003m, 20),
                      ("Orta", "seker", "kahve", null, 0, "H019", 0.005m, 30),
                      ("Şekerli", "seker", "kahve", null, 0, "H019", 0.008m, 40),
-                     ("Büyük boy", "boy", "ayran", null, 15, "H015", bdc, 10),
+                     ("Büyük boy", "boy", "ayran", null, 15, "H015", 1m, 10),
                  })
             app.Kaydet("secenek", new Kayit
             {
                 ["ad"] = r.Ad,
                 ["grup"] = r.Grup,
                 ["urun_id"] = r.Urun != null ? c.Urun[r.Urun] : null,
-                ["kategori_id"] = r.Kat != null ? k[r.Kat] : null,
+                ["kategori_id"] = r.Kat != null ? kategori[r.Kat] : null,
                 ["fiyat_farki"] = r.Fark,
                 ["hammadde_id"] = r.Ham != null ? hm[r.Ham] : null,
                 ["hammadde_miktari"] = r.HamMik,
@@ -317,7 +316,7 @@ public static class MpDemo
                 ["aktif"] = 1,
             }, null, null, Sessiz);
 
-        var m = 10;
+        var sira = 10;
         foreach (var r in new (string Ad, string Bolum, int Kapasite)[]
                  {
                      ("S1", "salon", 4),
@@ -336,11 +335,11 @@ public static class MpDemo
                      ("T2", "teras", 4),
                  })
         {
-            m += 10;
-            c.Masa[r.Ad] = app.Kaydet("masa", new Kayit { ["ad"] = r.Ad, ["bolum"] = r.Bolum, ["kapasite"] = r.Kapasite, ["durum"] = "bos", ["sira"] = m }, null, null, Sessiz);
+            sira += 10;
+            c.Masa[r.Ad] = app.Kaydet("masa", new Kayit { ["ad"] = r.Ad, ["bolum"] = r.Bolum, ["kapasite"] = r.Kapasite, ["durum"] = "bos", ["sira"] = sira }, null, null, Sessiz);
         }
 
-        var o = new Dictionary<string, long>(StringComparer.Ordinal);
+        var bolgeler = new Dictionary<string, long>(StringComparer.Ordinal);
         foreach (var r in new (string Ad, decimal Min, decimal Ucret, int Sure, decimal Km)[]
                  {
                      ("Ertuğrul", 250, 0, 25, 1.2m),
@@ -350,7 +349,7 @@ public static class MpDemo
                      ("Üçevler", 350, 25, 40, 4.5m),
                      ("Görükle", 500, 40, 55, 9.0m),
                  })
-            o[r.Ad] = app.Kaydet("bolge", new Kayit
+            bolgeler[r.Ad] = app.Kaydet("bolge", new Kayit
             {
                 ["ad"] = r.Ad,
                 ["min_sepet"] = r.Min,
@@ -360,7 +359,7 @@ public static class MpDemo
                 ["aktif"] = 1,
             }, null, null, Sessiz);
 
-        var p = new Dictionary<string, string[]>(StringComparer.Ordinal)
+        var sokaklar = new Dictionary<string, string[]>(StringComparer.Ordinal)
         {
             ["Ertuğrul"] = ["Ertuğrul Cad.", "Yıldız Sok.", "Gül Sok."],
             ["Beşevler"] = ["Beşevler Cad.", "Akasya Sok.", "Lale Sok."],
@@ -369,9 +368,9 @@ public static class MpDemo
             ["Üçevler"] = ["Atatürk Cad.", "Zambak Sok.", "Kardelen Sok."],
             ["Görükle"] = ["Üniversite Cad.", "Kampüs Sok.", "Gölet Sok."],
         };
-        var s = new string?[] { "Eczanenin üst katı, zil çalışmıyor, arayın.", "Site içinde B blok, güvenliğe isim söyleyin.", "Market yanındaki apartman, 3. kat.", "Mavi kapılı müstakil ev.", null, null, "Okulun karşısı, daire 7.", null };
-        var t = new List<long>();
-        var u = new (string Ad, string Bolge, decimal Limit, int Izin)[]
+        var tarifler = new string?[] { "Eczanenin üst katı, zil çalışmıyor, arayın.", "Site içinde B blok, güvenliğe isim söyleyin.", "Market yanındaki apartman, 3. kat.", "Mavi kapılı müstakil ev.", null, null, "Okulun karşısı, daire 7.", null };
+        var musteriIdler = new List<long>();
+        var musteriListesi = new (string Ad, string Bolge, decimal Limit, int Izin)[]
         {
             ("Zeynep Aksoy", "Ertuğrul", 0, 1), ("Ahmet Şahin", "Beşevler", 0, 1), ("Emre Yılmaz", "İhsaniye", 0, 0),
             ("Gizem Öztürk", "Fethiye", 0, 1), ("Caner Polat", "Ertuğrul", 0, 1), ("Derya Kılıç", "Üçevler", 0, 1),
@@ -382,16 +381,16 @@ public static class MpDemo
             ("Ali Yıldırım (Çarşı Berber)", "Ertuğrul", 4000, 1), ("Cemil Avcı (Oto Yıkama)", "Ertuğrul", 3000, 0),
             ("Nermin Sezer (Sezer Eczanesi)", "Ertuğrul", 6000, 1), ("Okan Demirtaş", "Beşevler", 0, 0),
         };
-        for (var i = 0; i < u.Length; i++)
+        for (var i = 0; i < musteriListesi.Length; i++)
         {
-            var (ad, bolge, limit, izin) = u[i];
+            var (ad, bolge, limit, izin) = musteriListesi[i];
             var id = app.Kaydet("musteri", new Kayit
             {
                 ["ad_soyad"] = ad,
                 ["telefon"] = Demo.Telefon(),
-                ["bolge_id"] = o[bolge],
-                ["adres"] = $"{bolge} Mah. {Demo.Sec<string>(p[bolge])} No:{Demo.Sayi(1, 120)}{(i % 3 == 0 ? string.Empty : $" D:{Demo.Sayi(1, 16)}")} Nilüfer/Bursa",
-                ["adres_tarifi"] = s[i % s.Length],
+                ["bolge_id"] = bolgeler[bolge],
+                ["adres"] = $"{bolge} Mah. {Demo.Sec<string>(sokaklar[bolge])} No:{Demo.Sayi(1, 120)}{(i % 3 == 0 ? string.Empty : $" D:{Demo.Sayi(1, 16)}")} Nilüfer/Bursa",
+                ["adres_tarifi"] = tarifler[i % tarifler.Length],
                 ["veresiye_limiti"] = limit,
                 ["firma_unvan"] = limit > 0 ? ad : null,
                 ["kvkk_aydinlatma"] = 1,
@@ -399,13 +398,13 @@ public static class MpDemo
                 ["kara_liste"] = ad == "Okan Demirtaş" ? 1 : 0,
                 ["notlar"] = ad == "Okan Demirtaş" ? "İki kez sipariş verip adreste bulunmadı; siparişi telefonla teyit edin." : limit > 0 ? "Esnaf; haftalık hesap Cumartesi kesilir." : null,
             }, null, null, Sessiz);
-            t.Add(id);
+            musteriIdler.Add(id);
             if (i is 2 or 9 or 15) c.Kayip.Add(id);
             else if (limit > 0) c.Esnaf.Add(id);
         }
-        c.AktifMusteri = t.Take(18).Where(mid => !c.Kayip.Contains(mid)).ToList();
+        c.AktifMusteri = musteriIdler.Take(18).Where(mid => !c.Kayip.Contains(mid)).ToList();
         // Her müşterinin kendi mahallesi.
-        foreach (var mid in t) c.MusteriBolge[mid] = app.Db.DegerTam("SELECT bolge_id FROM musteri WHERE id = ?", mid);
+        foreach (var mid in musteriIdler) c.MusteriBolge[mid] = app.Db.DegerTam("SELECT bolge_id FROM musteri WHERE id = ?", mid);
 
         // Açık salon masası: S2, mutfakta pişiyor, henüz ödeme yok.
         app.Kaydet("adisyon", new Kayit
@@ -421,7 +420,7 @@ public static class MpDemo
         }, null, AcKalem(c, [("ayran", 4, "servis_edildi"), ("kola", 2, "servis_edildi"), ("mercimek", 3, "servis_edildi"), ("salata", 2, "servis_edildi"), ("karisik", 2, "hazirlaniyor"), ("kusbasili", 2, "hazirlaniyor"), ("adana", 3, "gonderildi"), ("tavuk", 1, "gonderildi"), ("kunefe", 2, "")], c.Simdi.AddMinutes(-34), "gonderildi"), SessizDenetimsiz);
 
         // ---------------- 40 günlük geçmiş
-        var v = new Dictionary<int, (string Tedarikci, string Fatura, (string Kod, decimal Miktar, decimal Fiyat, decimal Kdv)[] Kalem, string? Odeme)>
+        var alislar = new Dictionary<int, (string Tedarikci, string Fatura, (string Kod, decimal Miktar, decimal Fiyat, decimal Kdv)[] Kalem, string? Odeme)>
         {
             [-40] = ("kasap", "NK-2026-" + Demo.Sayi(1000, 1999), [("H001", 25m, 520m, 1), ("H002", 12m, 690m, 1), ("H003", 14m, 640m, 1), ("H004", 10m, 210m, 1)], "banka"),
             [-38] = ("toptan", "UT-" + Demo.Sayi(40000, 49999), [("H005", 80m, 21m, 1), ("H013", 12m, 68m, 1), ("H014", 12m, 62m, 1), ("H019", 15m, 38m, 1), ("H018", 4m, 255m, 1), ("H021", 8m, 165m, 1), ("H024", 200m, 2.5m, 1)], "banka"),
@@ -440,7 +439,7 @@ public static class MpDemo
         var zNo = 1840;
         for (var fark = -40; fark <= -1; fark++)
         {
-            if (v.TryGetValue(fark, out var kayit))
+            if (alislar.TryGetValue(fark, out var kayit))
             {
                 var alis = app.Kaydet("alis", new Kayit
                 {
@@ -454,7 +453,7 @@ public static class MpDemo
                     // Kısmi ödenen faturanın yarısı ödenir.
                     app.Kaydet("gider", new Kayit
                     {
-                        ["tarih"] = Tarih(Gun((int)Math.Min(-1L, fark + Demo.Sayi(2, 6)))),
+                        ["tarih"] = Tarih(Gun(Math.Min(-1, fark + Demo.Sayi(2, 6)))),
                         ["kategori"] = "tedarikci_odeme",
                         ["alis_id"] = alis,
                         ["tutar"] = kayit.Odeme == "kismi"
@@ -493,19 +492,19 @@ public static class MpDemo
             }
             if (fark == -9 && c.Esnaf.Count > 0)
                 app.Kaydet("odeme", new Kayit { ["musteri_id"] = c.Esnaf[0], ["tarih"] = Zaman(Gun(fark, "18:00")), ["tutar"] = 600, ["yontem"] = "veresiye_tahsilat", ["aciklama"] = "Haftalık hesap", ["alan_id"] = c.KasiyerPer }, null, null, SessizDenetimsiz);
-            var v1 = app.Bul("vardiya", vid)!;
+            var vardiya = app.Bul("vardiya", vid)!;
             var sayimFarki = fark == -16 ? -185m
                 : Demo.Olasilik(30) ? Demo.Sec<decimal>([-30m, -10m, -5m, 5m, 10m, 20m]) : 0;
-            var kaart = Demo.Olasilik(10) ? Demo.Sec<decimal>([-60m, 40m]) : 0;
-            var gercek = Mp.Yuvarla(v1.Ondalik("beklenen_nakit") + sayimFarki, 2);
+            var zFarki = Demo.Olasilik(10) ? Demo.Sec<decimal>([-60m, 40m]) : 0;
+            var gercek = Mp.Yuvarla(vardiya.Ondalik("beklenen_nakit") + sayimFarki, 2);
             app.Kaydet("vardiya", new Kayit
             {
                 ["durum"] = "kapandi",
                 ["kapanis"] = Zaman(Gun(fark, "23:40")),
                 ["sayilan_nakit"] = gercek,
                 ["okc_z_no"] = "Z-" + zNo++.ToString(Inv),
-                ["okc_z_toplam"] = Mp.Yuvarla(v1.Ondalik("nakit_tahsilat") + v1.Ondalik("kart_tahsilat")
-                    + v1.Ondalik("yemek_karti_tahsilat") + kaart, 2),
+                ["okc_z_toplam"] = Mp.Yuvarla(vardiya.Ondalik("nakit_tahsilat") + vardiya.Ondalik("kart_tahsilat")
+                    + vardiya.Ondalik("yemek_karti_tahsilat") + zFarki, 2),
                 ["aciklama"] = fark == -16 ? "Akşam yoğunluğunda para üstü hatası olabilir; kontrol edildi." : null,
             }, vid, null, SessizDenetimsiz);
             nakit = Math.Min(1500, Math.Max(500, gercek - Math.Max(0, gercek - 1000)));
@@ -515,15 +514,15 @@ public static class MpDemo
         var bugun = Saat.Bugun;
         var vAcilis = new DateTime(Math.Max(bugun.AddMinutes(5).Ticks, Math.Min(c.Simdi.AddSeconds(-600).Ticks, bugun.AddHours(10).AddMinutes(30).Ticks)));
         Sabah(vAcilis, nakit);
-        var to = Math.Max(0, (long)(c.Simdi - vAcilis).TotalSeconds - 4500);
-        var x = to > 3600 ? 7 : to > 900 ? 3 : 0;
+        var sureSn = Math.Max(0, (long)(c.Simdi - vAcilis).TotalSeconds - 4500);
+        var bugunSiparis = sureSn > 3600 ? 7 : sureSn > 900 ? 3 : 0;
 
-        for (var i = 0; i < x; i++)
+        for (var i = 0; i < bugunSiparis; i++)
         {
-            var bu = vAcilis.AddSeconds((long)(to * (i + 0.5) / Math.Max(1, x)));
-            Gecmis(c, bu, Demo.Sec<string>(["salon", "salon", "gelal", "tel", "ys", "ty"]), false, false, false);
+            var siparisZamani = vAcilis.AddSeconds((long)(sureSn * (i + 0.5) / Math.Max(1, bugunSiparis)));
+            Gecmis(c, siparisZamani, Demo.Sec<string>(["salon", "salon", "gelal", "tel", "ys", "ty"]), false, false, false);
         }
-        if (x > 0)
+        if (bugunSiparis > 0)
             app.Kaydet("gider", new Kayit { ["tarih"] = Tr.Bugun(), ["kategori"] = "mutfak_alisveris", ["tutar"] = 180, ["odeme_yontemi"] = "nakit_kasadan", ["aciklama"] = "Pazardan limon ve maydanoz" }, null, null, SessizDenetimsiz);
 
         // Açık masalar: S4 hazır, B1 hesap istenmiş ödenmemiş, T1 henüz siparişte.
@@ -532,9 +531,9 @@ public static class MpDemo
         app.Kaydet("masa", new Kayit { ["durum"] = "hesap_istendi" }, c.Masa["B1"], null, SessizDenetimsiz);
         AcikMasa(c, "T1", 4, 3, [("adana", 2, ""), ("urfa", 1, ""), ("mercimek", 2, ""), ("ayran", 4, "")], "acik", null);
 
-        var o1 = AcikMasa(c, "S5", 4, 61, [("kusbasi", 2, "servis_edildi"), ("tavuk", 2, "servis_edildi"), ("salata", 2, "servis_edildi"), ("su", 4, "servis_edildi"), ("kahve", 4, "hazirlaniyor")], "mutfakta", 57);
-        var yarim = app.Bul("adisyon", o1)!;
-        app.Kaydet("odeme", new Kayit { ["adisyon_id"] = o1, ["tarih"] = Zaman(c.Simdi.AddMinutes(-4)), ["tutar"] = Math.Floor(yarim.Ondalik("kalan") / 4), ["yontem"] = "kredi_karti", ["alan_id"] = c.KasiyerPer, ["aciklama"] = "Hesap bölme: 1. kişi" }, null, null, SessizDenetimsiz);
+        var s5Id = AcikMasa(c, "S5", 4, 61, [("kusbasi", 2, "servis_edildi"), ("tavuk", 2, "servis_edildi"), ("salata", 2, "servis_edildi"), ("su", 4, "servis_edildi"), ("kahve", 4, "hazirlaniyor")], "mutfakta", 57);
+        var s5Adisyon = app.Bul("adisyon", s5Id)!;
+        app.Kaydet("odeme", new Kayit { ["adisyon_id"] = s5Id, ["tarih"] = Zaman(c.Simdi.AddMinutes(-4)), ["tutar"] = Math.Floor(s5Adisyon.Ondalik("kalan") / 4), ["yontem"] = "kredi_karti", ["alan_id"] = c.KasiyerPer, ["aciklama"] = "Hesap bölme: 1. kişi" }, null, null, SessizDenetimsiz);
 
         AcikPaket(c, "tel", 2, [("kiymali", 2), ("ayran", 2)], "onay_bekliyor", new Kayit { ["musteri_id"] = c.AktifMusteri[0], ["paket_odeme_sekli"] = "kapida_nakit", ["musteri_notu"] = "Kapıda kartla ödeyebilir mi diye sordu." });
         AcikPaket(c, "wa", 12, [("karisik", 1), ("lahmacun", 3), ("kola", 2)], "mutfakta", new Kayit { ["musteri_id"] = c.AktifMusteri[3], ["paket_odeme_sekli"] = "kapida_kart" });
@@ -717,7 +716,7 @@ public static class MpDemo
             if (key is ("kiymali" or "kasarli" or "karisik") && Demo.Olasilik(20))
                 secenek.Add(a.Db.DegerTam("SELECT id FROM secenek WHERE ad = 'Ekstra kaşar'"));
             if (key == "kahve") secenek.Add(a.Db.DegerTam("SELECT id FROM secenek WHERE ad = ?",
-                (object)Demo.Sec<string>(["Sade", "Orta", "Orta", "Şekerli"])));
+                Demo.Sec<string>(["Sade", "Orta", "Orta", "Şekerli"])));
             if (key == "adana" && Demo.Olasilik(15))
                 secenek.Add(a.Db.DegerTam("SELECT id FROM secenek WHERE ad = 'Bir buçuk porsiyon'"));
 
@@ -773,9 +772,9 @@ public static class MpDemo
 
         if (Demo.Olasilik(6) && kalemler.Count > 1)
         {
-            var yav = kalemler[^1];
-            yav["ikram"] = 1;
-            yav["onaylayan_id"] = Demo.Olasilik(70) ? c.KasiyerPer : c.YoneticiPer;
+            var ikramKalem = kalemler[^1];
+            ikramKalem["ikram"] = 1;
+            ikramKalem["onaylayan_id"] = Demo.Olasilik(70) ? c.KasiyerPer : c.YoneticiPer;
         }
         else if (Demo.Olasilik(4) && kalemler.Count > 1)
         {
@@ -851,7 +850,7 @@ public static class MpDemo
         long aid;
         using (Saat.Sabitle(t)) aid = a.Kaydet("adisyon", adisyon, null, kalemler, SessizDenetimsiz);
 
-        var odemeYeri = kanalKey == "salon" ? hazir.AddSeconds(Demo.Sayi(20, 70) * 60)
+        var odemeZamani = kanalKey == "salon" ? hazir.AddSeconds(Demo.Sayi(20, 70) * 60)
             : kanalKey == "gelal" ? hazir.AddSeconds(Demo.Sayi(1, 10) * 60) : teslim!.Value;
         if (kanalKey == "salon")
         {
@@ -861,27 +860,27 @@ public static class MpDemo
             if (yarim)
             {
                 var ilk = Math.Floor(adis.Ondalik("kalan") / 2);
-                using (Saat.Sabitle(odemeYeri))
-                    a.Kaydet("odeme", new Kayit { ["adisyon_id"] = aid, ["tarih"] = Zaman(odemeYeri), ["tutar"] = ilk, ["yontem"] = "nakit", ["alan_id"] = c.KasiyerPer }, null, null, SessizDenetimsiz);
+                using (Saat.Sabitle(odemeZamani))
+                    a.Kaydet("odeme", new Kayit { ["adisyon_id"] = aid, ["tarih"] = Zaman(odemeZamani), ["tutar"] = ilk, ["yontem"] = "nakit", ["alan_id"] = c.KasiyerPer }, null, null, SessizDenetimsiz);
                 yontem = "kredi_karti";
             }
             var bahsis = Demo.Olasilik(25) ? Demo.Sec<decimal>([10m, 20, 20, 50]) : 0;
             var marka = yontem == "yemek_karti"
                 ? Demo.Sec<string>(["multinet", "sodexo_pluxee", "ticket", "setcard"]) : null;
-            OdemeYap(c, aid, yontem, odemeYeri.AddSeconds(60), bahsis, marka: marka);
+            OdemeYap(c, aid, yontem, odemeZamani.AddSeconds(60), bahsis, marka: marka);
         }
         else if (kanalKey == "gelal")
         {
             OdemeYap(c, aid, musteriId != null ? "veresiye" : Demo.Sec<string>(["nakit", "kredi_karti"]),
-                odemeYeri, 0, musteriId);
+                odemeZamani, 0, musteriId);
         }
         else if (kanalKey is "tel" or "wa")
         {
-            OdemeYap(c, aid, adisyon.Metin("paket_odeme_sekli") == "kapida_nakit" ? "nakit" : "kredi_karti", odemeYeri);
+            OdemeYap(c, aid, adisyon.Metin("paket_odeme_sekli") == "kapida_nakit" ? "nakit" : "kredi_karti", odemeZamani);
         }
         else
         {
-            OdemeYap(c, aid, adisyon.Metin("paket_odeme_sekli") == "kapida_nakit" ? "nakit" : "platform", odemeYeri);
+            OdemeYap(c, aid, adisyon.Metin("paket_odeme_sekli") == "kapida_nakit" ? "nakit" : "platform", odemeZamani);
         }
     }
 

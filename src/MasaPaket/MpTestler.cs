@@ -5,7 +5,7 @@ using CY.Arayuz;
 using CY.Veri;
 
 /// <summary>Sektörün öz denetimleri: çatının test kipinde demo veri üzerinde, sayfaların çağırdığı gibi
-/// <see cref="Mp"/> üzerinden çalışır; her biri ozet sonucu tutmazsa <see cref="Hata"/> atar.</summary>
+/// <see cref="Mp"/> üzerinden çalışır; her biri beklenen sonucu tutmazsa <see cref="Hata"/> atar.</summary>
 public static class MpTestler
 {
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;

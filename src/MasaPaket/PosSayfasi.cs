@@ -277,11 +277,11 @@ public static class PosSayfasi
         decimal kalan = a.Ondalik("kalan");
         var musteriler = Ogeler(app.Listele("musteri", new Kosul { ["kara_liste"] = 0 }, "ad_soyad ASC", 500), m => m.Metin("ad_soyad"));
 
-        var tusler = Dugmeler();
-        if (masali) Ekle(tusler, Kucuk(Ui.Buton("Hesap iste", "ikincil", "fis", () => islem(komut("hesap", [])))));
-        if (kalan <= 0.009m) Ekle(tusler, Kucuk(Ui.Buton("Kapat", "basari", "onay", () => islem(komut("kapat", [])))));
-        Ekle(tusler, Kucuk(Ui.Buton("Hesap böl", "hayalet", "hesap", () => ayni([("bol", 2)]))));
-        kutu.Children.Add(tusler);
+        var tuslar = Dugmeler();
+        if (masali) Ekle(tuslar, Kucuk(Ui.Buton("Hesap iste", "ikincil", "fis", () => islem(komut("hesap", [])))));
+        if (kalan <= 0.009m) Ekle(tuslar, Kucuk(Ui.Buton("Kapat", "basari", "onay", () => islem(komut("kapat", [])))));
+        Ekle(tuslar, Kucuk(Ui.Buton("Hesap böl", "hayalet", "hesap", () => ayni([("bol", 2)]))));
+        kutu.Children.Add(tuslar);
 
         // İkram / iptal onayı: mutfağa gitmiş satır için gerekçe ve PIN.
         long kalemId = Tam(b, "kalem");
